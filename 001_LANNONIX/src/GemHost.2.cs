@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using LANNONIX.SECS;
 #pragma warning disable 1591
 
 namespace LANNONIX
@@ -156,14 +155,14 @@ namespace LANNONIX
                                     // "Value" is appended to the type text before it is parsed
                                     // against SECSII_DATA_TYPE.
                                     structDefinePp.PParm.TYPE = (SECSII_DATA_TYPE)Enum.Parse(typeof(SECSII_DATA_TYPE), strArray2[1].Trim() + "Value");
-                                    if (structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.ASCII_ITEM || structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.BOOLEAN_ITEM)
+                                    if (structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.ASCII_TYPE || structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.BOOLEAN_TYPE)
                                     {
                                         // ASCII and boolean parameters have no range, so Min and
                                         // Max stay null.
                                         structDefinePp.PParm.Min = null;
                                         structDefinePp.PParm.Max = null;
                                     }
-                                    else if (structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.FLOAT_ITEM || structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.DOUBLE_ITEM)
+                                    else if (structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.FT_4_TYPE || structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.FT_8_TYPE)
                                     {
                                         // Float and double bounds are both parsed as float. Other
                                         // types are parsed as int, and a non-numeric bound throws

@@ -255,11 +255,11 @@ namespace LANNONIX
             object TxData = null;
             if (CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE)
             {
-                CSWrapper.DataItemOut(ref TxData, 0, SECSII_DATA_TYPE.L, ref RawData);
+                CSWrapper.DataItemOut(ref TxData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref RawData);
             }
             else
             {
-                CSWrapper.DataItemOut(ref TxData, 2, SECSII_DATA_TYPE.L, ref RawData);
+                CSWrapper.DataItemOut(ref TxData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref RawData);
                 SV_DATA_TYPE SVtype;
                 //Model Name
                 if (modelName == "" || modelName == null)
@@ -275,9 +275,9 @@ namespace LANNONIX
                 }
 
                 RawData = modelName;
-                CSWrapper.DataItemOut(ref TxData, modelName.Length, SECSII_DATA_TYPE.A, ref RawData);
+                CSWrapper.DataItemOut(ref TxData, modelName.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref RawData);
                 RawData = SoftRev;
-                CSWrapper.DataItemOut(ref TxData, SoftRev.Length, SECSII_DATA_TYPE.A, ref RawData);
+                CSWrapper.DataItemOut(ref TxData, SoftRev.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref RawData);
             }
             // TxData has to be the byte[] that DataItemOut built. The last argument is its length
             // in bytes.
@@ -301,17 +301,17 @@ namespace LANNONIX
                 List<int> RequestSV = new List<int>();
 
                 SECSII_DATA_TYPE RawDataType = CSWrapper.GetDataItemType(ref RawData, offset);
-                if (RawDataType == SECSII_DATA_TYPE.L)
+                if (RawDataType == SECSII_DATA_TYPE.LIST_TYPE)
                 {
-                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.L, ref dataLength, ref type);
+                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.LIST_TYPE, ref dataLength, ref type);
                     // loop keeps the list count, because dataLength is overwritten by each item
                     // read inside the loop.
                     for (int loop = dataLength, i = 0; i < loop; i++)
                     {
                         RawDataType = CSWrapper.GetDataItemType(ref RawData, offset);
-                        if (RawDataType != SECSII_DATA_TYPE.U4)
+                        if (RawDataType != SECSII_DATA_TYPE.UINT_4_TYPE)
                             return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                        offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.U4, ref dataLength, ref raw);
+                        offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.UINT_4_TYPE, ref dataLength, ref raw);
                         // Each list entry must hold exactly one ID. A U4 array inside the list is
                         // rejected.
                         if (dataLength != 1)
@@ -320,12 +320,12 @@ namespace LANNONIX
                     }
                     S1F4_Reply(ulSystemBytes, RequestSV, false);
                 }
-                else if (RawDataType == SECSII_DATA_TYPE.U4)
+                else if (RawDataType == SECSII_DATA_TYPE.UINT_4_TYPE)
                 {
                     RawDataType = CSWrapper.GetDataItemType(ref RawData, offset);
-                    if (RawDataType != SECSII_DATA_TYPE.U4)
+                    if (RawDataType != SECSII_DATA_TYPE.UINT_4_TYPE)
                         return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.U4, ref dataLength, ref raw);
+                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.UINT_4_TYPE, ref dataLength, ref raw);
                     if (dataLength == 0)
                     {
                         S1F4_Reply(ulSystemBytes, RequestSV, false);
@@ -374,30 +374,30 @@ namespace LANNONIX
                 GetSV(RequestSV[0], out SVtype, out TxData);
                 type = (SECSII_DATA_TYPE)SVtype;
                 // A type code of 0 is treated as a list.
-                if (type == 0) type = SECSII_DATA_TYPE.L;
+                if (type == 0) type = SECSII_DATA_TYPE.LIST_TYPE;
 
                 // A missing value is still sent with its declared type, as an empty string or a
                 // single zero, so the reply keeps one item per variable.
                 if (TxData == null)
                 {
-                    if (type == SECSII_DATA_TYPE.A)
+                    if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                     {
                         TxData = "";
                         dataLength = 0;
                     }
-                    else if (type == SECSII_DATA_TYPE.F4)
+                    else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                     {
                         flaotData[0] = 0;
                         TxData = flaotData;
                         dataLength = 1;
                     }
-                    else if (type == SECSII_DATA_TYPE.F8)
+                    else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                     {
                         doubleData[0] = 0;
                         TxData = doubleData;
                         dataLength = 1;
                     }
-                    else if (type != SECSII_DATA_TYPE.L)
+                    else if (type != SECSII_DATA_TYPE.LIST_TYPE)
                     {
                         longData0[0] = 0;
                         TxData = longData0;
@@ -405,28 +405,28 @@ namespace LANNONIX
                     }
                     else
                     {
-                        CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                        CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                     }
                 }
-                else if (type == SECSII_DATA_TYPE.A)
+                else if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                 {
                     dataLength = TxData.ToString().Length;
                 }
-                else if (type == SECSII_DATA_TYPE.F4)
+                else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                 {
                     flaotData[0] = Convert.ToSingle(TxData);
                     TxData = flaotData;
                     dataLength = 1;
                 }
-                else if (type == SECSII_DATA_TYPE.F8)
+                else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                 {
                     doubleData[0] = Convert.ToDouble(TxData);
                     TxData = doubleData;
                     dataLength = 1;
                 }
-                else if (type == SECSII_DATA_TYPE.L)
+                else if (type == SECSII_DATA_TYPE.LIST_TYPE)
                 {
-                    CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                    CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                 }
                 else
                 {
@@ -436,7 +436,7 @@ namespace LANNONIX
                     TxData = longData0;
                     dataLength = 1;
                 }
-                if (type != SECSII_DATA_TYPE.L)
+                if (type != SECSII_DATA_TYPE.LIST_TYPE)
                     CSWrapper.DataItemOut(ref RawData, dataLength, type, ref TxData);
 
             }
@@ -454,35 +454,35 @@ namespace LANNONIX
                 {
                     if (sv.VID_Type == 0) QTY++;
                 }
-                CSWrapper.DataItemOut(ref RawData, QTY, SECSII_DATA_TYPE.L, ref TxData);
+                CSWrapper.DataItemOut(ref RawData, QTY, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                 for (int i = 0; i < SystemSV_List.Count; i++)
                 {
                     if (SystemSV_List[i].VID_Type == 0)
                     {
                         type = (SECSII_DATA_TYPE)SystemSV_List[i].Type;
-                        if (type == 0) type = SECSII_DATA_TYPE.L;
+                        if (type == 0) type = SECSII_DATA_TYPE.LIST_TYPE;
                         TxData = SystemSV_List[i].Value;
 
                         if (TxData == null)
                         {
-                            if (type == SECSII_DATA_TYPE.A)
+                            if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                             {
                                 TxData = "";
                                 dataLength = 0;
                             }
-                            else if (type == SECSII_DATA_TYPE.F4)
+                            else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
                                 flaotData[0] = 0;
                                 TxData = flaotData;
                                 dataLength = 1;
                             }
-                            else if (type == SECSII_DATA_TYPE.F8)
+                            else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                             {
                                 doubleData[0] = 0;
                                 TxData = doubleData;
                                 dataLength = 1;
                             }
-                            else if (type != SECSII_DATA_TYPE.L)
+                            else if (type != SECSII_DATA_TYPE.LIST_TYPE)
                             {
                                 longData0[0] = 0;
                                 TxData = longData0;
@@ -490,28 +490,28 @@ namespace LANNONIX
                             }
                             else
                             {
-                                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                             }
                         }
-                        else if (type == SECSII_DATA_TYPE.A)
+                        else if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                         {
                             dataLength = TxData.ToString().Length;
                         }
-                        else if (type == SECSII_DATA_TYPE.F4)
+                        else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             flaotData[0] = Convert.ToSingle(TxData);
                             TxData = flaotData;
                             dataLength = 1;
                         }
-                        else if (type == SECSII_DATA_TYPE.F8)
+                        else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             doubleData[0] = Convert.ToDouble(TxData);
                             TxData = doubleData;
                             dataLength = 1;
                         }
-                        else if (type == SECSII_DATA_TYPE.L)
+                        else if (type == SECSII_DATA_TYPE.LIST_TYPE)
                         {
-                            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                         }
                         else
                         {
@@ -519,7 +519,7 @@ namespace LANNONIX
                             TxData = longData0;
                             dataLength = 1;
                         }
-                        if (type != SECSII_DATA_TYPE.L)
+                        if (type != SECSII_DATA_TYPE.LIST_TYPE)
                             CSWrapper.DataItemOut(ref RawData, dataLength, type, ref TxData);
                     }
                 }
@@ -529,29 +529,29 @@ namespace LANNONIX
                     if (SV_List[i].VID_Type == 0)
                     {
                         type = (SECSII_DATA_TYPE)SV_List[i].Type;
-                        if (type == 0) type = SECSII_DATA_TYPE.L;
+                        if (type == 0) type = SECSII_DATA_TYPE.LIST_TYPE;
                         TxData = SV_List[i].Value;
 
                         if (TxData == null)
                         {
-                            if (type == SECSII_DATA_TYPE.A)
+                            if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                             {
                                 TxData = "";
                                 dataLength = 0;
                             }
-                            else if (type == SECSII_DATA_TYPE.F4)
+                            else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
                                 flaotData[0] = 0;
                                 TxData = flaotData;
                                 dataLength = 1;
                             }
-                            else if (type == SECSII_DATA_TYPE.F8)
+                            else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                             {
                                 doubleData[0] = 0;
                                 TxData = doubleData;
                                 dataLength = 1;
                             }
-                            else if (type != SECSII_DATA_TYPE.L)
+                            else if (type != SECSII_DATA_TYPE.LIST_TYPE)
                             {
                                 longData0[0] = 0;
                                 TxData = longData0;
@@ -559,28 +559,28 @@ namespace LANNONIX
                             }
                             else
                             {
-                                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                             }
                         }
-                        else if (type == SECSII_DATA_TYPE.A)
+                        else if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                         {
                             dataLength = TxData.ToString().Length;
                         }
-                        else if (type == SECSII_DATA_TYPE.F4)
+                        else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             flaotData[0] = Convert.ToSingle(TxData);
                             TxData = flaotData;
                             dataLength = 1;
                         }
-                        else if (type == SECSII_DATA_TYPE.F8)
+                        else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             doubleData[0] = Convert.ToDouble(TxData);
                             TxData = doubleData;
                             dataLength = 1;
                         }
-                        else if (type == SECSII_DATA_TYPE.L)
+                        else if (type == SECSII_DATA_TYPE.LIST_TYPE)
                         {
-                            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                         }
                         else
                         {
@@ -588,7 +588,7 @@ namespace LANNONIX
                             TxData = longData0;
                             dataLength = 1;
                         }
-                        if (type != SECSII_DATA_TYPE.L)
+                        if (type != SECSII_DATA_TYPE.LIST_TYPE)
                             CSWrapper.DataItemOut(ref RawData, dataLength, type, ref TxData);
                     }
                 }
@@ -596,33 +596,33 @@ namespace LANNONIX
             }
             else
             {
-                CSWrapper.DataItemOut(ref RawData, RequestSV.Count, SECSII_DATA_TYPE.L, ref TxData);
+                CSWrapper.DataItemOut(ref RawData, RequestSV.Count, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                 for (int i = 0; i < RequestSV.Count; i++)
                 {
                     GetSV(RequestSV[i], out SVtype, out TxData);
                     type = (SECSII_DATA_TYPE)SVtype;
-                    if (type == 0) type = SECSII_DATA_TYPE.L;
+                    if (type == 0) type = SECSII_DATA_TYPE.LIST_TYPE;
 
                     if (TxData == null)
                     {
-                        if (type == SECSII_DATA_TYPE.A)
+                        if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                         {
                             TxData = "";
                             dataLength = 0;
                         }
-                        else if (type == SECSII_DATA_TYPE.F4)
+                        else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             flaotData[0] = 0;
                             TxData = flaotData;
                             dataLength = 1;
                         }
-                        else if (type == SECSII_DATA_TYPE.F8)
+                        else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             doubleData[0] = 0;
                             TxData = doubleData;
                             dataLength = 1;
                         }
-                        else if (type != SECSII_DATA_TYPE.L)
+                        else if (type != SECSII_DATA_TYPE.LIST_TYPE)
                         {
                             longData0[0] = 0;
                             TxData = longData0;
@@ -630,14 +630,14 @@ namespace LANNONIX
                         }
                         else
                         {
-                            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                         }
                     }
-                    else if (type == SECSII_DATA_TYPE.A)
+                    else if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                     {
                         dataLength = TxData.ToString().Length;
                     }
-                    else if (type == SECSII_DATA_TYPE.L)
+                    else if (type == SECSII_DATA_TYPE.LIST_TYPE)
                     {
                         // A list-typed variable is expanded into a nested list with one entry per
                         // member.
@@ -654,28 +654,28 @@ namespace LANNONIX
                                         // of lv.
                                         GetSV(RequestSV[i], out SVtype, out TxData);
                                         type = (SECSII_DATA_TYPE)SVtype;
-                                        if (type == 0) type = SECSII_DATA_TYPE.L;
+                                        if (type == 0) type = SECSII_DATA_TYPE.LIST_TYPE;
 
                                         if (TxData == null)
                                         {
-                                            if (type == SECSII_DATA_TYPE.A)
+                                            if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                                             {
                                                 TxData = "";
                                                 dataLength = 0;
                                             }
-                                            else if (type == SECSII_DATA_TYPE.F4)
+                                            else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                                             {
                                                 flaotData[0] = 0;
                                                 TxData = flaotData;
                                                 dataLength = 1;
                                             }
-                                            else if (type == SECSII_DATA_TYPE.F8)
+                                            else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                                             {
                                                 doubleData[0] = 0;
                                                 TxData = doubleData;
                                                 dataLength = 1;
                                             }
-                                            else if (type != SECSII_DATA_TYPE.L)
+                                            else if (type != SECSII_DATA_TYPE.LIST_TYPE)
                                             {
                                                 longData0[0] = 0;
                                                 TxData = longData0;
@@ -683,28 +683,28 @@ namespace LANNONIX
                                             }
                                             else
                                             {
-                                                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                                                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                                             }
                                         }
-                                        else if (type == SECSII_DATA_TYPE.A)
+                                        else if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                                         {
                                             dataLength = TxData.ToString().Length;
                                         }
-                                        else if (type == SECSII_DATA_TYPE.F4)
+                                        else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                                         {
                                             flaotData[0] = Convert.ToSingle(TxData);
                                             TxData = flaotData;
                                             dataLength = 1;
                                         }
-                                        else if (type == SECSII_DATA_TYPE.F8)
+                                        else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                                         {
                                             doubleData[0] = Convert.ToDouble(TxData);
                                             TxData = doubleData;
                                             dataLength = 1;
                                         }
-                                        else if (type == SECSII_DATA_TYPE.L)
+                                        else if (type == SECSII_DATA_TYPE.LIST_TYPE)
                                         {
-                                            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                                            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                                         }
                                         else
                                         {
@@ -744,28 +744,28 @@ namespace LANNONIX
                                     {
                                         longData0[0] = value;
                                         TxData = longData0;
-                                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.U4, ref TxData);
+                                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref TxData);
                                     }
                                     break;
                                 }
                             }
                         }
                     }
-                    else if (type == SECSII_DATA_TYPE.F4)
+                    else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                     {
                         flaotData[0] = Convert.ToSingle(TxData);
                         TxData = flaotData;
                         dataLength = 1;
                     }
-                    else if (type == SECSII_DATA_TYPE.F8)
+                    else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
                     {
                         doubleData[0] = Convert.ToDouble(TxData);
                         TxData = doubleData;
                         dataLength = 1;
                     }
-                    else if (type == SECSII_DATA_TYPE.L)
+                    else if (type == SECSII_DATA_TYPE.LIST_TYPE)
                     {
-                        CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.L, ref TxData);
+                        CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                     }
                     else
                     {
@@ -773,7 +773,7 @@ namespace LANNONIX
                         TxData = longData0;
                         dataLength = 1;
                     }
-                    if (type != SECSII_DATA_TYPE.L)
+                    if (type != SECSII_DATA_TYPE.LIST_TYPE)
                         CSWrapper.DataItemOut(ref RawData, dataLength, type, ref TxData);
                 }
             }
@@ -792,9 +792,9 @@ namespace LANNONIX
             object raw = null;
 
             SECSII_DATA_TYPE type = CSWrapper.GetDataItemType(ref RawData, offset);
-            if (type == SECSII_DATA_TYPE.L)
+            if (type == SECSII_DATA_TYPE.LIST_TYPE)
             {
-                offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.L, ref dataLength, ref raw);
+                offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.LIST_TYPE, ref dataLength, ref raw);
                 if (CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_PASSIVE_MODE)
                 {
                     if (dataLength != 0)
@@ -804,10 +804,10 @@ namespace LANNONIX
                 {
                     if (dataLength != 2)
                         return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.A, ref dataLength, ref raw);
+                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.ASCII_TYPE, ref dataLength, ref raw);
                     UpdateSV((int)structSV.MDLN, raw);
                     modelName = raw.ToString();
-                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.A, ref dataLength, ref raw);
+                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.ASCII_TYPE, ref dataLength, ref raw);
                     UpdateSV((int)structSV.SOFTREV, raw);
                     SoftRev = raw.ToString();
                 }
@@ -835,15 +835,15 @@ namespace LANNONIX
                 List<int> RequestSV = new List<int>();
 
                 SECSII_DATA_TYPE RawDataType = CSWrapper.GetDataItemType(ref RawData, offset);
-                if (RawDataType == SECSII_DATA_TYPE.L)
+                if (RawDataType == SECSII_DATA_TYPE.LIST_TYPE)
                 {
-                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.L, ref dataLength, ref type);
+                    offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.LIST_TYPE, ref dataLength, ref type);
                     for (int loop = dataLength, i = 0; i < loop; i++)
                     {
                         RawDataType = CSWrapper.GetDataItemType(ref RawData, offset);
-                        if (RawDataType != SECSII_DATA_TYPE.U4)
+                        if (RawDataType != SECSII_DATA_TYPE.UINT_4_TYPE)
                             return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                        offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.U4, ref dataLength, ref raw);
+                        offset = CSWrapper.DataItemIn(ref RawData, offset, SECSII_DATA_TYPE.UINT_4_TYPE, ref dataLength, ref raw);
                         RequestSV.Add(((int[])raw)[0]);
                     }
                 }
@@ -869,21 +869,21 @@ namespace LANNONIX
             // The count in the list header is written before matching. An unknown requested ID is
             // skipped and no entry is written for it, so the header can then count more entries
             // than follow.
-            CSWrapper.DataItemOut(ref RawData, RequestSV.Count == 0 ? SV_List.Count : RequestSV.Count, SECSII_DATA_TYPE.L, ref TxData);
+            CSWrapper.DataItemOut(ref RawData, RequestSV.Count == 0 ? SV_List.Count : RequestSV.Count, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
             if (RequestSV.Count == 0)
             {
                 foreach (var s in SV_List)
                 {
                     // Each entry is a three-item list of ID, name and unit. A null unit is sent as
                     // an empty string. A null name throws here.
-                    CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.L, ref TxData);
+                    CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                     data[0] = s.ID;
                     TxData = data;
-                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.U4, ref TxData);
+                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref TxData);
                     TxData = s.Name;
-                    CSWrapper.DataItemOut(ref RawData, s.Name.Length, SECSII_DATA_TYPE.A, ref TxData);
+                    CSWrapper.DataItemOut(ref RawData, s.Name.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref TxData);
                     TxData = s.Unit;
-                    CSWrapper.DataItemOut(ref RawData, s.Unit == null ? 0 : s.Unit.Length, SECSII_DATA_TYPE.A, ref TxData);
+                    CSWrapper.DataItemOut(ref RawData, s.Unit == null ? 0 : s.Unit.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref TxData);
                 }
             }
             else
@@ -894,14 +894,14 @@ namespace LANNONIX
                     {
                         if (s.ID == id)
                         {
-                            CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.L, ref TxData);
+                            CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
                             data[0] = id;
                             TxData = data;
-                            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.U4, ref TxData);
+                            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref TxData);
                             TxData = s.Name;
-                            CSWrapper.DataItemOut(ref RawData, s.Name.Length, SECSII_DATA_TYPE.A, ref TxData);
+                            CSWrapper.DataItemOut(ref RawData, s.Name.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref TxData);
                             TxData = s.Unit;
-                            CSWrapper.DataItemOut(ref RawData, s.Unit == null ? 0 : s.Unit.Length, SECSII_DATA_TYPE.A, ref TxData);
+                            CSWrapper.DataItemOut(ref RawData, s.Unit == null ? 0 : s.Unit.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref TxData);
                             break;
                         }
                     }

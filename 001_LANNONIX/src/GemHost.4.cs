@@ -19,12 +19,12 @@ namespace LANNONIX
                 object rawData = null;
                 object temp = null;
                 int[] num1 = new int[1] { 0 };
-                this.CSWrapper.DataItemOut(ref rawData, 2, SECSII_DATA_TYPE.LIST, ref temp);
+                this.CSWrapper.DataItemOut(ref rawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                 num1[0] = 0;
                 temp = (object)num1;
-                this.CSWrapper.DataItemOut(ref rawData, 1, SECSII_DATA_TYPE.BINARY, ref temp);
+                this.CSWrapper.DataItemOut(ref rawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref temp);
                 temp = (object)Message;
-                this.CSWrapper.DataItemOut(ref rawData, Message.Length, SECSII_DATA_TYPE.ASCII, ref temp);
+                this.CSWrapper.DataItemOut(ref rawData, Message.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
                 object ecValue;
                 this.GetEC(23, out EC_DATA_TYPE _, out ecValue);
                 int rptid = 0;
@@ -57,15 +57,15 @@ namespace LANNONIX
             int nLen = 0;
             int nPointer = 0;
             object D = (object)null;
-            int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST, ref nLen, ref D);
+            int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
             if (nLen != 2)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-            if (this.CSWrapper.GetDataItemType(ref RawData, num1) != SECSII_DATA_TYPE.BINARY)
+            if (this.CSWrapper.GetDataItemType(ref RawData, num1) != SECSII_DATA_TYPE.BINARY_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-            int num2 = this.CSWrapper.DataItemIn(ref RawData, num1, SECSII_DATA_TYPE.BINARY, ref nLen, ref D);
+            int num2 = this.CSWrapper.DataItemIn(ref RawData, num1, SECSII_DATA_TYPE.BINARY_TYPE, ref nLen, ref D);
             // The terminal ID is read but not checked. Any TID is accepted and shown.
             int num3 = ((int[])D)[0];
-            int num4 = this.CSWrapper.DataItemIn(ref RawData, num2, SECSII_DATA_TYPE.ASCII, ref nLen, ref D);
+            int num4 = this.CSWrapper.DataItemIn(ref RawData, num2, SECSII_DATA_TYPE.ASCII_TYPE, ref nLen, ref D);
             SecsGem_State.ACKC10 ackC;
             // The acknowledge reports only whether a display handler is attached. It does not
             // report whether the handler displayed the text.
@@ -85,7 +85,7 @@ namespace LANNONIX
         {
             object RawData = (object)null;
             object obj = (object)new long[1] { (long)(int)ACKC10 };
-            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY, ref obj);
+            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
             this.RaiseEvent(0, 10, 4, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
 
@@ -95,24 +95,24 @@ namespace LANNONIX
             int nLen = 0;
             int nPointer = 0;
             object D = (object)null;
-            int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST, ref nLen, ref D);
+            int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
             if (nLen != 2)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-            if (this.CSWrapper.GetDataItemType(ref RawData, num1) != SECSII_DATA_TYPE.BINARY)
+            if (this.CSWrapper.GetDataItemType(ref RawData, num1) != SECSII_DATA_TYPE.BINARY_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
             SecsGem_State.ACKC10 ackC;
             // Each line must be ASCII, and the first item of another type rejects the whole
             // message with no reply sent.
             List<string> ptr = new List<string>((IEnumerable<string>)new string[0]);
-            int num2 = this.CSWrapper.DataItemIn(ref RawData, num1, SECSII_DATA_TYPE.BINARY, ref nLen, ref D);
+            int num2 = this.CSWrapper.DataItemIn(ref RawData, num1, SECSII_DATA_TYPE.BINARY_TYPE, ref nLen, ref D);
             int num3 = ((int[])D)[0];
-            int num4 = this.CSWrapper.DataItemIn(ref RawData, num2, SECSII_DATA_TYPE.LIST, ref nLen, ref D);
+            int num4 = this.CSWrapper.DataItemIn(ref RawData, num2, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
             int num5 = nLen;
             for (int index = 0; index < num5; ++index)
             {
-                if (this.CSWrapper.GetDataItemType(ref RawData, num4) != SECSII_DATA_TYPE.ASCII)
+                if (this.CSWrapper.GetDataItemType(ref RawData, num4) != SECSII_DATA_TYPE.ASCII_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                num4 = this.CSWrapper.DataItemIn(ref RawData, num4, SECSII_DATA_TYPE.ASCII, ref nLen, ref D);
+                num4 = this.CSWrapper.DataItemIn(ref RawData, num4, SECSII_DATA_TYPE.ASCII_TYPE, ref nLen, ref D);
                 ptr.Add(D.ToString());
             }
             // An empty line list is not displayed and is acknowledged as
@@ -135,7 +135,7 @@ namespace LANNONIX
         {
             object RawData = (object)null;
             object obj = (object)new long[1] { (long)(int)ACKC10 };
-            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY, ref obj);
+            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
             this.RaiseEvent(0, 10, 6, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
 
@@ -152,13 +152,13 @@ namespace LANNONIX
                 float[] numArray1 = new float[1];
                 double[] numArray2 = new double[1];
                 bool flag1 = false;
-                this.CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST, ref temp);
+                this.CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                 num1[0] = DATAID;
                 temp = (object)num1;
-                this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT2, ref temp);
+                this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_2_TYPE, ref temp);
                 num1[0] = CEID;
                 temp = (object)num1;
-                this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT4, ref temp);
+                this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref temp);
                 List<structCEID> ptr;
                 // Event IDs from 100 up are looked up in Event_List and lower IDs in
                 // SystemEvent_List. BinarySearch requires both lists to stay sorted by ID under
@@ -181,10 +181,10 @@ namespace LANNONIX
                 // are looked up. If a report ID has no entry in RP_List, its two-element list
                 // header is still written with no body, and the message no longer matches its
                 // declared structure.
-                this.CSWrapper.DataItemOut(ref RawData, num2, SECSII_DATA_TYPE.LIST, ref temp);
+                this.CSWrapper.DataItemOut(ref RawData, num2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                 for (int index2 = 0; index2 < ptr[index1].RPID.Count; ++index2)
                 {
-                    this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST, ref temp);
+                    this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                     int index3 = ptr[index1].RPID[index2];
                     for (int index4 = 0; index4 < this.RP_List.Count; ++index4)
                     {
@@ -192,8 +192,8 @@ namespace LANNONIX
                         {
                             num1[0] = index3;
                             temp = (object)num1;
-                            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT4, ref temp);
-                            this.CSWrapper.DataItemOut(ref RawData, this.RP_List[index4].SVID.Count, SECSII_DATA_TYPE.LIST, ref temp);
+                            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref temp);
+                            this.CSWrapper.DataItemOut(ref RawData, this.RP_List[index4].SVID.Count, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                             foreach (int svid in this.RP_List[index4].SVID)
                             {
                                 object obj = null;
@@ -210,7 +210,7 @@ namespace LANNONIX
                                 if (dataType == 0)
                                     continue;
                                 int num3 = 1;
-                                if (dataType == SECSII_DATA_TYPE.ASCII)
+                                if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                                 {
                                     // A null value becomes an empty ASCII item rather than an
                                     // error. For example, a null string gives an item of length 0.
@@ -218,21 +218,21 @@ namespace LANNONIX
                                     temp = (object)str;
                                     num3 = str.Length;
                                 }
-                                else if (dataType == SECSII_DATA_TYPE.FLOAT)
+                                else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                                 {
                                     if (obj == null)
                                         obj = (object)0;
                                     numArray1[0] = Convert.ToSingle(obj);
                                     temp = (object)numArray1;
                                 }
-                                else if (dataType == SECSII_DATA_TYPE.DOUBLE)
+                                else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                                 {
                                     if (obj == null)
                                         obj = (object)0;
                                     numArray2[0] = Convert.ToDouble(obj);
                                     temp = (object)numArray2;
                                 }
-                                else if (dataType == SECSII_DATA_TYPE.LIST)
+                                else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
                                 {
                                     // A LIST variable is expanded through the LIST_SV table into
                                     // one flat level of child values. A child that is itself a
@@ -243,18 +243,18 @@ namespace LANNONIX
                                     {
                                         if (structLISTSv.ID == svid)
                                         {
-                                            this.CSWrapper.DataItemOut(ref RawData, structLISTSv.SVIDs.Count, SECSII_DATA_TYPE.LIST, ref temp);
+                                            this.CSWrapper.DataItemOut(ref RawData, structLISTSv.SVIDs.Count, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                                             foreach (int svId in structLISTSv.SVIDs)
                                             {
                                                 this.GetSV(svId, out svType, out obj);
                                                 dataType = (SECSII_DATA_TYPE)svType;
-                                                if (dataType == SECSII_DATA_TYPE.ASCII)
+                                                if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                                                 {
                                                     string str1 = obj == null ? "" : obj.ToString();
                                                     temp = (object)str1;
                                                     num3 = str1.Length;
                                                 }
-                                                else if (dataType == SECSII_DATA_TYPE.FLOAT)
+                                                else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                                                 {
                                                     // Unlike the top-level branches, child values get no
                                                     // null substitution. A null here makes Convert
@@ -263,13 +263,13 @@ namespace LANNONIX
                                                     temp = (object)numArray1;
                                                     num3 = 1;
                                                 }
-                                                else if (dataType == SECSII_DATA_TYPE.DOUBLE)
+                                                else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                                                 {
                                                     numArray2[0] = Convert.ToDouble(obj);
                                                     temp = (object)numArray2;
                                                     num3 = 1;
                                                 }
-                                                else if (dataType == SECSII_DATA_TYPE.LIST)
+                                                else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
                                                 {
                                                     this.CSWrapper.DataItemOut(ref RawData, 0, dataType, ref temp);
                                                 }
@@ -279,7 +279,7 @@ namespace LANNONIX
                                                     temp = (object)num1;
                                                     num3 = 1;
                                                 }
-                                                if (dataType != SECSII_DATA_TYPE.LIST)
+                                                if (dataType != SECSII_DATA_TYPE.LIST_TYPE)
                                                     this.CSWrapper.DataItemOut(ref RawData, num3, dataType, ref temp);
                                             }
                                             flag1 = true;
@@ -294,7 +294,7 @@ namespace LANNONIX
                                     num1[0] = Convert.ToInt32(obj);
                                     temp = (object)num1;
                                 }
-                                if (!flag1 && dataType != SECSII_DATA_TYPE.LIST)
+                                if (!flag1 && dataType != SECSII_DATA_TYPE.LIST_TYPE)
                                     this.CSWrapper.DataItemOut(ref RawData, num3, dataType, ref temp);
                             }
                             break;
@@ -362,17 +362,17 @@ namespace LANNONIX
         {
             object RawData = (object)null;
             object temp = (object)null;
-            this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST, ref temp);
+            this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
             this.GetSV(24, out SV_DATA_TYPE _, out temp);
             this.modelName = temp.ToString();
             string mdln = this.modelName;
             temp = (object)mdln;
-            this.CSWrapper.DataItemOut(ref RawData, this.modelName.Length, SECSII_DATA_TYPE.ASCII, ref temp);
+            this.CSWrapper.DataItemOut(ref RawData, this.modelName.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
             this.GetSV(25, out SV_DATA_TYPE _, out temp);
             this.SoftRev = temp.ToString();
             string softRev = this.SoftRev;
             temp = (object)softRev;
-            this.CSWrapper.DataItemOut(ref RawData, this.SoftRev.Length, SECSII_DATA_TYPE.ASCII, ref temp);
+            this.CSWrapper.DataItemOut(ref RawData, this.SoftRev.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
             // The fourth argument is 1 here and 0 on replies, which appears to mark that a reply
             // is expected.
             this.RaiseEvent(0, 1, 13, 1, ulSystemBytes, RawData, ((byte[])RawData).Length);
@@ -388,13 +388,13 @@ namespace LANNONIX
                 int nLen = 0;
                 int nPointer = 0;
                 object D = (object)null;
-                if (this.CSWrapper.GetDataItemType(ref RawData, nPointer) != SECSII_DATA_TYPE.LIST)
+                if (this.CSWrapper.GetDataItemType(ref RawData, nPointer) != SECSII_DATA_TYPE.LIST_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST, ref nLen, ref D);
+                int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
                 // A non-empty body from the host is rejected only when the connection mode is
                 // HSMS_ACTIVE. In passive mode, the model and revision list is accepted and
                 // ignored.
-                if (nLen != 0 && this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE)
+                if (nLen != 0 && this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
                 this.S1F14_Reply(ulSystemBytes);
                 return PROCESS_MSG_RESULT.PROCESS_OK;
@@ -418,26 +418,26 @@ namespace LANNONIX
                 this.COMM_STATE = COMM_STATE.COMMUNICATING;
                 this.UpdateSV(5, (object)(int)this.COMM_STATE);
             }
-            this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST, ref temp);
+            this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
             numArray[0] = this.COMM_STATE == COMM_STATE.COMMUNICATING ? 0 : 1;
             temp = (object)numArray;
-            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY, ref temp);
+            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref temp);
             // In passive mode the reply carries an empty list. Otherwise it reuses the modelName
             // and SoftRev cached by S1F13_EstablishComm, so that method must have run first, or
             // the cached values must be set some other way.
-            if (this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_PASSIVE)
+            if (this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_PASSIVE_MODE)
             {
-                this.CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST, ref temp);
+                this.CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
             }
             else
             {
-                this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST, ref temp);
+                this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                 string mdln = this.modelName;
                 temp = (object)mdln;
-                this.CSWrapper.DataItemOut(ref RawData, this.modelName.Length, SECSII_DATA_TYPE.ASCII, ref temp);
+                this.CSWrapper.DataItemOut(ref RawData, this.modelName.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
                 string softRev = this.SoftRev;
                 temp = (object)softRev;
-                this.CSWrapper.DataItemOut(ref RawData, this.SoftRev.Length, SECSII_DATA_TYPE.ASCII, ref temp);
+                this.CSWrapper.DataItemOut(ref RawData, this.SoftRev.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
             }
             this.RaiseEvent(0, 1, 14, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
@@ -448,15 +448,15 @@ namespace LANNONIX
             int nLen = 0;
             int nPointer = 0;
             object D = (object)null;
-            int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST, ref nLen, ref D);
+            int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
             // The expected body is L[2]{COMMACK, L[n]}. In HSMS_ACTIVE mode the inner list must be
             // empty, and otherwise it must hold exactly the 2 model and revision items.
             if (nLen == 2)
             {
-                int num2 = this.CSWrapper.DataItemIn(ref RawData, num1, SECSII_DATA_TYPE.BINARY, ref nLen, ref D);
+                int num2 = this.CSWrapper.DataItemIn(ref RawData, num1, SECSII_DATA_TYPE.BINARY_TYPE, ref nLen, ref D);
                 int num3 = ((int[])D)[0];
-                int num4 = this.CSWrapper.DataItemIn(ref RawData, num2, SECSII_DATA_TYPE.LIST, ref nLen, ref D);
-                if (this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE)
+                int num4 = this.CSWrapper.DataItemIn(ref RawData, num2, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
+                if (this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE)
                 {
                     if (nLen != 0)
                         return PROCESS_MSG_RESULT.ILLEGAL_DATA;
@@ -481,7 +481,7 @@ namespace LANNONIX
           bool ByHost,
           int ulSystemBytes = 0)
         {
-            if (this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE)
+            if (this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE)
             {
                 bool ok;
                 // Offline is refused while the link is down. The control state then stays
@@ -493,7 +493,7 @@ namespace LANNONIX
                 else
                 {
                     ok = true;
-                    this.CONTROL_STATE = ByHost ? CONTROL_STATE.HOST_OFFLINE : CONTROL_STATE.EQUIPMENT_OFFLINE;
+                    this.CONTROL_STATE = ByHost ? CONTROL_STATE.OFFLINE_HOSE_OFFLINE : CONTROL_STATE.OFFLINE_EQP_OFFLINE;
                     this.UpdateSV(4, (object)(int)this.CONTROL_STATE);
                 }
                 this.S1F16_Reply(ulSystemBytes, ok);
@@ -516,7 +516,7 @@ namespace LANNONIX
         {
             object RawData = (object)null;
             object obj = (object)new int[1] { ok ? 0 : 1 };
-            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY, ref obj);
+            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
             // The length is fixed at 1 here, unlike the other replies, which pass the encoded
             // buffer length.
             this.RaiseEvent(0, 1, 16, 0, SystemBytes, RawData, 1);
@@ -525,7 +525,7 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private PROCESS_MSG_RESULT S1F17_OnLine(int ulSystemBytes = 0)
         {
-            if (this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE)
+            if (this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE)
             {
                 SecsGem_State.ONLACK onlack;
                 if (this.COMM_STATE == COMM_STATE.DISABLE || this.COMM_STATE == COMM_STATE.NOT_COMMUNICATING)
@@ -556,7 +556,7 @@ namespace LANNONIX
         {
             object RawData = (object)null;
             object obj = (object)new int[1] { (int)ONLACK };
-            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY, ref obj);
+            this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
             this.RaiseEvent(0, 1, 18, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
 
@@ -572,15 +572,15 @@ namespace LANNONIX
             List<int> ptr = new List<int>();
             // The body must be a list of UINT4 IDs. An empty list is valid and means that all
             // constants are requested.
-            if (this.CSWrapper.GetDataItemType(ref RawData, nPointer) != SECSII_DATA_TYPE.LIST)
+            if (this.CSWrapper.GetDataItemType(ref RawData, nPointer) != SECSII_DATA_TYPE.LIST_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-            int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST, ref nLen, ref D2);
+            int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D2);
             int num2 = nLen;
             for (int index = 0; index < num2; ++index)
             {
-                if (this.CSWrapper.GetDataItemType(ref RawData, num1) != SECSII_DATA_TYPE.UINT4)
+                if (this.CSWrapper.GetDataItemType(ref RawData, num1) != SECSII_DATA_TYPE.UINT_4_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                num1 = this.CSWrapper.DataItemIn(ref RawData, num1, SECSII_DATA_TYPE.UINT4, ref nLen, ref D1);
+                num1 = this.CSWrapper.DataItemIn(ref RawData, num1, SECSII_DATA_TYPE.UINT_4_TYPE, ref nLen, ref D1);
                 ptr.Add(((int[])D1)[0]);
             }
             this.S2F14_Reply(SystemBytes, ptr);
@@ -605,34 +605,34 @@ namespace LANNONIX
                 int num1 = RequestEC.Count == 0 ? this.EC_List.Count : RequestEC.Count;
                 if (RequestEC.Count == 0)
                 {
-                    this.CSWrapper.DataItemOut(ref RawData, num1, SECSII_DATA_TYPE.LIST, ref temp);
+                    this.CSWrapper.DataItemOut(ref RawData, num1, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                     for (int index = 0; index < this.EC_List.Count; ++index)
                     {
                         this.GetEC(this.EC_List[index].ID, out dataType, out temp);
                         // A type of 0 is sent as an empty list, and in the same way a LIST-typed
                         // constant is always sent empty, whatever its value.
                         if (dataType == 0)
-                            dataType = SECSII_DATA_TYPE.LIST;
+                            dataType = SECSII_DATA_TYPE.LIST_TYPE;
                         if (temp == null)
                         {
-                            if (dataType == SECSII_DATA_TYPE.ASCII)
+                            if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                             {
                                 temp = (object)"";
                                 pbyInput_Length = 0;
                             }
-                            else if (dataType == SECSII_DATA_TYPE.FLOAT)
+                            else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
                                 numArray2[0] = 0.0f;
                                 temp = (object)numArray2;
                                 pbyInput_Length = 1;
                             }
-                            else if (dataType == SECSII_DATA_TYPE.DOUBLE)
+                            else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                             {
                                 numArray3[0] = 0.0;
                                 temp = (object)numArray3;
                                 pbyInput_Length = 1;
                             }
-                            else if (dataType == SECSII_DATA_TYPE.LIST)
+                            else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
                             {
                                 this.CSWrapper.DataItemOut(ref RawData, 0, dataType, ref temp);
                             }
@@ -643,21 +643,21 @@ namespace LANNONIX
                                 pbyInput_Length = 1;
                             }
                         }
-                        else if (dataType == SECSII_DATA_TYPE.ASCII)
+                        else if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                             pbyInput_Length = temp.ToString().Length;
-                        else if (dataType == SECSII_DATA_TYPE.FLOAT)
+                        else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             numArray2[0] = Convert.ToSingle(temp);
                             temp = (object)numArray2;
                             pbyInput_Length = 1;
                         }
-                        else if (dataType == SECSII_DATA_TYPE.DOUBLE)
+                        else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             numArray3[0] = Convert.ToDouble(temp);
                             temp = (object)numArray3;
                             pbyInput_Length = 1;
                         }
-                        else if (dataType == SECSII_DATA_TYPE.LIST)
+                        else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
                         {
                             this.CSWrapper.DataItemOut(ref RawData, 0, dataType, ref temp);
                         }
@@ -670,38 +670,38 @@ namespace LANNONIX
                             temp = (object)numArray1;
                             pbyInput_Length = 1;
                         }
-                        if (dataType != SECSII_DATA_TYPE.LIST)
+                        if (dataType != SECSII_DATA_TYPE.LIST_TYPE)
                             this.CSWrapper.DataItemOut(ref RawData, pbyInput_Length, dataType, ref temp);
                     }
                 }
                 else
                 {
-                    this.CSWrapper.DataItemOut(ref RawData, num1, SECSII_DATA_TYPE.LIST, ref temp);
+                    this.CSWrapper.DataItemOut(ref RawData, num1, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                     for (int index = 0; index < num1; ++index)
                     {
                         this.GetEC(RequestEC[index], out dataType, out temp);
                         if (dataType == 0)
-                            dataType = SECSII_DATA_TYPE.LIST;
+                            dataType = SECSII_DATA_TYPE.LIST_TYPE;
                         if (temp == null)
                         {
-                            if (dataType == SECSII_DATA_TYPE.ASCII)
+                            if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                             {
                                 temp = (object)"";
                                 pbyInput_Length = 0;
                             }
-                            else if (dataType == SECSII_DATA_TYPE.FLOAT)
+                            else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
                                 numArray2[0] = 0.0f;
                                 temp = (object)numArray2;
                                 pbyInput_Length = 1;
                             }
-                            else if (dataType == SECSII_DATA_TYPE.DOUBLE)
+                            else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                             {
                                 numArray3[0] = 0.0;
                                 temp = (object)numArray3;
                                 pbyInput_Length = 1;
                             }
-                            else if (dataType == SECSII_DATA_TYPE.LIST)
+                            else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
                             {
                                 this.CSWrapper.DataItemOut(ref RawData, 0, dataType, ref temp);
                             }
@@ -712,21 +712,21 @@ namespace LANNONIX
                                 pbyInput_Length = 1;
                             }
                         }
-                        else if (dataType == SECSII_DATA_TYPE.ASCII)
+                        else if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                             pbyInput_Length = temp.ToString().Length;
-                        else if (dataType == SECSII_DATA_TYPE.FLOAT)
+                        else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             numArray2[0] = Convert.ToSingle(temp);
                             temp = (object)numArray2;
                             pbyInput_Length = 1;
                         }
-                        else if (dataType == SECSII_DATA_TYPE.DOUBLE)
+                        else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             numArray3[0] = Convert.ToDouble(temp);
                             temp = (object)numArray3;
                             pbyInput_Length = 1;
                         }
-                        else if (dataType == SECSII_DATA_TYPE.LIST)
+                        else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
                         {
                             this.CSWrapper.DataItemOut(ref RawData, 0, dataType, ref temp);
                         }
@@ -736,7 +736,7 @@ namespace LANNONIX
                             temp = (object)numArray1;
                             pbyInput_Length = 1;
                         }
-                        if (dataType != SECSII_DATA_TYPE.LIST)
+                        if (dataType != SECSII_DATA_TYPE.LIST_TYPE)
                             this.CSWrapper.DataItemOut(ref RawData, pbyInput_Length, dataType, ref temp);
                     }
                 }
@@ -761,9 +761,9 @@ namespace LANNONIX
             object D1 = (object)null;
             object D2 = (object)null;
             SECSII_DATA_TYPE dataType = this.CSWrapper.GetDataItemType(ref RawData, nPointer);
-            if (dataType != SECSII_DATA_TYPE.LIST)
+            if (dataType != SECSII_DATA_TYPE.LIST_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-            nPointer = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST, ref nLen, ref D2);
+            nPointer = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D2);
             int num2 = nLen;
             if (num2 <= 0)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
@@ -775,10 +775,10 @@ namespace LANNONIX
             for (int index = 0; index < num2; ++index)
             {
                 EcidMatcher matcher = new EcidMatcher();
-                nPointer = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST, ref nLen, ref D2);
+                nPointer = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D2);
                 if (nLen != 2)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                nPointer = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.UINT4, ref nLen, ref D1);
+                nPointer = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.UINT_4_TYPE, ref nLen, ref D1);
                 matcher.ECID = ((int[])D1)[0];
                 dataType = this.CSWrapper.GetDataItemType(ref RawData, nPointer);
                 // The value is turned into a string and converted back below. Any unknown numeric
@@ -786,11 +786,11 @@ namespace LANNONIX
                 // method exits with no S2F16 sent.
                 nPointer = this.CSWrapper.DataItemIn(ref RawData, nPointer, dataType, ref nLen, ref D1);
                 string str;
-                if (dataType == SECSII_DATA_TYPE.ASCII)
+                if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                     str = D1.ToString();
-                else if (dataType == SECSII_DATA_TYPE.FLOAT)
+                else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                     str = ((float[])D1)[0].ToString();
-                else if (dataType == SECSII_DATA_TYPE.DOUBLE)
+                else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                     str = ((double[])D1)[0].ToString();
                 else
                     str = ((int[])D1)[0].ToString();
@@ -800,9 +800,9 @@ namespace LANNONIX
                     if (this.EC_List.Exists(new Predicate<structECID>(matcher.MatchesEcid)))
                     {
                         this.GetEC(matcher.ECID, out st);
-                        if (st.Type == SECSII_DATA_TYPE.ASCII)
+                        if (st.Type == SECSII_DATA_TYPE.ASCII_TYPE)
                             this.UpdateEC(matcher.ECID, str);
-                        else if (st.Type == SECSII_DATA_TYPE.FLOAT)
+                        else if (st.Type == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             float floatValue = Convert.ToSingle(str);
                             // Both limits are inclusive, so a value equal to Max_Value or
@@ -814,7 +814,7 @@ namespace LANNONIX
                             }
                             this.UpdateEC(matcher.ECID, str);
                         }
-                        else if (st.Type == SECSII_DATA_TYPE.DOUBLE)
+                        else if (st.Type == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             double doubleValue = Convert.ToDouble(str);
                             if (doubleValue > (double)st.Max_Value || doubleValue < (double)st.Min_Value)

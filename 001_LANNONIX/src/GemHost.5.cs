@@ -18,7 +18,7 @@ namespace LANNONIX
         {
             object Result = null;
             object Data = new int[1] { (int)EAC };
-            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.B, ref Data);
+            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             this.RaiseEvent(0, 2, 16, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
 
@@ -31,19 +31,19 @@ namespace LANNONIX
             object LengthInfo = null;
             List<int> ECIDs = new List<int>();
             SECSII_DATA_TYPE DataItemType = this.CSWrapper.GetDataItemType(ref RawData, index);
-            if (DataItemType != SECSII_DATA_TYPE.DATA_LIST)
+            if (DataItemType != SECSII_DATA_TYPE.LIST_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-            index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref LengthInfo);
+            index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref LengthInfo);
             // Every requested ECID must exist; one unknown ID refuses the whole request and no
             // reply is sent from here.
             for (int index1 = Qty; index1 > 0; --index1)
             {
                 DataItemType = this.CSWrapper.GetDataItemType(ref RawData, index);
-                if (DataItemType != SECSII_DATA_TYPE.U4)
+                if (DataItemType != SECSII_DATA_TYPE.UINT_4_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
                 // Qty is reused here; the loop counter was already set from it, so overwriting it
                 // does not change the number of rounds.
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.U4, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref Qty, ref Data);
                 if (this.EC_List.Exists(l => l.ID == ((int[])Data)[0]))
                     ECIDs.Add(((int[])Data)[0]);
                 else
@@ -64,29 +64,29 @@ namespace LANNONIX
                 // An empty ECID list means all equipment constants, in EC_List order.
                 int CountOfECID = ECIDs.Count == 0 ? this.EC_List.Count : ECIDs.Count;
                 structECID TempPecid1 = new structECID();
-                this.CSWrapper.DataItemOut(ref Result, CountOfECID, SECSII_DATA_TYPE.DATA_LIST, ref Data);
+                this.CSWrapper.DataItemOut(ref Result, CountOfECID, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                 for (int index = 0; index < CountOfECID; ++index)
                 {
                     int TempID = ECIDs.Count == 0 ? this.EC_List[index].ID : ECIDs[index];
                     this.GetEC(TempID, out TempPecid1);
                     // Each entry is a six-item list: ID, name, min, max, default and unit, with
                     // the numbers sent as ASCII text.
-                    this.CSWrapper.DataItemOut(ref Result, 6, SECSII_DATA_TYPE.DATA_LIST, ref Data);
+                    this.CSWrapper.DataItemOut(ref Result, 6, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                     PassData[0] = TempPecid1.ID;
                     Data = PassData;
-                    this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.U4, ref Data);
+                    this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
                     Data = TempPecid1.Name;
-                    this.CSWrapper.DataItemOut(ref Result, TempPecid1.Name.Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                    this.CSWrapper.DataItemOut(ref Result, TempPecid1.Name.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     Data = TempPecid1.Min_Value.ToString();
-                    this.CSWrapper.DataItemOut(ref Result, TempPecid1.Min_Value.ToString().Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                    this.CSWrapper.DataItemOut(ref Result, TempPecid1.Min_Value.ToString().Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     Data = (object)TempPecid1.Max_Value.ToString();
-                    this.CSWrapper.DataItemOut(ref Result, TempPecid1.Max_Value.ToString().Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                    this.CSWrapper.DataItemOut(ref Result, TempPecid1.Max_Value.ToString().Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     Data = (object)TempPecid1.Default_Value.ToString();
-                    this.CSWrapper.DataItemOut(ref Result, TempPecid1.Default_Value.ToString().Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                    this.CSWrapper.DataItemOut(ref Result, TempPecid1.Default_Value.ToString().Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     // A null unit is sent as an empty ASCII item, so every entry keeps six items.
                     string Unit = TempPecid1.Unit != null ? TempPecid1.Unit : "";
                     Data = (object)Unit;
-                    this.CSWrapper.DataItemOut(ref Result, Unit.Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                    this.CSWrapper.DataItemOut(ref Result, Unit.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                 }
                 // Any failure while building drops the reply silently; the host gets no S2F30.
                 this.RaiseEvent(0, 2, 30, 0, SystemBytes, Result, ((byte[])Result).Length);
@@ -103,9 +103,9 @@ namespace LANNONIX
             int index = 0;
             object Data = null;
             SECSII_DATA_TYPE DataItemType = this.CSWrapper.GetDataItemType(ref RawData, index);
-            if (DataItemType == SECSII_DATA_TYPE.B)
+            if (DataItemType == SECSII_DATA_TYPE.BINARY_TYPE)
             {
-                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.B, ref Qty, ref Data);
+                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.BINARY_TYPE, ref Qty, ref Data);
                 // The received binary item is echoed back unchanged, with the same length.
                 this.S2F26_Reply(ulSystemBytes, (int[])Data, null);
             }
@@ -120,7 +120,7 @@ namespace LANNONIX
             object Result = RawData;
             int[] pDataIn = Data;
             object pDataOut = (object)pDataIn;
-            this.CSWrapper.DataItemOut(ref Result, Data.Length, SECSII_DATA_TYPE.B, ref pDataOut);
+            this.CSWrapper.DataItemOut(ref Result, Data.Length, SECSII_DATA_TYPE.BINARY_TYPE, ref pDataOut);
             this.RaiseEvent(0, 2, 26, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
 
@@ -138,7 +138,7 @@ namespace LANNONIX
             // The reply uses the same format string that S2F31 accepts for 16-character input.
             string TimeString = DateTime.Now.ToString(ResourceStrings.Lookup.GetString(5538));
             object Data = (object)TimeString;
-            this.CSWrapper.DataItemOut(ref Result, TimeString.Length, SECSII_DATA_TYPE.ASCII, ref Data);
+            this.CSWrapper.DataItemOut(ref Result, TimeString.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
             this.RaiseEvent(0, 2, 18, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
 
@@ -152,19 +152,19 @@ namespace LANNONIX
                 object Data = null;
                 SecsGem_State.TIAACK lTIAACK = SecsGem_State.TIAACK.ok;
                 structTraceData lTRID = new structTraceData();
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                 if (Qty != 5)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.U4, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref Qty, ref Data);
                 lTRID.ID = ((int[])Data)[0];
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII_TYPE, ref Qty, ref Data);
                 DateTime Temp = DateTime.ParseExact(Data.ToString(), ResourceStrings.Lookup.GetString(5694), (IFormatProvider)CultureInfo.InvariantCulture);
                 // The period arrives as a time string and becomes whole seconds, e.g. 00:01:30
                 // gives 0*3600 + 1*60 + 30 = 90.
                 lTRID.Period = Temp.Hour * 60 * 60 + Temp.Minute * 60 + Temp.Second;
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.U4, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref Qty, ref Data);
                 lTRID.Qty = ((int[])Data)[0];
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.U4, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref Qty, ref Data);
                 lTRID.ReportGroupSize = ((int[])Data)[0];
                 // More than 100 samples per report group, or more than 100 SVIDs, is refused with
                 // its own TIAACK and no trace starts.
@@ -172,15 +172,15 @@ namespace LANNONIX
                     lTIAACK = SecsGem_State.TIAACK.bad_REPGSZ;
                 else
                 {
-                    index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                    index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                     for (int index1 = Qty; index1 > 0; --index1)
                     {
                         structSVID TempSVID = new structSVID();
-                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.U4, ref Qty, ref Data);
-                        TempSVID.SVID = ((int[])Data)[0];
+                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref Qty, ref Data);
+                        TempSVID.ID = ((int[])Data)[0];
                         // An unknown SVID ends the scan at once and refuses the whole request.
-                        if (SV_List.Exists(s => s.SVID == TempSVID.SVID))
-                            lTRID.SVID.Add(TempSVID.SVID);
+                        if (SV_List.Exists(s => s.ID == TempSVID.ID))
+                            lTRID.SVID.Add(TempSVID.ID);
                         else
                         {
                             lTIAACK = SecsGem_State.TIAACK.unknown_SVID;
@@ -231,7 +231,7 @@ namespace LANNONIX
         {
             object Result = null;
             object Data = new int[1] { (int)lTIAACK };
-            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.B, ref Data);
+            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             this.RaiseEvent(0, 2, 24, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
 
@@ -245,9 +245,9 @@ namespace LANNONIX
                 int index = 0;
                 object Data = null;
                 SECSII_DATA_TYPE DataItemType = this.CSWrapper.GetDataItemType(ref RawData, index);
-                if (DataItemType != SECSII_DATA_TYPE.ASCII)
+                if (DataItemType != SECSII_DATA_TYPE.ASCII_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII_TYPE, ref Qty, ref Data);
                 string RecvDateTimeStr = Data.ToString();
                 string FMT = "";
                 // The format is picked from the string's length: 19 with a dash, 12, 14 or 16
@@ -300,7 +300,7 @@ namespace LANNONIX
         {
             object Result = null;
             object Data = new int[1] { (int)_TIACK };
-            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.B, ref Data);
+            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             this.RaiseEvent(0, 2, 32, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
 
@@ -315,14 +315,14 @@ namespace LANNONIX
                 SecsGem_State.DRACK TempDRACK = SecsGem_State.DRACK.ok;
                 List<string> TempbufferList = new List<string>();
                 string path = string.Format(ResourceStrings.Lookup.GetString(1494), (object)this.IniPath, (object)ResourceStrings.Lookup.GetString(2704));
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                 if (Qty != 2)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
                 SECSII_DATA_TYPE DataItemType = this.CSWrapper.GetDataItemType(ref RawData, index);
                 // DATAID is read as whatever type it arrives in and is not otherwise used.
                 index = this.CSWrapper.DataItemIn(ref RawData, index, DataItemType, ref Qty, ref Data);
                 int dataId = ((int[])Data)[0];
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                 int CountOfRPTID = Qty;
                 // An empty report list deletes every report and also every event link, since links
                 // to deleted reports cannot remain; both files are emptied.
@@ -339,22 +339,22 @@ namespace LANNONIX
                     List<string> buf = new List<string>();
                     for (int index1 = 0; index1 < CountOfRPTID; ++index1)
                     {
-                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                         if (Qty != 2)
                             return PROCESS_MSG_RESULT.ILLEGAL_DATA;
                         DataItemType = this.CSWrapper.GetDataItemType(ref RawData, index);
-                        if (DataItemType != SECSII_DATA_TYPE.U4)
+                        if (DataItemType != SECSII_DATA_TYPE.UINT_4_TYPE)
                             return PROCESS_MSG_RESULT.ILLEGAL_DATA;
                         index = this.CSWrapper.DataItemIn(ref RawData, index, DataItemType, ref Qty, ref Data);
                         int currentRptId = ((int[])Data)[0];
-                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                         int CountOfVID = Qty;
                         List<int> RPTTempbuffer = new List<int>();
                         if (CountOfVID > 0)
                         {
                             for (int index2 = 0; index2 < CountOfVID; ++index2)
                             {
-                                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.U4, ref Qty, ref Data);
+                                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref Qty, ref Data);
                                 int TempData = ((int[])Data)[0];
                                 RPTTempbuffer.Add(TempData);
                             }
@@ -386,7 +386,7 @@ namespace LANNONIX
                             // A new RPTID, or an empty file, is appended as a header followed by
                             // one line per VID; with an empty file the write waits for the last
                             // report so every report of the message lands in one write.
-                            if (RP_List.Exists(l => l.RPTID == currentRptId) == false || readLines.Length == 0)
+                            if (RP_List.Exists(l => l.ID == currentRptId) == false || readLines.Length == 0)
                             {
                                 string RPTString = string.Format(ResourceStrings.Lookup.GetString(5812), (object)currentRptId, (object)RPTTempbuffer.Count);
                                 buf.Add(RPTString);
@@ -476,7 +476,7 @@ namespace LANNONIX
         {
             object Result = null;
             object Data = new int[1] { (int)DRACK };
-            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.B, ref Data);
+            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             this.RaiseEvent(0, 2, 34, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
 
@@ -489,13 +489,13 @@ namespace LANNONIX
                 int index = 0;
                 object Data = null;
                 SecsGem_State.LRACK TempLRACK = SecsGem_State.LRACK.ok;
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                 if (Qty != 2)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
                 SECSII_DATA_TYPE DataItemType = this.CSWrapper.GetDataItemType(ref RawData, index);
                 index = this.CSWrapper.DataItemIn(ref RawData, index, DataItemType, ref Qty, ref Data);
                 int dataId = ((int[])Data)[0];
-                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                 int CountOfCEID = Qty;
                 if (CountOfCEID == 0)
                 {
@@ -509,13 +509,13 @@ namespace LANNONIX
                     List<string> buf = new List<string>();
                     for (int index1 = 0; index1 < CountOfCEID; ++index1)
                     {
-                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                         if (Qty != 2)
                             return PROCESS_MSG_RESULT.ILLEGAL_DATA;
-                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.U4, ref Qty, ref Data);
+                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref Qty, ref Data);
                         int currentCeid = ((int[])Data)[0];
                         // A CEID is accepted from either user events or system events.
-                        bool flag = Event_List.Exists(ceid => ceid.CEID == currentCeid) || SystemEvent_List.Exists(ceid => ceid.CEID == currentCeid);
+                        bool flag = Event_List.Exists(ceid => ceid.ID == currentCeid) || SystemEvent_List.Exists(ceid => ceid.ID == currentCeid);
 
                         // An unknown CEID or RPTID stops processing; links already written for
                         // earlier CEIDs in the same message stay in effect.
@@ -524,14 +524,14 @@ namespace LANNONIX
                             TempLRACK = SecsGem_State.LRACK.CEID_invalid;
                             break;
                         }
-                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.DATA_LIST, ref Qty, ref Data);
+                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                         int CountOfRPTID1 = Qty;
                         List<int> RPTTempbuffer = new List<int>();
                         for (int index2 = 0; index2 < CountOfRPTID1; ++index2)
                         {
-                            index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.U4, ref Qty, ref Data);
+                            index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref Qty, ref Data);
                             int linkRptId = ((int[])Data)[0];
-                            flag = RP_List.Exists(rp => rp.RPTID == linkRptId);
+                            flag = RP_List.Exists(rp => rp.ID == linkRptId);
 
                             if (!flag)
                             {
@@ -646,7 +646,7 @@ namespace LANNONIX
         {
             object Result = null;
             object Data = new int[1] { (int)LRACK };
-            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.B, ref Data);
+            this.CSWrapper.DataItemOut(ref Result, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             this.RaiseEvent(0, 2, 36, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
     }

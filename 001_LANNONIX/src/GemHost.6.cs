@@ -20,19 +20,19 @@ namespace LANNONIX
             List<int> CollectionEventIDList = new List<int>();
 
             //02
-            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.List, ref SecsItemType, ref RetItemData);
+            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref SecsItemType, ref RetItemData);
             // The request must be a two-item list: the enable flag, then the CEID list. Any other
             // shape is rejected before any event changes.
             if (SecsItemType != 2) //Collect Event List
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
             //Enable or Disable
-            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Boolean, ref SecsItemType, ref RetItemData);
+            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.BOOLEAN_TYPE, ref SecsItemType, ref RetItemData);
             // Any nonzero boolean value counts as enable. Only zero means disable.
             bool Enable = (((int[])RetItemData)[0] == 0) ? false : true;
 
             //Count of Event List
-            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.List, ref SecsItemType, ref RetItemData);
+            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref SecsItemType, ref RetItemData);
             // For a list item, SecsItemType holds the element count, not a type code. Here it is
             // the number of CEIDs that follow.
             int CEID_List_Length = SecsItemType;
@@ -41,7 +41,7 @@ namespace LANNONIX
             {
                 for (int i = 0; i < CEID_List_Length; i++)
                 {
-                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref SecsItemType, ref RetItemData);
+                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref SecsItemType, ref RetItemData);
                     int EVID = ((int[])RetItemData)[0];
                     // One unknown CEID rejects the whole request with denied. Since this happens
                     // before the update loops run, no event state changes, even for IDs that were
@@ -99,7 +99,7 @@ namespace LANNONIX
         {
             object RawData = null, Data = new int[] { (int)_ERACK };
 
-            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             RaiseEvent(0, 2, 38, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
         //[Start] - Host sends S2F43 Reset Spooling Streams and Functions
@@ -114,12 +114,12 @@ namespace LANNONIX
             bool ClearAll = false;
 
             SECSII_DATA_TYPE TYPE = CSWrapper.GetDataItemType(ref RawData, index);
-            if (TYPE != SECSII_DATA_TYPE.List)
+            if (TYPE != SECSII_DATA_TYPE.LIST_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
             // 0: Empty List, <- Empty List: Clear all spooling streams and functions
             // n: Defined List
-            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.List, ref SecsItemType, ref RetItemData); 
+            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref SecsItemType, ref RetItemData); 
             // A zero-length outer list is the request to clear spooling for every stream and
             // function.
             if (SecsItemType == 0)
@@ -133,7 +133,7 @@ namespace LANNONIX
                 for (int i = SecsItemType; i > 0; i--) //SF List
                 {
                     //List
-                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.List, ref SecsItemType, ref RetItemData);
+                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref SecsItemType, ref RetItemData);
                     // Each entry must be a pair: the stream number, then its list of functions.
                     if (SecsItemType != 2)
                         return PROCESS_MSG_RESULT.ILLEGAL_DATA;
@@ -141,15 +141,15 @@ namespace LANNONIX
                     structResetSpooling RPS = new structResetSpooling();
 
                     //Stream
-                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Unsigned1_1_byte, ref SecsItemType, ref RetItemData);
+                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_1_TYPE, ref SecsItemType, ref RetItemData);
                     RPS.Stream = ((int[])RetItemData)[0];
 
                     //Functions
-                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.List, ref SecsItemType, ref RetItemData);
+                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref SecsItemType, ref RetItemData);
                     // A zero-length function list adds no functions for this stream.
                     for (int n = SecsItemType; n > 0; n--)
                     {
-                        index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Unsigned1_1_byte, ref SecsItemType, ref RetItemData);
+                        index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_1_TYPE, ref SecsItemType, ref RetItemData);
                         RPS.Function.Add(((int[])RetItemData)[0]);
                     }
 
@@ -173,10 +173,10 @@ namespace LANNONIX
 
                 // Layout is L:2 {RSPACK, L:0}. The empty list stands for the error list with no
                 // entries.
-                CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.List, ref Data); 
+                CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref Data); 
                 Data = new int[1] { (int)_RSPACK };
-                CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
-                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.List, ref Data);
+                CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
+                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                 CSWrapper.SendSECSIIMessage(2, 44, 0, ref SystemBytes, RawData);
             }
             else
@@ -205,23 +205,23 @@ namespace LANNONIX
             object RawData = null, Data = null;
 
             //[Start] - S5F1 AlarmReportSend (L:3)
-            CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.List, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
 
             //[Start] - Alarm Code (ALCD) (B)
             Data = new int[1] { CD };
-            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             //[End] - Alarm Code (ALCD) (B)
 
             //[Start] - Alarm ID (ALID) (U4)
             Data = new int[1] { ID };
-            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
             //[End] - Alarm ID (ALID) (U4)
 
             //[Start] - Alarm Text (ALTX) (A120)
             Data = Text;
             // The ALTX length is the character count of Text, so a null Text throws here before
             // anything is raised.
-            CSWrapper.DataItemOut(ref RawData, Text.Length, SECSII_DATA_TYPE.ASCII, ref Data);
+            CSWrapper.DataItemOut(ref RawData, Text.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
             //[End] - Alarm Text (ALTX) (A120)
 
             //[End] - S5F1 AlarmReportSend (L:3)
@@ -252,10 +252,10 @@ namespace LANNONIX
 
             SECSII_DATA_TYPE TYPE = CSWrapper.GetDataItemType(ref RawData, index);
             // The acknowledge must be a binary item, and only the value 0 counts as accepted.
-            if (TYPE != SECSII_DATA_TYPE.Binary)
+            if (TYPE != SECSII_DATA_TYPE.BINARY_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Binary, ref SecsItemType, ref RetItemData);
+            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.BINARY_TYPE, ref SecsItemType, ref RetItemData);
 
             if (((int[])RetItemData)[0] == 0)
                 return PROCESS_MSG_RESULT.PROCESS_OK;
@@ -279,11 +279,11 @@ namespace LANNONIX
                 if (!File.Exists(path))
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.List, ref SecsItemType, ref RetItemData);
+                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref SecsItemType, ref RetItemData);
                 if (SecsItemType != 2)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Binary, ref SecsItemType, ref RetItemData);
+                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.BINARY_TYPE, ref SecsItemType, ref RetItemData);
                 int ALED = ((int[])RetItemData)[0];
 
                 switch (ALED)
@@ -294,7 +294,7 @@ namespace LANNONIX
                         
                     case 128:
                         bool _Enable = (ALED == 128) ? true : false;
-                        index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref SecsItemType, ref RetItemData); 
+                        index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref SecsItemType, ref RetItemData); 
                         // If the ALID item has no elements, ALID stays 0. The reply treats 0 as a
                         // request to apply the change to every alarm.
                         if (SecsItemType > 0)
@@ -397,7 +397,7 @@ namespace LANNONIX
                 else ((int[])Data)[0] = 1;
             }
             // The acknowledge is 0 when the change was applied and 1 when the ID was unknown.
-            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             RaiseEvent(0, 5, 4, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
         //[Start] - Host requests a list of specific or all Alarms.
@@ -411,10 +411,10 @@ namespace LANNONIX
 
             SECSII_DATA_TYPE TYPE = CSWrapper.GetDataItemType(ref RawData, index);
             // The request must be a U4 array. Zero elements means list every alarm.
-            if (TYPE != SECSII_DATA_TYPE.Unsigned4_4_bytes)
+            if (TYPE != SECSII_DATA_TYPE.UINT_4_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref SecsItemType, ref RetItemData);
+            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref SecsItemType, ref RetItemData);
 
             S5F6_Reply(ulSystemBytes, (int[])RetItemData);
 
@@ -431,29 +431,29 @@ namespace LANNONIX
             // The reply keeps the request order. Each entry is L:3 {ALCD, ALID, ALTX}.
             if (ALID.Length == 0)
             {
-                CSWrapper.DataItemOut(ref RawData, AL_List.Count, SECSII_DATA_TYPE.List, ref Data);
+                CSWrapper.DataItemOut(ref RawData, AL_List.Count, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                 for (int i = 0; i < AL_List.Count; i++)
                 {
                     // ALID
-                    CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.List, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                     _data[0] = AL_List[i].CD;
                     Data = _data;
-                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
 
                     _data[0] = AL_List[i].ID;
                     Data = _data;
-                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
                     Data = AL_List[i].Text;
                     // The ASCII length passed is the UTF-16 byte count of the text. For example,
                     // "AB" gives 4.
-                    CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(AL_List[i].Text).Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(AL_List[i].Text).Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
 
                 }
             }
             else
             {
-                CSWrapper.DataItemOut(ref RawData, ALID.Length, SECSII_DATA_TYPE.List, ref Data);
+                CSWrapper.DataItemOut(ref RawData, ALID.Length, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                 for (int i = 0; i < ALID.Length; i++)
                 {
                     bool _ok = false;
@@ -473,35 +473,35 @@ namespace LANNONIX
                     if (_ok)
                     {
                         // ALID
-                        CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.List, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                         _data[0] = _cd;
                         Data = _data;
-                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
 
                         _data[0] = ALID[i];
                         Data = _data;
-                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
                         Data = _name;
-                        CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(_name).Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(_name).Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     }
                     else
                     {
                         // ALID
-                        CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.List, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                         _data[0] = 0;
                         Data = _data;
                         // When the ALID is unknown, the reply still sends a three-item entry: a
                         // zero-length ALCD, the requested ALID, and an empty text. This keeps the
                         // entry count equal to the request count.
-                        CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.Binary, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
 
                         _data[0] = ALID[i];
                         Data = _data;
-                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
                         Data = _name;
-                        CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(_name).Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(_name).Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     }
                 }
             }
@@ -538,24 +538,24 @@ namespace LANNONIX
                 if (AL_List[i].Enable == 1)
                     En++;
             }
-            CSWrapper.DataItemOut(ref RawData, En, SECSII_DATA_TYPE.List, ref Data);
+            CSWrapper.DataItemOut(ref RawData, En, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
             for (int i = 0; i < AL_List.Count; i++)
             {
                 if (AL_List[i].Enable == 1)
                 {
                     // ALID
-                    CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.List, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                     _data[0] = AL_List[i].CD;
                     Data = _data;
-                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
 
                     _data[0] = AL_List[i].ID;
                     Data = _data;
-                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
                     string text = AL_List[i].Text;
                     Data = text;
-                    CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(text).Length, SECSII_DATA_TYPE.ASCII, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(text).Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
 
                 }
             }
@@ -577,34 +577,34 @@ namespace LANNONIX
 
                 // The request is rejected when HSMS is not connected, as well as when the top item
                 // is not a list.
-                if (CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.NOT_CONNECT || TYPE != SECSII_DATA_TYPE.List)
+                if (CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.NOT_CONNECT || TYPE != SECSII_DATA_TYPE.LIST_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
                 // n
-                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.List, ref SecsItemType, ref RetItemData);
+                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref SecsItemType, ref RetItemData);
                 if (SecsItemType != 4)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
                 // TRID
-                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII, ref SecsItemType, ref RetItemData);
+                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII_TYPE, ref SecsItemType, ref RetItemData);
                 // TRID and STIME are read only so that index moves past them. Their values are not
                 // kept.
                 RetItemData.ToString();
 
                 // SMPLN
-                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref SecsItemType, ref RetItemData);
+                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref SecsItemType, ref RetItemData);
                 Count = ((int[])RetItemData)[0];
 
                 // STIME
-                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII, ref SecsItemType, ref RetItemData);
+                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII_TYPE, ref SecsItemType, ref RetItemData);
                 RetItemData.ToString();
 
                 // SVID
-                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.List, ref SecsItemType, ref RetItemData);
+                index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref SecsItemType, ref RetItemData);
                 // The SVIDs are collected but not used further. The reply is always acknowledge 0.
                 for (int i = SecsItemType; i > 0; i--)
                 {
-                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Unsigned1_1_byte, ref SecsItemType, ref RetItemData);
+                    index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_1_TYPE, ref SecsItemType, ref RetItemData);
                     SVID.Add(((int[])RetItemData)[0]);
                 }
 
@@ -626,7 +626,7 @@ namespace LANNONIX
             object RawData = null, Data = null;
 
             Data = new int[1] { 0 };
-            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             RaiseEvent(0, 6, 2, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
         //Stream6, Function1, Trace Data Send, TDS
@@ -644,26 +644,26 @@ namespace LANNONIX
             float[] TempDataSingle = { 0 };
             double[] TempDataDouble = { 0 };
 
-            CSWrapper.DataItemOut(ref RawData, 4, SECSII_DATA_TYPE.List, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 4, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
 
             //TRID	U4
             TempData[0] = TraceData.ID;
             Data = TempData;
-            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
             //SMPLN             U4 
             TraceData.SentCount += GroupSize;
             TempData[0] = TraceData.SentCount;
             Data = TempData;
-            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
             //STIME		A16
             string now = DateTime.Now.ToString("yyyyMMddHHmmssFF");
             object temp = now;
-            CSWrapper.DataItemOut(ref RawData, now.Length, SECSII_DATA_TYPE.ASCII, ref temp);
+            CSWrapper.DataItemOut(ref RawData, now.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
 
             //SV values		L
-            CSWrapper.DataItemOut(ref RawData, TraceData.SVID.Count * GroupSize, SECSII_DATA_TYPE.List, ref Data);
+            CSWrapper.DataItemOut(ref RawData, TraceData.SVID.Count * GroupSize, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
             for (int n = 0; n < GroupSize; n++)
             {
                 // Each round reads the current SV values again through GetSV. The rounds are not
@@ -677,24 +677,24 @@ namespace LANNONIX
                     // header.
                     if (Data == null)
                     {
-                        if (SecsDataType == SECSII_DATA_TYPE.ASCII)
+                        if (SecsDataType == SECSII_DATA_TYPE.ASCII_TYPE)
                         {
                             Data = "";
                             DataBytes = 0;
                         }
-                        else if (SecsDataType == SECSII_DATA_TYPE.Float_4_bytes)
+                        else if (SecsDataType == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             TempDataSingle[0] = 0;
                             Data = TempDataSingle;
                             DataBytes = 1;
                         }
-                        else if (SecsDataType == SECSII_DATA_TYPE.Float_8_bytes)
+                        else if (SecsDataType == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             TempDataDouble[0] = 0;
                             Data = TempDataDouble;
                             DataBytes = 1;
                         }
-                        else if (SecsDataType == SECSII_DATA_TYPE.List) CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.List, ref Data);
+                        else if (SecsDataType == SECSII_DATA_TYPE.LIST_TYPE) CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                         else
                         {
                             TempData[0] = 0;
@@ -704,21 +704,21 @@ namespace LANNONIX
                     }
                     else
                     {
-                        if (SecsDataType == SECSII_DATA_TYPE.ASCII)
+                        if (SecsDataType == SECSII_DATA_TYPE.ASCII_TYPE)
                             DataBytes = Data.ToString().Length;
-                        else if (SecsDataType == SECSII_DATA_TYPE.Float_4_bytes)
+                        else if (SecsDataType == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             TempDataSingle[0] = Convert.ToSingle(Data);
                             Data = TempDataSingle;
                             DataBytes = 1;
                         }
-                        else if (SecsDataType == SECSII_DATA_TYPE.Float_8_bytes)
+                        else if (SecsDataType == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             TempDataDouble[0] = Convert.ToDouble(Data);
                             Data = TempDataDouble;
                             DataBytes = 1;
                         }
-                        else if (SecsDataType == SECSII_DATA_TYPE.List) CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.List, ref Data);
+                        else if (SecsDataType == SECSII_DATA_TYPE.LIST_TYPE) CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
                         else
                         {
                             TempData[0] = Convert.ToInt32(Data);
@@ -726,7 +726,7 @@ namespace LANNONIX
                             DataBytes = 1;
                         }
                     }
-                    if (SecsDataType != SECSII_DATA_TYPE.List)
+                    if (SecsDataType != SECSII_DATA_TYPE.LIST_TYPE)
                         CSWrapper.DataItemOut(ref RawData, DataBytes, SecsDataType, ref Data);
                 }
             }
@@ -750,7 +750,7 @@ namespace LANNONIX
             // The array has 11 elements, but the item is written with a count of 1.
             object RawData = null, Data = new int[11];
 
-            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.Binary, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
             CSWrapper.SendSECSIIMessage(6, 12, 0, ref ulSystemBytes, RawData);
             return PROCESS_MSG_RESULT.PROCESS_OK;
         }
@@ -764,10 +764,10 @@ namespace LANNONIX
             object RetItemData = null;
 
             SECSII_DATA_TYPE TYPE = CSWrapper.GetDataItemType(ref RawData, index);
-            if (TYPE != SECSII_DATA_TYPE.Binary)
+            if (TYPE != SECSII_DATA_TYPE.BINARY_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Binary, ref SecsItemType, ref RetItemData);
+            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.BINARY_TYPE, ref SecsItemType, ref RetItemData);
 
             // Only an acknowledge of 0 is accepted. Any other value is reported as illegal data.
             if (((int[])RetItemData)[0] == 0)
@@ -787,10 +787,10 @@ namespace LANNONIX
             SECSII_DATA_TYPE TYPE = CSWrapper.GetDataItemType(ref RawData, index);
             // Only the first CEID of the U4 item is passed to S6F16_Reply. Any further elements
             // are ignored.
-            if (TYPE != SECSII_DATA_TYPE.Unsigned4_4_bytes)
+            if (TYPE != SECSII_DATA_TYPE.UINT_4_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.Unsigned4_4_bytes, ref SecsItemType, ref RetItemData);
+            index = CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.UINT_4_TYPE, ref SecsItemType, ref RetItemData);
 
             S6F16_Reply(ulSystemBytes, ((int[])RetItemData)[0]);
             return PROCESS_MSG_RESULT.PROCESS_OK;

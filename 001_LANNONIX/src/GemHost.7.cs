@@ -33,14 +33,14 @@ namespace LANNONIX
 
             // Items are appended to vData in call order, so the sequence of DataItemOut calls must
             // match the message layout exactly.
-            CSWrapper.DataItemOut(ref vData, 3, SECSII_DATA_TYPE.LIST, ref newData);
+            CSWrapper.DataItemOut(ref vData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref newData);
             u4Temp[0] = dataID;
             newData = u4Temp;
-            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.U2, ref newData);//回傳DATAID
+            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.UINT_2_TYPE, ref newData);//回傳DATAID
 
             u4Temp[0] = CEID;
             newData = u4Temp;
-            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.U4, ref newData);//回傳CEID
+            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref newData);//回傳CEID
             List<structCEID> tempList = new List<structCEID>();
 
             // Event IDs of 100 and above come from Event_List, lower IDs from SystemEvent_List.
@@ -58,13 +58,13 @@ namespace LANNONIX
                     // The report list length equals the number of report IDs linked to the event,
                     // so every RPID must write exactly one entry below.
                     iIndex = tempList[i].RPID.Count;
-                    CSWrapper.DataItemOut(ref vData, iIndex, SECSII_DATA_TYPE.LIST, ref newData);
+                    CSWrapper.DataItemOut(ref vData, iIndex, SECSII_DATA_TYPE.LIST_TYPE, ref newData);
 
                     for (int k = 0; k < tempList[i].RPID.Count; k++)
                     {
                         // Each report is a two-item list: RPTID, then the list of its status
                         // values.
-                        CSWrapper.DataItemOut(ref vData, 2, SECSII_DATA_TYPE.LIST, ref newData);
+                        CSWrapper.DataItemOut(ref vData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref newData);
 
                         int nRpt = tempList[i].RPID[k];
 
@@ -76,11 +76,11 @@ namespace LANNONIX
                             {
                                 u4Temp[0] = nRpt;
                                 newData = u4Temp;
-                                CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.U4, ref newData);
+                                CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref newData);
 
                                 // The value list length is the SVID count, so each SVID must add
                                 // exactly one item, either a scalar or a nested list.
-                                CSWrapper.DataItemOut(ref vData, RP_List[j].SVID.Count, SECSII_DATA_TYPE.LIST, ref newData);
+                                CSWrapper.DataItemOut(ref vData, RP_List[j].SVID.Count, SECSII_DATA_TYPE.LIST_TYPE, ref newData);
 
                                 foreach (int svid in RP_List[j].SVID)
                                 {
@@ -99,10 +99,10 @@ namespace LANNONIX
 
                                     // A NULL_TYPE value writes nothing, which leaves the value
                                     // list shorter than its declared count.
-                                    if (itemType != SECSII_DATA_TYPE.NULL_TYPE)
+                                    if (itemType != SECSII_DATA_TYPE.UNKNOWN_TYPE)
                                     {
                                         int nItemLen = 1;
-                                        if (itemType == SECSII_DATA_TYPE.A)
+                                        if (itemType == SECSII_DATA_TYPE.ASCII_TYPE)
                                         {
                                             // A null ASCII value is sent as an empty string, and
                                             // the item length is its character count, so here it
@@ -111,20 +111,20 @@ namespace LANNONIX
                                             newData = strTemp;
                                             nItemLen = strTemp.Length;
                                         }
-                                        else if (itemType == SECSII_DATA_TYPE.F4)
+                                        else if (itemType == SECSII_DATA_TYPE.FT_4_TYPE)
                                         {
                                             // A null numeric value is sent as 0.
                                             data = data ?? 0;
                                             r4Temp[0] = Convert.ToSingle(data);
                                             newData = r4Temp;
                                         }
-                                        else if (itemType == SECSII_DATA_TYPE.F8)
+                                        else if (itemType == SECSII_DATA_TYPE.FT_8_TYPE)
                                         {
                                             data = data ?? 0;
                                             r8Temp[0] = Convert.ToDouble(data);
                                             newData = r8Temp;
                                         }
-                                        else if (itemType == SECSII_DATA_TYPE.LIST)
+                                        else if (itemType == SECSII_DATA_TYPE.LIST_TYPE)
                                         {
                                             //此屬性即代表會回傳後面幾個不同的 SVID
                                             foreach (structLIST_SV lsv in LIST_SV)
@@ -134,32 +134,32 @@ namespace LANNONIX
                                                 {
                                                     // The nested list length is the number of member
                                                     // SVIDs, and each member writes one item.
-                                                    CSWrapper.DataItemOut(ref vData, lsv.SVIDs.Count, SECSII_DATA_TYPE.LIST, ref newData);
+                                                    CSWrapper.DataItemOut(ref vData, lsv.SVIDs.Count, SECSII_DATA_TYPE.LIST_TYPE, ref newData);
                                                     foreach (int lsvAdd in lsv.SVIDs)
                                                     {
                                                         GetSV(lsvAdd, out svType, out data);
                                                         itemType = (SECSII_DATA_TYPE)svType;
 
                                                         //組成 TAG 樹
-                                                        if (itemType == SECSII_DATA_TYPE.A)
+                                                        if (itemType == SECSII_DATA_TYPE.ASCII_TYPE)
                                                         {
                                                             string strTemp = (data == null) ? "" : data.ToString();
                                                             newData = strTemp;
                                                             nItemLen = strTemp.Length;
                                                         }
-                                                        else if (itemType == SECSII_DATA_TYPE.F4)
+                                                        else if (itemType == SECSII_DATA_TYPE.FT_4_TYPE)
                                                         {
                                                             r4Temp[0] = Convert.ToSingle(data);
                                                             newData = r4Temp;
                                                             nItemLen = 1;
                                                         }
-                                                        else if (itemType == SECSII_DATA_TYPE.F8)
+                                                        else if (itemType == SECSII_DATA_TYPE.FT_8_TYPE)
                                                         {
                                                             r8Temp[0] = Convert.ToDouble(data);
                                                             newData = r8Temp;
                                                             nItemLen = 1;
                                                         }
-                                                        else if (itemType == SECSII_DATA_TYPE.LIST)
+                                                        else if (itemType == SECSII_DATA_TYPE.LIST_TYPE)
                                                         {
                                                             // A member that is itself a list is written as an
                                                             // empty list, so there is no deeper nesting.
@@ -174,7 +174,7 @@ namespace LANNONIX
 
                                                         // Lists were already written above, so only scalar
                                                         // members are written here.
-                                                        if (itemType != SECSII_DATA_TYPE.LIST)
+                                                        if (itemType != SECSII_DATA_TYPE.LIST_TYPE)
                                                         {
                                                             CSWrapper.DataItemOut(ref vData, nItemLen, itemType, ref newData);
                                                         }
@@ -194,17 +194,17 @@ namespace LANNONIX
                                             nItemLen = 1;
                                             data = data ?? 0;
 
-                                            if (itemType == SECSII_DATA_TYPE.F4)
+                                            if (itemType == SECSII_DATA_TYPE.FT_4_TYPE)
                                             {
                                                 r4Temp[0] = Convert.ToSingle(data);
                                                 newData = r4Temp;
                                             }
-                                            else if (itemType == SECSII_DATA_TYPE.F8)
+                                            else if (itemType == SECSII_DATA_TYPE.FT_8_TYPE)
                                             {
                                                 r8Temp[0] = Convert.ToDouble(data);
                                                 newData = r8Temp;
                                             }
-                                            else if (itemType == SECSII_DATA_TYPE.LIST)
+                                            else if (itemType == SECSII_DATA_TYPE.LIST_TYPE)
                                             {
                                                 CSWrapper.DataItemOut(ref vData, 0, itemType, ref newData);
                                             }
@@ -215,7 +215,7 @@ namespace LANNONIX
                                             }
                                         }
 
-                                        if ((isRecord == false) && (itemType != SECSII_DATA_TYPE.LIST))
+                                        if ((isRecord == false) && (itemType != SECSII_DATA_TYPE.LIST_TYPE))
                                         {
                                             CSWrapper.DataItemOut(ref vData, nItemLen, itemType, ref newData);
                                         }
@@ -257,10 +257,10 @@ namespace LANNONIX
                 // The request must be a single U4 report ID. Any other type, or any exception, is
                 // answered as illegal data.
                 itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-                if (itemType != SECSII_DATA_TYPE.U4)
+                if (itemType != SECSII_DATA_TYPE.UINT_4_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-                iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.U4, ref iItemLen, ref dataList);
+                iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.UINT_4_TYPE, ref iItemLen, ref dataList);
 
                 S6F20_Reply(ulSystemBytes, ((int[])dataList)[0]);
             }
@@ -288,7 +288,7 @@ namespace LANNONIX
             {
                 if (RPTID == RP_List[i].ID)
                 {
-                    CSWrapper.DataItemOut(ref vHead, RP_List[i].SVID.Count, SECSII_DATA_TYPE.LIST, ref newHead);
+                    CSWrapper.DataItemOut(ref vHead, RP_List[i].SVID.Count, SECSII_DATA_TYPE.LIST_TYPE, ref newHead);
 
                     foreach (int svid in RP_List[i].SVID)
                     {
@@ -302,30 +302,30 @@ namespace LANNONIX
 
                         SECSII_DATA_TYPE itemType = (SECSII_DATA_TYPE)svType;
 
-                        if (itemType != SECSII_DATA_TYPE.NULL_TYPE)
+                        if (itemType != SECSII_DATA_TYPE.UNKNOWN_TYPE)
                         {
                             // One scalar item per value. For ASCII the length is the string's
                             // character count instead.
                             int nItemLen = 1;
-                            if (itemType == SECSII_DATA_TYPE.A)
+                            if (itemType == SECSII_DATA_TYPE.ASCII_TYPE)
                             {
                                 string strTemp = (data == null) ? "" : data.ToString();
                                 newHead = strTemp;
                                 nItemLen = strTemp.Length;
                             }
-                            else if (itemType == SECSII_DATA_TYPE.F4)
+                            else if (itemType == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
                                 data = data ?? 0;
                                 r4Temp[0] = Convert.ToSingle(data);
                                 newHead = r4Temp;
                             }
-                            else if (itemType == SECSII_DATA_TYPE.F8)
+                            else if (itemType == SECSII_DATA_TYPE.FT_8_TYPE)
                             {
                                 data = data ?? 0;
                                 r8Temp[0] = Convert.ToDouble(data);
                                 newHead = r8Temp;
                             }
-                            else if (itemType == SECSII_DATA_TYPE.LIST)
+                            else if (itemType == SECSII_DATA_TYPE.LIST_TYPE)
                             {
                                 //此屬性即代表會回傳後面幾個不同的 SVID
                                 foreach (structLIST_SV lsv in LIST_SV)
@@ -333,31 +333,31 @@ namespace LANNONIX
                                     //在每個LIST_SV裡找尋, 而不是呼叫 GetSV
                                     if (lsv.ID == svid)
                                     {
-                                        CSWrapper.DataItemOut(ref vHead, lsv.SVIDs.Count, SECSII_DATA_TYPE.LIST, ref newHead);
+                                        CSWrapper.DataItemOut(ref vHead, lsv.SVIDs.Count, SECSII_DATA_TYPE.LIST_TYPE, ref newHead);
                                         foreach (int lsvAdd in lsv.SVIDs)
                                         {
                                             GetSV(lsvAdd, out svType, out data);
                                             itemType = (SECSII_DATA_TYPE)svType;
 
-                                            if (itemType == SECSII_DATA_TYPE.A)
+                                            if (itemType == SECSII_DATA_TYPE.ASCII_TYPE)
                                             {
                                                 string strTemp = (data == null) ? "" : data.ToString();
                                                 newHead = strTemp;
                                                 nItemLen = strTemp.Length;
                                             }
-                                            else if (itemType == SECSII_DATA_TYPE.F4)
+                                            else if (itemType == SECSII_DATA_TYPE.FT_4_TYPE)
                                             {
                                                 r4Temp[0] = Convert.ToSingle(data);
                                                 newHead = r4Temp;
                                                 nItemLen = 1;
                                             }
-                                            else if (itemType == SECSII_DATA_TYPE.F8)
+                                            else if (itemType == SECSII_DATA_TYPE.FT_8_TYPE)
                                             {
                                                 r8Temp[0] = Convert.ToDouble(data);
                                                 newHead = r8Temp;
                                                 nItemLen = 1;
                                             }
-                                            else if (itemType == SECSII_DATA_TYPE.LIST)
+                                            else if (itemType == SECSII_DATA_TYPE.LIST_TYPE)
                                             {
                                                 // A list member inside a LIST_SV is written as an
                                                 // empty list.
@@ -370,7 +370,7 @@ namespace LANNONIX
                                                 nItemLen = 1;
                                             }
 
-                                            if (itemType != SECSII_DATA_TYPE.LIST)
+                                            if (itemType != SECSII_DATA_TYPE.LIST_TYPE)
                                             {
                                                 CSWrapper.DataItemOut(ref vHead, nItemLen, itemType, ref newHead);
                                             }
@@ -387,17 +387,17 @@ namespace LANNONIX
                                 nItemLen = 1;
                                 data = data ?? 0;
 
-                                if (itemType == SECSII_DATA_TYPE.F4)
+                                if (itemType == SECSII_DATA_TYPE.FT_4_TYPE)
                                 {
                                     r4Temp[0] = Convert.ToSingle(data);
                                     newHead = r4Temp;
                                 }
-                                else if (itemType == SECSII_DATA_TYPE.F8)
+                                else if (itemType == SECSII_DATA_TYPE.FT_8_TYPE)
                                 {
                                     r8Temp[0] = Convert.ToDouble(data);
                                     newHead = r8Temp;
                                 }
-                                else if (itemType == SECSII_DATA_TYPE.LIST)
+                                else if (itemType == SECSII_DATA_TYPE.LIST_TYPE)
                                 {
                                     CSWrapper.DataItemOut(ref vHead, 0, itemType, ref newHead);
                                 }
@@ -408,7 +408,7 @@ namespace LANNONIX
                                 }
                             }
 
-                            if ((isRecord == false) && (itemType != SECSII_DATA_TYPE.LIST))
+                            if ((isRecord == false) && (itemType != SECSII_DATA_TYPE.LIST_TYPE))
                             {
                                 CSWrapper.DataItemOut(ref vHead, nItemLen, itemType, ref newHead);
                             }
@@ -448,10 +448,10 @@ namespace LANNONIX
                 // The request is one U1 item: 0 means transmit, 1 means purge, and any other value
                 // is illegal data with no reply.
                 itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-                if (itemType != SECSII_DATA_TYPE.U1)
+                if (itemType != SECSII_DATA_TYPE.UINT_1_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-                iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.U1, ref iItemLen, ref dataList);
+                iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.UINT_1_TYPE, ref iItemLen, ref dataList);
 
                 SecsGem_State.SpoolOut _SpoolOut;
                 if (((int[])dataList)[0] == 0)
@@ -500,7 +500,7 @@ namespace LANNONIX
             object newHead = null;
             // The RSDA code is sent as one binary byte.
             newHead = new int[] { (int)_RSDA };
-            CSWrapper.DataItemOut(ref vHead, 1, SECSII_DATA_TYPE.BIN, ref newHead);
+            CSWrapper.DataItemOut(ref vHead, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref newHead);
 
             // Function 0x18 is 24, the S6F24 reply.
             RaiseEvent(0, 0x6, 0x18, 0, SystemBytes, vHead, ((byte[])vHead).Length);
@@ -516,7 +516,7 @@ namespace LANNONIX
             object vData = null;
 
             // The header passed in is sent as a 10-byte binary item.
-            CSWrapper.DataItemOut(ref vData, 10, SECSII_DATA_TYPE.BIN, ref Head);
+            CSWrapper.DataItemOut(ref vData, 10, SECSII_DATA_TYPE.BINARY_TYPE, ref Head);
             // Uses g_SystemBytes instead of a per-request value.
             RaiseEvent(0, 0x9, 0x7, 0, g_SystemBytes, vData, ((byte[])vData).Length);
         }
@@ -525,7 +525,7 @@ namespace LANNONIX
         {
             object vData = null;
 
-            CSWrapper.DataItemOut(ref vData, 10, SECSII_DATA_TYPE.BIN, ref Head);
+            CSWrapper.DataItemOut(ref vData, 10, SECSII_DATA_TYPE.BINARY_TYPE, ref Head);
             RaiseEvent(0, 0x9, 0x1, 0, g_SystemBytes, vData, ((byte[])vData).Length);
         }
 
@@ -543,10 +543,10 @@ namespace LANNONIX
             SECSII_DATA_TYPE itemType;
 
             itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-            if (itemType != SECSII_DATA_TYPE.BIN)
+            if (itemType != SECSII_DATA_TYPE.BINARY_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.BIN, ref iItemLen, ref dataList);
+            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.BINARY_TYPE, ref iItemLen, ref dataList);
 
             // Only an acknowledge code of 0 counts as success; every other code is illegal data.
             if (((int[])dataList)[0] == 0x00)
@@ -600,26 +600,26 @@ namespace LANNONIX
             SECSII_DATA_TYPE itemType;
 
             itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-            if (itemType != SECSII_DATA_TYPE.LIST)
+            if (itemType != SECSII_DATA_TYPE.LIST_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.LIST, ref iItemLen, ref dataList);
+            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.LIST_TYPE, ref iItemLen, ref dataList);
             if (iItemLen != 2)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
             itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-            if (itemType != SECSII_DATA_TYPE.A)
+            if (itemType != SECSII_DATA_TYPE.ASCII_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.A, ref iItemLen, ref dataList);
+            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.ASCII_TYPE, ref iItemLen, ref dataList);
 
             var PPID = dataList.ToString();
 
             itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-            if (itemType != SECSII_DATA_TYPE.U4)
+            if (itemType != SECSII_DATA_TYPE.UINT_4_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.U4, ref iItemLen, ref dataList);
+            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.UINT_4_TYPE, ref iItemLen, ref dataList);
 
             var len = ((int[])dataList)[0];//搜索到的資料長度
 
@@ -660,7 +660,7 @@ namespace LANNONIX
             lAckc7[0] = (long)_PPGNT;
             Data = lAckc7;
             // The grant code is sent as one binary byte.
-            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.BIN, ref Data);
+            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
 
             RaiseEvent(0, 0x7, 0x2, 0, SystemBytes, vData, ((byte[])vData).Length);
         }
@@ -684,18 +684,18 @@ namespace LANNONIX
             SecsGem_State.ACKC7 _ACKC7 = SecsGem_State.ACKC7.Accepted;
             // Recipes are accepted only in Remote control state. Otherwise the reply is a denial
             // that carries an empty PPID.
-            if (CONTROL_STATE != CONTROL_STATE.Remote)
+            if (CONTROL_STATE != CONTROL_STATE.ONLINE_REMOTE)
             {
                 _ACKC7 = SecsGem_State.ACKC7.Permission_not_granted;
             }
             else
             {
-                iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.LIST, ref iItemLen, ref dataList);
+                iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.LIST_TYPE, ref iItemLen, ref dataList);
                 // The body must be a two-item list of PPID and PPBODY. Any other shape is illegal
                 // data with no reply.
                 if (iItemLen == 2)//LIST 0
                 {
-                    iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.A, ref iItemLen, ref dataList);
+                    iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.ASCII_TYPE, ref iItemLen, ref dataList);
                     PPID = dataList.ToString();
                     // A PPID longer than 64 characters gets no reply at all, not a denial.
                     if (PPID.Length > 64) return PROCESS_MSG_RESULT.ILLEGAL_DATA;
@@ -721,15 +721,15 @@ namespace LANNONIX
                             itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
                             // A binary body is accepted only when the configured body format is
                             // BIN.
-                            if (itemType == SECSII_DATA_TYPE.BIN)//如果是binary格式
+                            if (itemType == SECSII_DATA_TYPE.BINARY_TYPE)//如果是binary格式
                             {
-                                if (GemConfig.ProcessProgram.PPBODYFormat != SECSII_DATA_TYPE.BIN)
+                                if (GemConfig.ProcessProgram.PPBODYFormat != SECSII_DATA_TYPE.BINARY_TYPE)
                                 {
                                     _ACKC7 = SecsGem_State.ACKC7.Permission_not_granted;
                                 }
                                 else
                                 {
-                                    iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.BIN, ref iItemLen, ref dataList);
+                                    iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.BINARY_TYPE, ref iItemLen, ref dataList);
 
                                     //change int to byte;
                                     var templist = (int[])dataList;
@@ -764,7 +764,7 @@ namespace LANNONIX
                             {
                                 // Any non-binary body is read as ASCII, whatever the configured
                                 // format.
-                                iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.A, ref iItemLen, ref dataList);
+                                iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.ASCII_TYPE, ref iItemLen, ref dataList);
                                 string PPBODY = dataList.ToString();
 
                                 if (File.Exists(FilePath) && GemConfig.ProcessProgram.PPOverwriteEnable == false)//流程程式已存在
@@ -816,7 +816,7 @@ namespace LANNONIX
 
             // ACKC7 is sent as one binary byte.
             Data = new long[] { (int)ACKC7 };
-            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.BIN, ref Data);
+            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
 
             // PP_SEND_ACK goes to the recipe handler only on Accepted, and before the reply is
             // raised.
@@ -843,10 +843,10 @@ namespace LANNONIX
 
             // The request is a single ASCII PPID; any other type is illegal data.
             itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-            if (itemType != SECSII_DATA_TYPE.A)
+            if (itemType != SECSII_DATA_TYPE.ASCII_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.A, ref iItemLen, ref dataList);
+            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.ASCII_TYPE, ref iItemLen, ref dataList);
 
             var PPID = dataList.ToString();
             string FilePath;
@@ -877,34 +877,34 @@ namespace LANNONIX
             // is an empty list.
             if (File.Exists(FilePath))//如果存在
             {
-                CSWrapper.DataItemOut(ref vData, 2, SECSII_DATA_TYPE.LIST, ref Data);
+                CSWrapper.DataItemOut(ref vData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
 
                 Data = _PPID;
                 // cmd_PPID changes only when the recipe is found. Otherwise the upload event
                 // reports the previous value.
                 cmd_PPID = _PPID;
-                CSWrapper.DataItemOut(ref vData, _PPID.Length, SECSII_DATA_TYPE.A, ref Data);
+                CSWrapper.DataItemOut(ref vData, _PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
 
 
                 // The body is read in the configured format. BIN sends the raw file bytes, and any
                 // other format sends the file text as ASCII, with its character count as the
                 // length.
-                if (GemConfig.ProcessProgram.PPBODYFormat == SECSII_DATA_TYPE.BIN)
+                if (GemConfig.ProcessProgram.PPBODYFormat == SECSII_DATA_TYPE.BINARY_TYPE)
                 {
                     var ByteData = File.ReadAllBytes(FilePath);
                     Data = ByteData;
-                    CSWrapper.DataItemOut(ref vData, ByteData.Length, SECSII_DATA_TYPE.BIN, ref Data);
+                    CSWrapper.DataItemOut(ref vData, ByteData.Length, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
                 }
                 else
                 {
                     var StringData = File.ReadAllText(FilePath);
                     Data = StringData;
-                    CSWrapper.DataItemOut(ref vData, StringData.Length, SECSII_DATA_TYPE.A, ref Data);
+                    CSWrapper.DataItemOut(ref vData, StringData.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                 }
             }
             else
             {
-                CSWrapper.DataItemOut(ref vData, 0, SECSII_DATA_TYPE.LIST, ref Data);
+                CSWrapper.DataItemOut(ref vData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
 
             }
 
@@ -930,18 +930,18 @@ namespace LANNONIX
             List<string> DeletePPs = new List<string>();
 
             itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-            if (itemType != SECSII_DATA_TYPE.LIST)
+            if (itemType != SECSII_DATA_TYPE.LIST_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
             // An empty list means "delete all". Each list entry must be an ASCII PPID, or the
             // whole request is illegal data.
-            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.LIST, ref iItemLen, ref dataList);
+            iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, SECSII_DATA_TYPE.LIST_TYPE, ref iItemLen, ref dataList);
             // The loop count is taken once at the start, so reusing iItemLen for each string's
             // length inside the loop does not change it.
             for (int i = iItemLen; i > 0; i--)
             {
                 itemType = CSWrapper.GetDataItemType(ref RawData, iDataCnt);
-                if (itemType != SECSII_DATA_TYPE.A)
+                if (itemType != SECSII_DATA_TYPE.ASCII_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
                 iDataCnt = CSWrapper.DataItemIn(ref RawData, iDataCnt, itemType, ref iItemLen, ref dataList);
@@ -1014,7 +1014,7 @@ namespace LANNONIX
 
             iAckc7[0] = (int)_ACKC7;
             Data = iAckc7;
-            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.BIN, ref Data);
+            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
 
             // The delete event reports only the last PPID deleted, or "all".
             if (PpEventHandler != null && Data != null) PpEventHandler(PP_TYPE.PP_DELETE, cmd_PPID);
@@ -1057,12 +1057,12 @@ namespace LANNONIX
 
             }
 
-            CSWrapper.DataItemOut(ref vData, PPIDs.Count, SECSII_DATA_TYPE.LIST, ref Data);
+            CSWrapper.DataItemOut(ref vData, PPIDs.Count, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
 
             foreach (var item in PPIDs)
             {
                 Data = item;
-                CSWrapper.DataItemOut(ref vData, item.Length, SECSII_DATA_TYPE.A, ref Data);
+                CSWrapper.DataItemOut(ref vData, item.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
             }
 
             // Function 0x14 is 20, the S7F20 reply.

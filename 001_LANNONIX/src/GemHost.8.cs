@@ -19,7 +19,7 @@ namespace LANNONIX
             string PPID = "";
 
             //Check State
-            if (CONTROL_STATE != CONTROL_STATE.ON_LINE_REMOTE)
+            if (CONTROL_STATE != CONTROL_STATE.ONLINE_REMOTE)
             {
                 ACKC7 = SecsGem_State.ACKC7.Permission_not_granted;
                 goto Reply;
@@ -28,11 +28,11 @@ namespace LANNONIX
             //  S7F23
             //      < L, 4
             //      1.   < A > [6]        PPID
-            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.LIST, ref itemCnt, ref Data);
+            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.LIST_TYPE, ref itemCnt, ref Data);
             if (itemCnt != 4)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.ASCII, ref itemCnt, ref Data);
+            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.ASCII_TYPE, ref itemCnt, ref Data);
             PPID = Data.ToString();
             // cmd_PPID is the value passed to the download event in S7F24_Reply. A range failure
             // below replaces it with the error text.
@@ -71,29 +71,29 @@ namespace LANNONIX
             }
             
             //      2.   <A>[40]        Mdln
-            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.ASCII, ref itemCnt, ref Data);
+            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.ASCII_TYPE, ref itemCnt, ref Data);
             // Read only to move itemPos past Mdln; the value is not checked or kept.
             Data.ToString();
 
             //      3.   <A>[20]        SOFTREV
-            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.ASCII, ref itemCnt, ref Data);
+            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.ASCII_TYPE, ref itemCnt, ref Data);
             // Read only to move itemPos past SOFTREV; the value is not used.
             Data.ToString();
 
             //      4.   <L, n>         EPPD
             //          < L, 2
-            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.LIST, ref itemCnt, ref Data);
+            itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.LIST_TYPE, ref itemCnt, ref Data);
             // The count is copied into i because itemCnt is overwritten by every DataItemIn call
             // inside the loop; reading itemCnt directly here would end the loop at the wrong
             // point.
             for (int i = itemCnt, j = 0; j < i; j++)
             {
-                itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.LIST, ref itemCnt, ref Data);
+                itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.LIST_TYPE, ref itemCnt, ref Data);
                 if (itemCnt != 2)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
                 // 1.   <U2[1]>        CCODE
-                itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.UINT_2, ref itemCnt, ref Data);
+                itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.UINT_2_TYPE, ref itemCnt, ref Data);
                 // U2 items arrive as int[]; only the first element is used.
                 int CCODE = ((int[]) Data)[0];
                 structDefinePP PP = new structDefinePP();
@@ -118,7 +118,7 @@ namespace LANNONIX
 
                 // 2.   <L,n>          [PARM]
                 //      < L, m // each PPARMm
-                itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.LIST, ref itemCnt, ref Data);
+                itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, SECSII_DATA_TYPE.LIST_TYPE, ref itemCnt, ref Data);
                 // The host must send exactly the number of parameters configured for this CCODE,
                 // otherwise the whole download is refused.
                 if (itemCnt != PP.Qty)
@@ -138,11 +138,11 @@ namespace LANNONIX
                     SECSII_DATA_TYPE type = PP.Params[x].TYPE;
                     itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, type, ref itemCnt, ref Data);
 
-                    if (type == SECSII_DATA_TYPE.ASCII)
+                    if (type == SECSII_DATA_TYPE.ASCII_TYPE)
                     {
                         ppini.SetIni(PP.CCODE_NAME, PP.Params[x].PParmName, Data.ToString());
                     }
-                    else if (type == SECSII_DATA_TYPE.FT_4 || type == SECSII_DATA_TYPE.FT_8)
+                    else if (type == SECSII_DATA_TYPE.FT_4_TYPE || type == SECSII_DATA_TYPE.FT_8_TYPE)
                     {
                         // FT_8 items are also read back as float[] here, so they are range checked
                         // and stored with float precision.
@@ -154,7 +154,7 @@ namespace LANNONIX
                         }
                         ppini.SetIni(PP.CCODE_NAME, PP.Params[x].PParmName, temp.ToString());
                     }
-                    else if (type == SECSII_DATA_TYPE.BOOLEAN)
+                    else if (type == SECSII_DATA_TYPE.BOOLEAN_TYPE)
                     {
                         int temp = ((int[]) Data)[0];
                         if (temp != 0 && temp != 1)
@@ -199,7 +199,7 @@ namespace LANNONIX
             object RawData = null;
             // The single ACKC7 code is packed into a one-element long array for the binary item.
             RawData = new long[] {(int) ACKC7};
-            CSWrapper.DataItemOut(ref CompressedData, 1, SECSII_DATA_TYPE.BINARY, ref RawData);
+            CSWrapper.DataItemOut(ref CompressedData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref RawData);
             //Event
             if (ACKC7 == SecsGem_State.ACKC7.Accepted)
             {
@@ -225,7 +225,7 @@ namespace LANNONIX
 
             // The type is checked before reading; a non-ASCII PPID returns ILLEGAL_DATA and no
             // S7F26 is sent.
-            if (dataItemType != SECSII_DATA_TYPE.ASCII)
+            if (dataItemType != SECSII_DATA_TYPE.ASCII_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
             itemPos = CSWrapper.DataItemIn(ref RawData,itemPos, dataItemType, ref itemCnt, ref Data);
@@ -277,16 +277,16 @@ namespace LANNONIX
                 ACKC7 = SecsGem_State.ACKC7.Permission_not_granted;
                 I4[0] = (int) ACKC7;
                 RawData = I4;
-                CSWrapper.DataItemOut(ref CompressedData, 1, SECSII_DATA_TYPE.BINARY, ref RawData);
+                CSWrapper.DataItemOut(ref CompressedData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref RawData);
             }
             else
             {
                 //      <L,4>  
-                CSWrapper.DataItemOut(ref CompressedData, 4, SECSII_DATA_TYPE.LIST, ref RawData);
+                CSWrapper.DataItemOut(ref CompressedData, 4, SECSII_DATA_TYPE.LIST_TYPE, ref RawData);
 
                 // 1.   <A[6]>      PPID            
                 RawData = PPID;
-                CSWrapper.DataItemOut(ref CompressedData, PPID.Length, SECSII_DATA_TYPE.ASCII, ref RawData);
+                CSWrapper.DataItemOut(ref CompressedData, PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref RawData);
 
                 // 2.   <A,40>      Mdln  
                 SV_DATA_TYPE type;
@@ -294,13 +294,13 @@ namespace LANNONIX
                 GetSV(24,out type, out RawData, true);
                 string Mdln = RawData.ToString();
                 RawData = Mdln;
-                CSWrapper.DataItemOut(ref CompressedData, Mdln.Length, SECSII_DATA_TYPE.ASCII, ref RawData);
+                CSWrapper.DataItemOut(ref CompressedData, Mdln.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref RawData);
 
                 // 3.   <A,20>      SOFTREV
                 GetSV(25, out type, out RawData, true);
                 string SOFTREV = RawData.ToString();
                 RawData = SOFTREV;
-                CSWrapper.DataItemOut(ref CompressedData, SOFTREV.Length, SECSII_DATA_TYPE.ASCII, ref RawData);
+                CSWrapper.DataItemOut(ref CompressedData, SOFTREV.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref RawData);
                 
                 // 4.   <L,n>       EPPD            
                 int n = 0;
@@ -320,7 +320,7 @@ namespace LANNONIX
                     }
                     if (isParmExist) ++n;
                 }
-                CSWrapper.DataItemOut(ref CompressedData, n, SECSII_DATA_TYPE.LIST, ref RawData);
+                CSWrapper.DataItemOut(ref CompressedData, n, SECSII_DATA_TYPE.LIST_TYPE, ref RawData);
 
                 bool flag = false;
                 foreach (structDefinePP PP in DefinePP_List)
@@ -332,27 +332,27 @@ namespace LANNONIX
                         if (ppini.GetIni(PP.CCODE_NAME, t.PParmName) != "" && !flag)
                         {
                             //      <L,2>
-                            CSWrapper.DataItemOut(ref CompressedData, 2, SECSII_DATA_TYPE.LIST, ref RawData);
+                            CSWrapper.DataItemOut(ref CompressedData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref RawData);
 
                             //          <U2,1>      CCODE
                             I4[0] = PP.CCODE;
                             RawData = I4;
-                            CSWrapper.DataItemOut(ref CompressedData, 1, SECSII_DATA_TYPE.UINT_2, ref RawData);
+                            CSWrapper.DataItemOut(ref CompressedData, 1, SECSII_DATA_TYPE.UINT_2_TYPE, ref RawData);
 
                             //          <L,n>       PARM  
-                            CSWrapper.DataItemOut(ref CompressedData, PP.Params.Count, SECSII_DATA_TYPE.LIST, ref RawData);
+                            CSWrapper.DataItemOut(ref CompressedData, PP.Params.Count, SECSII_DATA_TYPE.LIST_TYPE, ref RawData);
                             flag = true;
                         }
 
                         if (!flag) continue;
                         int len = 1;
                         string temp1 = ppini.GetIni(PP.CCODE_NAME, t.PParmName);
-                        if (t.TYPE == SECSII_DATA_TYPE.ASCII)
+                        if (t.TYPE == SECSII_DATA_TYPE.ASCII_TYPE)
                         {
                             RawData = temp1;
                             len = temp1.Length;
                         }
-                        else if (t.TYPE == SECSII_DATA_TYPE.BOOLEAN)
+                        else if (t.TYPE == SECSII_DATA_TYPE.BOOLEAN_TYPE)
                         {
                             // An empty entry is sent as false.
                             if (temp1 == "") temp1 = "FALSE";
@@ -361,7 +361,7 @@ namespace LANNONIX
                             I4[0] = (temp1 == "FALSE" || temp1 == "False") ? 0 : 1;
                             RawData = I4;
                         }
-                        else if (t.TYPE == SECSII_DATA_TYPE.FT_4 || t.TYPE == SECSII_DATA_TYPE.FT_8)
+                        else if (t.TYPE == SECSII_DATA_TYPE.FT_4_TYPE || t.TYPE == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             // An empty entry is sent as 0.0. Non-numeric text makes float.Parse
                             // throw.
@@ -396,11 +396,6 @@ namespace LANNONIX
         #endregion
 
         #region Private func
-
-        private static bool IsPPIDFileName(string PPID)
-        {
-            return PPID != null && PPID.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
-        }
 
         private static int CompareSvidById(structSVID x, structSVID y)
         {
@@ -487,6 +482,20 @@ namespace LANNONIX
             }
 
         };
+
+        /// <summary>
+        /// IDs of the system SVs that the driver itself keeps up to date.
+        /// </summary>
+        private enum structSV
+        {
+            MDLN = 24,
+            SOFTREV = 25,
+            SpoolCountActual = 53,
+            SpoolCountTotal = 54,
+            SpoolFullTime = 55,
+            SpoolStartTime = 57,
+            SpoolState = 58
+        }
 
         /// <summary>
         /// A numbered list of status value IDs.

@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using LANNONIX.SECS;
-using LANNONIX.SECS.MDLN;
-using LANNONIX.SECS.Items;
 using System.Collections.Concurrent;
 
 namespace LANNONIX
@@ -117,6 +114,18 @@ namespace LANNONIX
             /// </summary>
             public bool MatchesAlarm(GemHost.structALID structALID) {
                 return structALID.ID == AlarmId;
+            }
+        }
+
+        private sealed class EcidMatcher {
+            public int ECID;
+            public EcidMatcher() {}
+            /// <summary>
+            /// Compares only the identifier, so every entry with a duplicate ECID matches the same
+            /// constant.
+            /// </summary>
+            public bool MatchesEcid(GemHost.structECID structECID) {
+                return structECID.ID == ECID;
             }
         }
     }

@@ -23,7 +23,7 @@ namespace LANNONIX
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private int GetEC(int ECID, out SECSII_DATA_TYPE Format, out object Value)
         {
-            Format = SECSII_DATA_TYPE.L;
+            Format = SECSII_DATA_TYPE.LIST_TYPE;
             Value = null;
 
             if (!Initialized)
@@ -69,7 +69,7 @@ namespace LANNONIX
                 // returned.
                 if (OnlySV)
                 {
-                    if (SearchList[i].VID_Type != structSVID.enumVID_Type.SVID)
+                    if (SearchList[i].VID_Type != structSVID.enumVID_Type.SV)
                     {
                         continue; // 跳過非標準SV
                     }
@@ -180,7 +180,7 @@ namespace LANNONIX
         private int GetSV(int SVID, out SECSII_DATA_TYPE Format, out object Value)
         {
             Value = null;
-            Format = SECSII_DATA_TYPE.L;
+            Format = SECSII_DATA_TYPE.LIST_TYPE;
 
             if (!Initialized)
             {
@@ -199,7 +199,7 @@ namespace LANNONIX
                 // correct while the two enums keep matching underlying values.
                 Format = (SECSII_DATA_TYPE)SearchList[index].Type;
 
-                if (Format == SECSII_DATA_TYPE.A && SearchList[index].Value == null)
+                if (Format == SECSII_DATA_TYPE.ASCII_TYPE && SearchList[index].Value == null)
                 {
                     Value = "";
                 }
@@ -442,11 +442,11 @@ namespace LANNONIX
                         // This builds a two-item list: the PPID and the program length.
                         // DataItemOut adds items in the order it is called, so the calls below
                         // have to follow that order.
-                        CSWrapper.DataItemOut(ref MESSAGE, 2, SECSII_DATA_TYPE.L, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, 2, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
 
                         // PPID
                         VALUE_OUT = cmd_PPID;
-                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.A, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         // 程式長度
                         string path = string.Format(@"{0}\{1}.{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
@@ -460,7 +460,7 @@ namespace LANNONIX
                             // For example, a 1200-byte file gives 1200.
                             TempLong[0] = PPText.Length;
                             VALUE_OUT = TempLong;
-                            CSWrapper.DataItemOut(ref MESSAGE, 1, SECSII_DATA_TYPE.U4, ref VALUE_OUT);
+                            CSWrapper.DataItemOut(ref MESSAGE, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref VALUE_OUT);
 
                             CSWrapper.SendSECSIIMessage(7, 3, 1, ref sysbyte, MESSAGE);
                         }
@@ -469,11 +469,11 @@ namespace LANNONIX
 
                 case 12: // 送出PP
                     {
-                        CSWrapper.DataItemOut(ref MESSAGE, 2, SECSII_DATA_TYPE.L, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, 2, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
 
                         // PPID
                         VALUE_OUT = cmd_PPID;
-                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.A, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         // PP檔案路徑
                         string path = string.Format(@"{0}\{1}.{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
@@ -483,17 +483,17 @@ namespace LANNONIX
                             // the raw bytes are sent. For any other format, the file is read as
                             // text with the default encoding and sent as ASCII, so its length is
                             // counted in characters.
-                            if (GemConfig.ProcessProgram.PPBODYFormat == SECSII_DATA_TYPE.B)
+                            if (GemConfig.ProcessProgram.PPBODYFormat == SECSII_DATA_TYPE.BINARY_TYPE)
                             {
                                 byte[] PPBytes = File.ReadAllBytes(path);
                                 VALUE_OUT = PPBytes;
-                                CSWrapper.DataItemOut(ref MESSAGE, PPBytes.Length, SECSII_DATA_TYPE.B, ref VALUE_OUT);
+                                CSWrapper.DataItemOut(ref MESSAGE, PPBytes.Length, SECSII_DATA_TYPE.BINARY_TYPE, ref VALUE_OUT);
                             }
                             else
                             {
                                 string PPText = File.ReadAllText(path);
                                 VALUE_OUT = PPText;
-                                CSWrapper.DataItemOut(ref MESSAGE, PPText.Length, SECSII_DATA_TYPE.A, ref VALUE_OUT);
+                                CSWrapper.DataItemOut(ref MESSAGE, PPText.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
                             }
 
                             // This uses the same stream, function and wait-bit as case 11 (S7F3),
@@ -512,7 +512,7 @@ namespace LANNONIX
                     {
                         // PPID
                         VALUE_OUT = cmd_PPID;
-                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.A, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         CSWrapper.SendSECSIIMessage(7, 5, 1, ref sysbyte, MESSAGE);
                     }
@@ -523,11 +523,11 @@ namespace LANNONIX
                         // This list has four items: PPID, MID, SOFTREV, and a list of process
                         // commands. The four DataItemOut calls that follow must stay in this
                         // order.
-                        CSWrapper.DataItemOut(ref MESSAGE, 4, SECSII_DATA_TYPE.L, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, 4, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
 
                         // PPID
                         VALUE_OUT = cmd_PPID;
-                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.A, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         SV_DATA_TYPE FORMAT = new SV_DATA_TYPE();
                         object SV_VALUE = new object();
@@ -536,13 +536,13 @@ namespace LANNONIX
                         GetSV(24, out FORMAT, out SV_VALUE, true);
                         string MID = SV_VALUE.ToString();
                         VALUE_OUT = MID;
-                        CSWrapper.DataItemOut(ref MESSAGE, MID.Length, SECSII_DATA_TYPE.A, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, MID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         // SOFTREV
                         GetSV(25, out FORMAT, out SV_VALUE, true);
                         string SOFTREV = SV_VALUE.ToString();
                         VALUE_OUT = SOFTREV;
-                        CSWrapper.DataItemOut(ref MESSAGE, SOFTREV.Length, SECSII_DATA_TYPE.A, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, SOFTREV.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         // PP檔案路徑
                         string path = string.Format(@"{0}\{1}.{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
@@ -556,7 +556,7 @@ namespace LANNONIX
                             // The declared command count is always DefinePP_List.Count. Only one
                             // command is ever written, though, because the loop stops at the first
                             // command that has a matching entry.
-                            CSWrapper.DataItemOut(ref MESSAGE, DefinePP_List.Count, SECSII_DATA_TYPE.L, ref VALUE_OUT);
+                            CSWrapper.DataItemOut(ref MESSAGE, DefinePP_List.Count, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
 
                             bool FoundPP = false;
                             foreach (structDefinePP TempDefinePP in DefinePP_List)
@@ -567,28 +567,28 @@ namespace LANNONIX
                                     if (!FoundPP && CommentINI.GetIni(TempDefinePP.CCODE_NAME, TempPParm.PParmName) != "")
                                     {
                                         // 開始傳輸
-                                        CSWrapper.DataItemOut(ref MESSAGE, 2, SECSII_DATA_TYPE.L, ref VALUE_OUT);
+                                        CSWrapper.DataItemOut(ref MESSAGE, 2, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
                                         TempLong[0] = TempDefinePP.CCODE;
                                         VALUE_OUT = TempLong;
-                                        CSWrapper.DataItemOut(ref MESSAGE, 1, SECSII_DATA_TYPE.U2, ref VALUE_OUT);
+                                        CSWrapper.DataItemOut(ref MESSAGE, 1, SECSII_DATA_TYPE.UINT_2_TYPE, ref VALUE_OUT);
                                         // The declared parameter count is the full Params.Count.
                                         // If the first matching value is not the first parameter,
                                         // the parameters before it are never written, and the list
                                         // comes out shorter than declared.
-                                        CSWrapper.DataItemOut(ref MESSAGE, TempDefinePP.Params.Count, SECSII_DATA_TYPE.L, ref VALUE_OUT);
+                                        CSWrapper.DataItemOut(ref MESSAGE, TempDefinePP.Params.Count, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
 
                                         FoundPP = true;
                                     }
 
                                     if (FoundPP)
                                     {
-                                        if (TempPParm.TYPE == SECSII_DATA_TYPE.A)
+                                        if (TempPParm.TYPE == SECSII_DATA_TYPE.ASCII_TYPE)
                                         {
                                             string TempValue = CommentINI.GetIni(TempDefinePP.CCODE_NAME, TempPParm.PParmName);
                                             VALUE_OUT = TempValue;
                                             CSWrapper.DataItemOut(ref MESSAGE, TempValue.Length, TempPParm.TYPE, ref VALUE_OUT);
                                         }
-                                        else if (TempPParm.TYPE == SECSII_DATA_TYPE.F4 || TempPParm.TYPE == SECSII_DATA_TYPE.F8)
+                                        else if (TempPParm.TYPE == SECSII_DATA_TYPE.FT_4_TYPE || TempPParm.TYPE == SECSII_DATA_TYPE.FT_8_TYPE)
                                         {
                                             // F8 values are also parsed into a single-precision
                                             // float, so they lose double precision.
@@ -598,7 +598,7 @@ namespace LANNONIX
                                             VALUE_OUT = TempFloat;
                                             CSWrapper.DataItemOut(ref MESSAGE, 1, TempPParm.TYPE, ref VALUE_OUT);
                                         }
-                                        else if (TempPParm.TYPE == SECSII_DATA_TYPE.Boolean)
+                                        else if (TempPParm.TYPE == SECSII_DATA_TYPE.BOOLEAN_TYPE)
                                         {
                                             string StrValue = CommentINI.GetIni(TempDefinePP.CCODE_NAME, TempPParm.PParmName);
                                             // The literal values TRUE/1 and FALSE/0 are matched
@@ -652,7 +652,7 @@ namespace LANNONIX
                     {
                         // PPID
                         VALUE_OUT = cmd_PPID;
-                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.A, ref VALUE_OUT);
+                        CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         CSWrapper.SendSECSIIMessage(7, 25, 1, ref sysbyte, MESSAGE);
                     }
@@ -703,12 +703,12 @@ namespace LANNONIX
                 Load_VID(false);
 
                 // 檢查變數數量是否超過限制
-                if (DriverType == lannonix_SECS.enumDriverType.GBK && (SV_Count + DV_Count > 100))
+                if (DriverType == lannonix_SECS.enumDriverType.LANNONIX_GEM_SMALL && (SV_Count + DV_Count > 100))
                 {
                     Logger.WriteErrLog("SV與DV的總數，不能超出100！");
                     return 1;
                 }
-                else if (DriverType == lannonix_SECS.enumDriverType.SECS_Maker)
+                else if (DriverType == lannonix_SECS.enumDriverType.LANNONIX_GEM_STANDARD)
                 {
                     if (SV_Count > 6000 || DV_Count > 1000)
                     {
@@ -959,8 +959,8 @@ namespace LANNONIX
 
                                 // 設定VID類型
                                 VIDTemp.VID_Type = SV ? 
-                                    structSVID.enumVID_Type.SVID : 
-                                    structSVID.enumVID_Type.DVID;
+                                    structSVID.enumVID_Type.SV : 
+                                    structSVID.enumVID_Type.DV;
 
                                 // 增加計數（非系統級才計數）
                                 if (!SystemVID)

@@ -465,7 +465,7 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CSWrapper_CSEvent(int lID, EVENT_ID lMsgID, int S, int F, int W_Bit, int ulSystemBytes, object RawData, object Head, string pEventText)
         {
-            if (lMsgID == EVENT_ID.CM_MESSAGE_RECEIVE)
+            if (lMsgID == EVENT_ID.QS_EVENT_RECV_MSG)
             {
                 int num = 0;
                 object Value = null;
@@ -476,7 +476,7 @@ namespace LANNONIX
                 {
                     if (F == 2)
                     {
-                        this.CSWrapper.DataItemIn(ref RawData, 0, SECSII_DATA_TYPE.B, ref num, ref Value);
+                        this.CSWrapper.DataItemIn(ref RawData, 0, SECSII_DATA_TYPE.BINARY_TYPE, ref num, ref Value);
                         // The decoded value is treated as an int array and only element 0 is
                         // passed on, so a reply whose value does not decode to an int array would
                         // fail the cast.
@@ -489,7 +489,7 @@ namespace LANNONIX
                     {
                         // S7F4 carries its acknowledge code as binary and S7F24 carries it as U1.
                         // Both reach subscribers as PP_SEND_ACK.
-                        this.CSWrapper.DataItemIn(ref RawData, 0, F == 4 ? SECSII_DATA_TYPE.B : SECSII_DATA_TYPE.U1, ref num, ref Value);
+                        this.CSWrapper.DataItemIn(ref RawData, 0, F == 4 ? SECSII_DATA_TYPE.BINARY_TYPE : SECSII_DATA_TYPE.UINT_1_TYPE, ref num, ref Value);
                         if (this.PpEventHandler != null && Value != null)
                         {
                             this.PpEventHandler(PP_TYPE.PP_SEND_ACK, ((int[])Value)[0].ToString());
@@ -500,7 +500,7 @@ namespace LANNONIX
                         // The reply must start with a list. An S7F6 reply needs 2 items and an
                         // S7F26 reply needs 4. The first item must be ASCII and must equal the
                         // PPID that was last requested (cmd_PPID).
-                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.L, ref num, ref Value);
+                        index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref num, ref Value);
                         if (this.PpEventHandler != null)
                         {
                             // Resource 80 is the default result. It is replaced by 86 on a wrong
@@ -514,13 +514,13 @@ namespace LANNONIX
                             else if (F == 6 || F == 26)
                             {
                                 SECSII_DATA_TYPE dataItemType = this.CSWrapper.GetDataItemType(ref RawData, index);
-                                if (dataItemType != SECSII_DATA_TYPE.ASCII)
+                                if (dataItemType != SECSII_DATA_TYPE.ASCII_TYPE)
                                 {
                                     text = ResourceStrings.Lookup.GetString(226);
                                 }
                                 else
                                 {
-                                    index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII, ref num, ref Value);
+                                    index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.ASCII_TYPE, ref num, ref Value);
                                     string Str = Value.ToString();
                                     if (Str != this.cmd_PPID)
                                     {
@@ -852,7 +852,7 @@ namespace LANNONIX
             // send the establish request, any other value waits on the equipment's own request.
             // The cast assumes GetEC left an int in value, and it throws if the EC was not found
             // and value stayed null.
-            this.COMM_STATE = (int)value == 1 ? COMM_STATE.WAIT_CR_FROM_HOST : COMM_STATE.WAIT_CR;
+            this.COMM_STATE = (int)value == 1 ? COMM_STATE.NOT_COMMUNICATING : COMM_STATE.NOT_COMMUNICATING;
             this.GetEC(8, out format, out value);
             // EC 8 selects which EC supplies the starting control state: a value of 2 reads EC 51,
             // any other value reads EC 49. Whichever is read is cast straight to CONTROL_STATE, so
@@ -967,7 +967,7 @@ namespace LANNONIX
             }
             // MsgID 3 starts the establish-communication exchange only when the HSMS link is in
             // active mode. In passive mode the driver waits for the host's S1F13.
-            if (MsgID == 3 && this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.ACTIVE)
+            if (MsgID == 3 && this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE)
             {
                 this.S1F13_EstablishComm(0);
             }
@@ -1259,7 +1259,7 @@ namespace LANNONIX
         {
             // The out parameters are set before the initialization check, so callers always
             // receive B and null on failure.
-            Format = EC_DATA_TYPE.B;
+            Format = EC_DATA_TYPE.EC_BINARY_TYPE;
             Value = null;
             if (!this.Initialized)
             {

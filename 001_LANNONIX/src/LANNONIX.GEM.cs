@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
-using LANNONIX.SECS;
 
 namespace LANNONIX
 {
@@ -358,7 +357,7 @@ namespace LANNONIX
                                     Logger.WriteErrLog(string.Format(@"Cannot convert SVID to int in report {0}", RPID));
                                 }
                                 // An unknown SVID is logged but kept in the report.
-                                bool svExist = SV_List.Exists(x => x.VID == tmp) || SystemSV_List.Exists(x => x.VID == tmp);
+                                bool svExist = SV_List.Exists(x => x.ID == tmp) || SystemSV_List.Exists(x => x.ID == tmp);
                                 if (!svExist)
                                 {
                                     Logger.WriteErrLog(string.Format(@"SVID Not Found, SVID: {0}", tmp));
@@ -517,7 +516,7 @@ namespace LANNONIX
                                     Logger.WriteErrLog(string.Format(@"ECID Value Over Range Max/Min.., ECID : {0}", structECValue.ID));
                                 }
                             }
-                            else if (structECValue.Type == SECSII_DATA_TYPE.F4_TYPE || structECValue.Type == SECSII_DATA_TYPE.F8_TYPE)
+                            else if (structECValue.Type == SECSII_DATA_TYPE.FT_4_TYPE || structECValue.Type == SECSII_DATA_TYPE.FT_8_TYPE)
                             {
                                 structECValue.Default_Value = float.Parse(structECValue.Default_Value.ToString());
                                 structECValue.Min_Value = float.Parse(structECValue.Min_Value.ToString());
@@ -540,7 +539,7 @@ namespace LANNONIX
                                     Logger.WriteErrLog(string.Format(@"ECID Value Over Range Max/Min.., ECID : {0}", structECValue.ID));
                                 }
                             }
-                            else if (structECValue.Type == SECSII_DATA_TYPE.A_TYPE)
+                            else if (structECValue.Type == SECSII_DATA_TYPE.ASCII_TYPE)
                             {
                                 if (SystemEC)
                                 {
@@ -595,14 +594,14 @@ namespace LANNONIX
                             tmpEC.Unit = (SystemEC == true) ? SystemEC_List[i].Unit : EC_List[i].Unit;
                             using (StreamReader reader1 = new StreamReader(path3, Encoding.Default))
                             {
-                                if ((SystemEC == true) ? (SystemEC_List[i].Type == SECSII_DATA_TYPE.A_TYPE) : (EC_List[i].Type == SECSII_DATA_TYPE.A_TYPE))
+                                if ((SystemEC == true) ? (SystemEC_List[i].Type == SECSII_DATA_TYPE.ASCII_TYPE) : (EC_List[i].Type == SECSII_DATA_TYPE.ASCII_TYPE))
                                 {
                                     // The saved value is parsed by the entry's type and not
                                     // range-checked again; a bad number throws and the outer catch
                                     // stops the rest of the load.
                                     tmpEC.Default_Value = reader1.ReadLine();
                                 }
-                                else if ((SystemEC == true) ? (SystemEC_List[i].Type == SECSII_DATA_TYPE.F8_TYPE || SystemEC_List[i].Type == SECSII_DATA_TYPE.F4_TYPE) : (EC_List[i].Type == SECSII_DATA_TYPE.F8_TYPE || EC_List[i].Type == SECSII_DATA_TYPE.F4_TYPE))
+                                else if ((SystemEC == true) ? (SystemEC_List[i].Type == SECSII_DATA_TYPE.FT_8_TYPE || SystemEC_List[i].Type == SECSII_DATA_TYPE.FT_4_TYPE) : (EC_List[i].Type == SECSII_DATA_TYPE.FT_8_TYPE || EC_List[i].Type == SECSII_DATA_TYPE.FT_4_TYPE))
                                 {
                                     tmpEC.Default_Value = float.Parse(reader1.ReadLine());
                                 }
@@ -694,17 +693,17 @@ namespace LANNONIX
                     Logger.WriteErrLog(string.Format(@"Updste EC Value fail : the value type is bool want type is interger. ID : {0}", offsetID));
                     return 1;
                 }
-                if (tmp[index].Type == SECSII_DATA_TYPE.I1_TYPE || tmp[index].Type == SECSII_DATA_TYPE.I2_TYPE ||
+                if (tmp[index].Type == SECSII_DATA_TYPE.INT_1_TYPE || tmp[index].Type == SECSII_DATA_TYPE.INT_2_TYPE ||
                     //判斷是否為整數型態，確認是否有符號
-                    tmp[index].Type == SECSII_DATA_TYPE.U1_TYPE ||
-                   tmp[index].Type == SECSII_DATA_TYPE.I4_TYPE ||
-                   tmp[index].Type == SECSII_DATA_TYPE.U2_TYPE ||
-                   tmp[index].Type == SECSII_DATA_TYPE.U4_TYPE)
+                    tmp[index].Type == SECSII_DATA_TYPE.UINT_1_TYPE ||
+                   tmp[index].Type == SECSII_DATA_TYPE.INT_4_TYPE ||
+                   tmp[index].Type == SECSII_DATA_TYPE.UINT_2_TYPE ||
+                   tmp[index].Type == SECSII_DATA_TYPE.UINT_4_TYPE)
                 {
                     // I4 and U4 are compared as long so a U4 value above int.MaxValue, for example
                     // 3000000000, does not overflow; Convert.ToInt32 would throw on it.
-                    if (tmp[index].Type == SECSII_DATA_TYPE.I4_TYPE ||
-                        tmp[index].Type == SECSII_DATA_TYPE.U4_TYPE)
+                    if (tmp[index].Type == SECSII_DATA_TYPE.INT_4_TYPE ||
+                        tmp[index].Type == SECSII_DATA_TYPE.UINT_4_TYPE)
                     {
                         long longtype = Convert.ToInt64(Val);
                         isOK = (longtype >= Convert.ToInt64(tmp[index].Min_Value)) && (longtype <= Convert.ToInt64(tmp[index].Max_Value));
@@ -721,19 +720,19 @@ namespace LANNONIX
                     int boollen = Convert.ToInt32(Val);
                     isOK = (boollen == 0) || (boollen == 1);
                 }
-                else if (tmp[index].Type == SECSII_DATA_TYPE.F4_TYPE)
+                else if (tmp[index].Type == SECSII_DATA_TYPE.FT_4_TYPE)
                 {
                     float floattype = Convert.ToSingle(Val);
                     // These casts unbox Min_Value and Max_Value, which Load_ECID stores as float
                     // for both F4 and F8. The unbox needs that exact boxed type.
                     isOK = (floattype >= (float)tmp[index].Min_Value) && (floattype <= (float)tmp[index].Max_Value);
                 }
-                else if (tmp[index].Type == SECSII_DATA_TYPE.F8_TYPE)
+                else if (tmp[index].Type == SECSII_DATA_TYPE.FT_8_TYPE)
                 {
                     double doulbetype = Convert.ToDouble(Val);
                     isOK = (doulbetype >= (double)tmp[index].Min_Value) && (doulbetype <= (double)tmp[index].Max_Value);
                 }
-                else if (tmp[index].Type == SECSII_DATA_TYPE.A_TYPE)
+                else if (tmp[index].Type == SECSII_DATA_TYPE.ASCII_TYPE)
                 {
                     string a_type = Convert.ToString(Val);
                     // A string EC is checked only for length: 100 characters or fewer.

@@ -88,6 +88,14 @@ namespace LANNONIX
             T8_inter_character = 4,
         }
 
+        private enum LogKind
+        {
+            FH_NONE, SL_REQ, SL_RSP, LT_REQ, LT_ACK, LT_SND, LT_RSP, HBREQ1, HBRSP1, HBREQ2, HBRSP2,
+            CT_REQ, CT_RSP, FH_SND, FH_STOP, WT_IN, WT_RET
+        }
+
+        private static readonly Encoding ASCII_Encoding = Encoding.ASCII;
+
         private struct MessageEventData
         {
             public int DeviceId;
@@ -406,9 +414,9 @@ namespace LANNONIX
             return EnableComm();
         }
 
-        public int lannonixItemIn(ref object pRawData, int lCurOffset, SECSII_DATA_TYPE lType, out int pLen, ref object pData) // SECS-II type
+        public int lannonixItemIn(ref object pRawData, int lCurOffset, SECSII_DATA_TYPE lType, ref int pLen, ref object pData) // SECS-II type
         {
-            return DataItemIn(ref pRawData, lCurOffset, lType, out pLen, ref pData);
+            return DataItemIn(ref pRawData, lCurOffset, lType, ref pLen, ref pData);
         }
 
         public SECSII_DATA_TYPE lannonixGetItemType(ref object pRawData, int lCurOffset)
@@ -599,11 +607,11 @@ namespace LANNONIX
             return 1;
         }
 
-        public int DataItemIn(ref object pRawData, int lCurOffset, SECSII_DATA_TYPE lType, out int pLen, ref object pData) // SECS-II type
+        public int DataItemIn(ref object pRawData, int lCurOffset, SECSII_DATA_TYPE lType, ref int pLen, ref object pData) // SECS-II type
         {
             byte[] data = (byte[])pRawData;
             pLen = 0;
-            if (lCurOffset > data.Length || (int)lType != GetDataItemType(data, lCurOffset) || (int)lType == 0) // error data OR wrong SECS-II type .
+            if (lCurOffset >= data.Length || (int)lType != GetDataItemType(data, lCurOffset) || (int)lType == 0) // error data OR wrong SECS-II type .
             {
                 return 0;
             }
@@ -734,7 +742,7 @@ namespace LANNONIX
         public SECSII_DATA_TYPE GetDataItemType(ref object pRawData, int lCurOffset)
         {
             byte[] data = (byte[])pRawData;
-            int iType = GetDataItemType(data, lCurOffset);
+            int iType = lCurOffset < data.Length ? GetDataItemType(data, lCurOffset) : 0;
             return (SECSII_DATA_TYPE)iType;
         }
 
@@ -755,7 +763,10 @@ namespace LANNONIX
         public int DataItemOut(ref object pRawData, int lLen, SECSII_DATA_TYPE lType, ref object pData)
         {
             byte[] data = (byte[])pRawData;
-            int length = HexCarry(lLen);
+            // The length bytes hold the item's byte count, so an array's count is its elements times their size.
+            int length = HexCarry(lType == SECSII_DATA_TYPE.FT_8_TYPE ? lLen * 8L
+                : (lType == SECSII_DATA_TYPE.UINT_4_TYPE || lType == SECSII_DATA_TYPE.INT_4_TYPE || lType == SECSII_DATA_TYPE.FT_4_TYPE) ? lLen * 4L
+                : (lType == SECSII_DATA_TYPE.UINT_2_TYPE || lType == SECSII_DATA_TYPE.INT_2_TYPE) ? lLen * 2L : lLen);
             if (length > 3)
             {
                 return 0;
@@ -1279,7 +1290,7 @@ namespace LANNONIX
                     {
                         _pLen = 99;
                         object data = null;
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.LIST_TYPE, out _pLen, ref data);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.LIST_TYPE, ref _pLen, ref data);
                         StrTemp(_count);
                         NewLine("<L [" + _pLen + "]");
                         _pcount[_count] = _pLen;
@@ -1287,13 +1298,13 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.ASCII_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.ASCII_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.ASCII_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         NewLine("<A [" + _pLen + "] " + '"' + _pData + '"' + ">");
                     }
                     else if (_type == SECSII_DATA_TYPE.BINARY_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.BINARY_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.BINARY_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         uint[] resultint = ((uint[])_pData);
                         byte[] bresult = new byte[resultint.Length];
@@ -1306,7 +1317,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.BOOLEAN_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.BOOLEAN_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.BOOLEAN_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         uint[] SWconvert2 = (uint[])_pData;
@@ -1319,7 +1330,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.UINT_1_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_1_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_1_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         uint[] SWconvert2 = (uint[])_pData;
@@ -1332,7 +1343,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.UINT_2_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_2_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_2_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         uint[] SWconvert2 = (uint[])_pData;
@@ -1345,7 +1356,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.UINT_4_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_4_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_4_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         uint[] SWconvert2 = (uint[])_pData;
@@ -1358,7 +1369,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.INT_1_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_1_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_1_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         int[] SWconvert2 = (int[])_pData;
@@ -1371,7 +1382,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.INT_2_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_2_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_2_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         int[] SWconvert2 = (int[])_pData;
@@ -1384,7 +1395,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.INT_4_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_4_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_4_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         int[] SWconvert2 = (int[])_pData;
@@ -1397,7 +1408,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.FT_4_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.FT_4_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.FT_4_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         float[] SWconvert2 = (float[])_pData;
@@ -1410,7 +1421,7 @@ namespace LANNONIX
                     }
                     else if (_type == SECSII_DATA_TYPE.FT_8_TYPE)
                     {
-                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.FT_8_TYPE, out _pLen, ref _pData);
+                        _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.FT_8_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
                         double[] SWconvert2 = (double[])_pData;
