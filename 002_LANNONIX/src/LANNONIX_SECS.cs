@@ -1829,7 +1829,7 @@ namespace LANNONIX
                                 for (int i = 0; i < LineCnt; i++)
                                 {
                                     string line;
-                                    if (rawD.Length % SSR_Len == 0 || i != LineCnt - 1)
+                                    if (MsgLen % SSR_Len == 0 || i != LineCnt - 1)
                                     {
                                         byte[] lineBytes = new byte[SSR_Len];
                                         Buffer.BlockCopy(rawD, i * SSR_Len + 4, lineBytes, 0, lineBytes.Length);
@@ -1871,7 +1871,7 @@ namespace LANNONIX
                                 for (int i = 0; i < LineCnt; i++)
                                 {
                                     string line;
-                                    if (rawD.Length % SSR_Len == 0 || i != LineCnt - 1)
+                                    if (MsgLen % SSR_Len == 0 || i != LineCnt - 1)
                                     {
                                         byte[] lineBytes = new byte[SSR_Len];
                                         Buffer.BlockCopy(rawD, i * SSR_Len + 4, lineBytes, 0, lineBytes.Length);
@@ -2197,7 +2197,7 @@ namespace LANNONIX
             while (!Quit_Thread_Flag)
             {
                 ++count;
-                if (count >= ReplyTimeout)
+                if (count > ReplyTimeout && !bfr_VectorSES9.Contains(iSendSB))
                 {
                     LinkTest_event(TimeoutKind.T3_reply, iSendSB);
                     return;
