@@ -152,9 +152,8 @@ namespace LANNONIX
                                     // A parameter line before any header hits a null block; the
                                     // exception is caught and 1 is returned.
                                     structDefinePp.PParm.PParmName = strArray2[0].Trim();
-                                    // "Value" is appended to the type text before it is parsed
-                                    // against SECSII_DATA_TYPE.
-                                    structDefinePp.PParm.TYPE = (SECSII_DATA_TYPE)Enum.Parse(typeof(SECSII_DATA_TYPE), strArray2[1].Trim() + "Value");
+                                    // The type text names a SECSII_DATA_TYPE member.
+                                    structDefinePp.PParm.TYPE = (SECSII_DATA_TYPE)Enum.Parse(typeof(SECSII_DATA_TYPE), strArray2[1].Trim());
                                     if (structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.ASCII_TYPE || structDefinePp.PParm.TYPE == SECSII_DATA_TYPE.BOOLEAN_TYPE)
                                     {
                                         // ASCII and boolean parameters have no range, so Min and

@@ -415,7 +415,7 @@ namespace LANNONIX
         /// <summary>
         /// 執行製程程式相關命令
         /// </summary>
-        /// <param name="CmdID">命令ID: 11=S7F3送出PP長度, 12=S7F3送出PP, 13=S7F5請求PP, 14=S7F23送出格式化PP, 15=S7F25請求格式化PP, 21=更新SV 40</param>
+        /// <param name="CmdID">命令ID: 11=S7F1送出PP長度, 12=S7F3送出PP, 13=S7F5請求PP, 14=S7F23送出格式化PP, 15=S7F25請求格式化PP, 21=更新SV 40</param>
         /// <param name="Param1">參數1</param>
         /// <param name="Param2">參數2，輸出參數</param>
         /// <returns>0表示成功，其他值表示失敗</returns>
@@ -462,7 +462,7 @@ namespace LANNONIX
                             VALUE_OUT = TempLong;
                             CSWrapper.DataItemOut(ref MESSAGE, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref VALUE_OUT);
 
-                            CSWrapper.SendSECSIIMessage(7, 3, 1, ref sysbyte, MESSAGE);
+                            CSWrapper.SendSECSIIMessage(7, 1, 1, ref sysbyte, MESSAGE);
                         }
                     }
                     break;
@@ -496,8 +496,8 @@ namespace LANNONIX
                                 CSWrapper.DataItemOut(ref MESSAGE, PPText.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
                             }
 
-                            // This uses the same stream, function and wait-bit as case 11 (S7F3),
-                            // but here the second item is the program body.
+                            // Unlike case 11 (S7F1, the program length), this is S7F3 and the
+                            // second item is the program body.
                             CSWrapper.SendSECSIIMessage(7, 3, 1, ref sysbyte, MESSAGE);
 
                         }
