@@ -763,7 +763,8 @@ namespace LANNONIX
         public int DataItemOut(ref object pRawData, int lLen, SECSII_DATA_TYPE lType, ref object pData)
         {
             byte[] data = (byte[])pRawData;
-            // The length bytes hold the item's byte count, so an array's count is its elements times their size.
+            // The length bytes hold the item's byte count: for an array, its elements times their
+            // size.
             int length = HexCarry(lType == SECSII_DATA_TYPE.FT_8_TYPE ? lLen * 8L
                 : (lType == SECSII_DATA_TYPE.UINT_4_TYPE || lType == SECSII_DATA_TYPE.INT_4_TYPE || lType == SECSII_DATA_TYPE.FT_4_TYPE) ? lLen * 4L
                 : (lType == SECSII_DATA_TYPE.UINT_2_TYPE || lType == SECSII_DATA_TYPE.INT_2_TYPE) ? lLen * 2L : lLen);
