@@ -817,7 +817,7 @@ namespace LANNONIX
                         else if (st.Type == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             double doubleValue = Convert.ToDouble(str);
-                            if (doubleValue > (double)st.Max_Value || doubleValue < (double)st.Min_Value)
+                            if (doubleValue > Convert.ToDouble(st.Max_Value) || doubleValue < Convert.ToDouble(st.Min_Value))
                             {
                                 eac = SecsGem_State.EquipmentConstantAck.value_out_of_range;
                                 break;

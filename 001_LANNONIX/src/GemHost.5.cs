@@ -196,14 +196,14 @@ namespace LANNONIX
                             // A zero sample count or a zero period is a request to stop the trace;
                             // stopping with no trace running is answered ok and does nothing.
                             bool stopTrace = lTRID.Qty == 0 || lTRID.Period == 0;
-                            if (!(stopTrace && TraceThrad == null))
+                            if (!(stopTrace && (TraceThrad == null || !TraceThrad.IsAlive)))
                             {
                                 // Stopping only sets a flag; RunTraceTick is expected to see it
                                 // and end, so the thread may still be running when the reply goes
                                 // out.
                                 if (stopTrace && TraceThrad != null && TraceThrad.IsAlive)
                                     TraceStop = true;
-                                else if (TraceThrad == null || (TraceThrad.ThreadState != System.Threading.ThreadState.Running))
+                                else if (TraceThrad == null || !TraceThrad.IsAlive)
                                 {
                                     lTRID.SentCount = 0;
                                     TraceData = lTRID;

@@ -658,7 +658,7 @@ namespace LANNONIX
             CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
             //STIME		A16
-            string now = DateTime.Now.ToString("yyyyMMddHHmmssFF");
+            string now = DateTime.Now.ToString("yyyyMMddHHmmssff");
             object temp = now;
             CSWrapper.DataItemOut(ref RawData, now.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
 

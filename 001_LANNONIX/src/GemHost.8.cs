@@ -51,9 +51,10 @@ namespace LANNONIX
             IniFile ppini;
             if (isOtherFolderInProcessProgram(PPID, out IniPath))
             {
-                // Keeps the folder part of IniPath, for example "D:\PP\A.ini" gives "D:\PP".
+                // Keeps the folder part of IniPath with its separator, for example "D:\PP\A.ini"
+                // gives "D:\PP\", since IniFile adds none.
                 // IniPath must contain a backslash or Substring throws.
-                string Caption = IniPath.Substring(0, IniPath.LastIndexOf("\\"));
+                string Caption = IniPath.Substring(0, IniPath.LastIndexOf("\\") + 1);
                 ppini = new IniFile(Caption, PPID + GemConfig.ProcessProgram.PPExtName);
             }
             else
@@ -144,9 +145,9 @@ namespace LANNONIX
                     }
                     else if (type == SECSII_DATA_TYPE.FT_4_TYPE || type == SECSII_DATA_TYPE.FT_8_TYPE)
                     {
-                        // FT_8 items are also read back as float[] here, so they are range checked
-                        // and stored with float precision.
-                        float temp = ((float[]) Data)[0];
+                        // DataItemIn gives float[] for FT_4 and double[] for FT_8; both are range
+                        // checked and stored with float precision.
+                        float temp = Convert.ToSingle(((Array)Data).GetValue(0));
                         if (temp > (float) PP.Params[x].Max || temp < (float) PP.Params[x].Min)
                         {
                             cmd_PPID = "Parameter Exceeding range!";
@@ -261,7 +262,7 @@ namespace LANNONIX
             }
             else if (isOtherFolderInProcessProgram(PPID, out IniPath))
             {
-                string Caption = IniPath.Substring(0, IniPath.LastIndexOf("\\"));
+                string Caption = IniPath.Substring(0, IniPath.LastIndexOf("\\") + 1);
                 ppini = new IniFile(Caption, PPID + GemConfig.ProcessProgram.PPExtName);
             }
             else

@@ -365,13 +365,13 @@ namespace LANNONIX
         public int EventReportSend(int EventID)
         {
             // dataID is incremented before it is used, so the first report goes out with 1. After
-            // a report is sent with 65536, the counter is reset to 0 and the next report uses 1
+            // a report is sent with 65535, the counter is reset to 0 and the next report uses 1
             // again. The counter also has no check for Initialized.
             dataID++;
             int result = (int)S6F11_EventReportSend(dataID, EventID);
 
             // 重置數據ID計數器
-            if (dataID > 65535)
+            if (dataID >= 65535)
             {
                 dataID = 0;
             }
@@ -449,7 +449,7 @@ namespace LANNONIX
                         CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         // 程式長度
-                        string path = string.Format(@"{0}\{1}.{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
+                        string path = string.Format(@"{0}{1}{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
                         // If the file is missing, nothing is sent and 0 is still returned. This
                         // differs from case 12, which returns 1.
                         if (File.Exists(path))
@@ -476,7 +476,7 @@ namespace LANNONIX
                         CSWrapper.DataItemOut(ref MESSAGE, cmd_PPID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         // PP檔案路徑
-                        string path = string.Format(@"{0}\{1}.{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
+                        string path = string.Format(@"{0}{1}{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
                         if (File.Exists(path))
                         {
                             // The configured PPBODY format decides how the file is read. For B,
@@ -545,7 +545,7 @@ namespace LANNONIX
                         CSWrapper.DataItemOut(ref MESSAGE, SOFTREV.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         // PP檔案路徑
-                        string path = string.Format(@"{0}\{1}.{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
+                        string path = string.Format(@"{0}{1}{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
                         if (File.Exists(path))
                         {
                             // Parameter values come from an INI file named after the PPID in the

@@ -724,13 +724,13 @@ namespace LANNONIX
                 {
                     float floattype = Convert.ToSingle(Val);
                     // These casts unbox Min_Value and Max_Value, which Load_ECID stores as float
-                    // for both F4 and F8. The unbox needs that exact boxed type.
+                    // for both F4 and F8, so the F8 branch below reads them with Convert.ToDouble.
                     isOK = (floattype >= (float)tmp[index].Min_Value) && (floattype <= (float)tmp[index].Max_Value);
                 }
                 else if (tmp[index].Type == SECSII_DATA_TYPE.FT_8_TYPE)
                 {
                     double doulbetype = Convert.ToDouble(Val);
-                    isOK = (doulbetype >= (double)tmp[index].Min_Value) && (doulbetype <= (double)tmp[index].Max_Value);
+                    isOK = (doulbetype >= Convert.ToDouble(tmp[index].Min_Value)) && (doulbetype <= Convert.ToDouble(tmp[index].Max_Value));
                 }
                 else if (tmp[index].Type == SECSII_DATA_TYPE.ASCII_TYPE)
                 {
