@@ -62,10 +62,14 @@ namespace LANNONIX.Tests
         public void InitializeReadsTheShippedConfigurationUpToTheHiddenDataFiles()
         {
             GemHost gem = new GemHost(new lannonix_SECS());
-            string empty = Path.Combine(Path.GetTempPath(), "gem-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(empty);
-            Assert.Equal(101, gem.lannonixInitialize(empty + Path.DirectorySeparatorChar));
-            Directory.Delete(empty);
+            string folder = Path.Combine(Path.GetTempPath(), "gem-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Assert.Equal(101, gem.lannonixInitialize(folder + Path.DirectorySeparatorChar));
+            // With Spooling=1, the shipped files without Spool_Data fail the spool setup.
+            foreach (string file in Directory.GetFiles(GemLink.Shipped))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            Assert.Equal(120, gem.lannonixInitialize(folder + Path.DirectorySeparatorChar));
+            Directory.Delete(folder, true);
             Assert.Equal(149, gem.lannonixInitialize(GemLink.Shipped));
         }
 

@@ -263,9 +263,10 @@ namespace LANNONIX
             string str1 = string.Format("{0}\\Spool_Data\\", (object)this.IniPath);
             string[] files = Directory.GetFiles(str1);
             string[] strArray = File.ReadAllLines(str1 + "Spool_State.ini");
-            // The message count is taken from the fifth line of the state file, starting at column
-            // 12.
-            int num = int.Parse(strArray[4].Substring(12));
+            // The message count is the fifth line of the state file, read as Spool_Initialize
+            // reads it: the trimmed text after the last ']'.
+            int num = int.Parse(strArray[4].Substring(strArray[4].LastIndexOf(']') + 1).Trim());
+            this.SpoolArray.Clear();
             int index = 0;
             foreach (string path in files)
             {
@@ -323,7 +324,7 @@ namespace LANNONIX
                     this.RaiseEvent(0, this.SpoolArray[index].StreamNumber, this.SpoolArray[index].FunctionNumber, this.SpoolArray[index].W_Bit, this.g_SystemBytes, this.SpoolArray[index].RawData, this.SpoolArray[index].RawData.Length);
                     if (!Request)
                     {
-                        File.Delete(string.Format("{0}{1}.txt", (object)str1, (object)this.SpoolArray[index].FileName));
+                        File.Delete(string.Format("{0}{1}.ini", (object)str1, (object)this.SpoolArray[index].FileName));
                         File.Delete(string.Format("{0}{1}", (object)str1, (object)this.SpoolArray[index].FileName));
                     }
                 }
@@ -335,7 +336,7 @@ namespace LANNONIX
                     File.Delete(path);
                     using (StreamWriter streamWriter = new StreamWriter(path))
                     {
-                        streamWriter.WriteLine("[State] Not Empty");
+                        streamWriter.WriteLine("[State] 0");
                         streamWriter.WriteLine("[InP] 0");
                         streamWriter.WriteLine("[OutP] 0");
                         streamWriter.WriteLine("[Actual] 0");
@@ -394,7 +395,7 @@ namespace LANNONIX
                                     // These messages are resent with system bytes 0, not
                                     // g_SystemBytes.
                                     this.RaiseEvent(0, this.SpoolArray[index1].StreamNumber, this.SpoolArray[index1].FunctionNumber, this.SpoolArray[index1].W_Bit, num1, this.SpoolArray[index1].RawData, this.SpoolArray[index1].RawData.Length);
-                                    File.Delete(string.Format("{0}{1}.txt", (object)path1, (object)this.SpoolArray[index1].FileName));
+                                    File.Delete(string.Format("{0}{1}.ini", (object)path1, (object)this.SpoolArray[index1].FileName));
                                     File.Delete(string.Format("{0}{1}", (object)path1, (object)this.SpoolArray[index1].FileName));
                                     // Matched entries are removed only from disk and the count;
                                     // they stay in SpoolArray.
@@ -409,7 +410,7 @@ namespace LANNONIX
                     File.Delete(path2);
                 using (StreamWriter streamWriter = new StreamWriter(path2))
                 {
-                    streamWriter.WriteLine("[State] Not Empty");
+                    streamWriter.WriteLine(string.Format("[State] {0}", (object)this.SpoolConfig.Status.State));
                     streamWriter.WriteLine("[InP] 0");
                     streamWriter.WriteLine("[OutP] 0");
                     // Actual and Total are both written as the remaining count. Both pointers go

@@ -13,28 +13,28 @@ namespace LANNONIX
     {
         #region Private Func-命里註定
         /// <summary>
-        /// Spools one outgoing message while the link is down. The header goes to SpoolData_N.txt,
-        /// the body bytes to SpoolData_N.dat, and the counters to SpoolInfo.ini, where N is
-        /// SpoolWriteCout. RawData must be a byte[], or the casts throw.
+        /// Spools one outgoing message while the link is down. The header goes to Spool_N.ini,
+        /// the body bytes to Spool_N, and the counters to SpoolInfo.ini, all in Spool_Data, where
+        /// N is SpoolWriteCout. RawData must be a byte[], or the casts throw.
         /// </summary>
         private void WriteSpoolData(int S, int F ,int W_Bit, object RawData)
         {
-            string FilePath = string.Format(@"{0}SpoolData", IniPath);
-            string filename1 = string.Format(@"{0}\SpoolData_{1}.txt", FilePath, SpoolWriteCout);
+            string FilePath = string.Format(@"{0}\Spool_Data", IniPath);
+            string filename1 = string.Format(@"{0}\Spool_{1}.ini", FilePath, SpoolWriteCout);
             // OpenOrCreate does not truncate. If a longer file with the same index is left over,
             // its old tail stays after the new content.
             using (FileStream fsw = File.Open(filename1, FileMode.OpenOrCreate, FileAccess.Write))
             {
                 using (StreamWriter swr = new StreamWriter(fsw))
                 {
-                    swr.WriteLine("StreamB:" + S);
-                    swr.WriteLine("FunctionB:" + F);
-                    swr.WriteLine("WBit:" + W_Bit);
-                    swr.WriteLine("DataCount:" + ((byte[])RawData).Length);
+                    swr.WriteLine("S: " + S);
+                    swr.WriteLine("F: " + F);
+                    swr.WriteLine("W bit: " + W_Bit);
+                    swr.WriteLine("Length: " + ((byte[])RawData).Length);
                 }
             }
 
-            string filename = string.Format(@"{0}\SpoolData_{1}.dat", FilePath, SpoolWriteCout);
+            string filename = string.Format(@"{0}\Spool_{1}", FilePath, SpoolWriteCout);
             using (FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Write))
             {
                 using (BinaryWriter writer = new BinaryWriter(stream))
@@ -43,7 +43,7 @@ namespace LANNONIX
                 }
             }
 
-            // The index is raised only after both files are written, so the .txt/.dat pair share
+            // The index is raised only after both files are written, so the header and body share
             // the same N. If a write throws, the next call reuses the same index.
             SpoolWriteCout++;
 

@@ -480,7 +480,10 @@ namespace LANNONIX
                 // Stored spool data is reset and sent only for a transmit request while spool data
                 // exists. A purge request changes nothing here.
                 if (_RSDA == SecsGem_State.RSDA.ok && _SpoolOut == SecsGem_State.SpoolOut.Transmit)
+                {
+                    ReadSpoolData();
                     ResetAllSpoolData(true);
+                }
 
                 S6F24_Reply(ulSystemBytes, _RSDA);
 
