@@ -42,7 +42,14 @@ namespace LANNONIX.Tests
         {
             using (HsmsPair pair = new HsmsPair())
             {
-                pair.Connect();
+                // The host starts first: it retries until the equipment listens.
+                Assert.Equal(1, pair.Host.Initialize());
+                Assert.Equal(1, pair.Host.Start());
+                Thread.Sleep(500);
+                Assert.Equal(1, pair.Equipment.Initialize());
+                Assert.Equal(1, pair.Equipment.Start());
+                pair.EquipmentEvents.WaitFor(e => e.Id == EVENT_ID.QS_EVENT_CONNECTED);
+                pair.HostEvents.WaitFor(e => e.Id == EVENT_ID.QS_EVENT_CONNECTED);
             }
         }
 
@@ -51,11 +58,12 @@ namespace LANNONIX.Tests
         {
             using (HsmsPair pair = new HsmsPair())
             {
-                pair.Connect();
-                pair.Equipment.ReplyTimeout = 1;
                 byte[] body = Body();
                 int sb = 0;
-                pair.Equipment.SendSECSIIMessage(1, 1, 1, ref sb, body);
+                Assert.Equal(0, pair.Equipment.SendSECSIIMessage(1, 1, 1, ref sb, body));
+                pair.Connect();
+                pair.Equipment.ReplyTimeout = 1;
+                Assert.Equal(1, pair.Equipment.SendSECSIIMessage(1, 1, 1, ref sb, body));
 
                 SecsEvent sent = pair.EquipmentEvents.WaitFor(e => e.Id == EVENT_ID.QS_EVENT_SEND_MSG);
                 Assert.Equal(sb, sent.SystemBytes);
@@ -145,6 +153,7 @@ namespace LANNONIX.Tests
                 Assert.Equal(new[] { 6, 11, 1 }, new[] { whole.S, whole.F, whole.W });
                 Assert.Equal(new byte[] { 0xA5, 2, 7, 8 }, whole.Body);
                 host.Close();
+                pair.EquipmentEvents.WaitFor(e => e.Id == EVENT_ID.QS_EVENT_DISCONNECTED);
             }
         }
 

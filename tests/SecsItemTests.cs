@@ -65,18 +65,19 @@ namespace LANNONIX.Tests
         public void ItemsLongerThan255BytesRoundTrip()
         {
             string text = new string('x', 300);
-            uint[] numbers = Enumerable.Range(0, 100).Select(i => (uint)i * 1000).ToArray();
+            // 256 U4 values are 1024 bytes of data.
+            uint[] numbers = Enumerable.Range(0, 256).Select(i => (uint)i * 1000).ToArray();
             object body = null;
             Out(ref body, 2, SECSII_DATA_TYPE.LIST_TYPE, null);
             Out(ref body, text.Length, SECSII_DATA_TYPE.ASCII_TYPE, text);
             Out(ref body, numbers.Length, SECSII_DATA_TYPE.UINT_4_TYPE, numbers);
 
-            Assert.Equal(2 + 3 + 300 + 3 + 400, ((byte[])body).Length);
+            Assert.Equal(2 + 3 + 300 + 3 + 1024, ((byte[])body).Length);
             int at = 0, len;
             In(body, ref at, SECSII_DATA_TYPE.LIST_TYPE, out len);
             Assert.Equal(text, In(body, ref at, SECSII_DATA_TYPE.ASCII_TYPE, out len));
             Assert.Equal(numbers, In(body, ref at, SECSII_DATA_TYPE.UINT_4_TYPE, out len));
-            Assert.Equal(100, len);
+            Assert.Equal(256, len);
         }
 
         [Fact]

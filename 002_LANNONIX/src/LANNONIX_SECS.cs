@@ -434,9 +434,9 @@ namespace LANNONIX
             return DataItemOut(ref pRawData, lLen, lType, ref pData);
         }
 
-        public void lannonixSendSECSMessage(int S, int F, int W_Bit, ref int ulSystemBytes, object RawData)
+        public int lannonixSendSECSMessage(int S, int F, int W_Bit, ref int ulSystemBytes, object RawData)
         {
-            SendSECSIIMessage(S, F, W_Bit, ref ulSystemBytes, RawData);
+            return SendSECSIIMessage(S, F, W_Bit, ref ulSystemBytes, RawData);
         }
 
         public int Initialize()
@@ -539,13 +539,13 @@ namespace LANNONIX
                 SendSeparationMsg();
                 Quit_Thread_Flag = true;
                 if (_ListenerThread != null && _ListenerThread.IsAlive)
-                    _ListenerThread.Join();
+                    _ListenerThread.Join(3000);
 
                 if (tl != null)
                     tl.Stop();
 
                 if (Connect_thread != null && Connect_thread.IsAlive)
-                    Connect_thread.Join();
+                    Connect_thread.Join(3000);
             }
             catch (Exception) {
                 return 0;
@@ -586,6 +586,9 @@ namespace LANNONIX
 
                 if (tcpClient != null)
                     tcpClient.Close();
+
+                if (tl != null)
+                    tl.Stop();
             }
             catch (Exception)
             {
@@ -1087,11 +1090,11 @@ namespace LANNONIX
 
             } //  End switch(lType)
 
-            if (pRawData != null && (buff.Length != 1024) && (lType != SECSII_DATA_TYPE.LIST_TYPE))
+            if (pRawData != null && (lType != SECSII_DATA_TYPE.LIST_TYPE))
             {
                 Array.Resize(ref data, data.Length + buff.Length + 2 + length);
             }
-            else if (pRawData != null && (buff.Length == 1024) && (lType == SECSII_DATA_TYPE.LIST_TYPE))
+            else if (pRawData != null && (lType == SECSII_DATA_TYPE.LIST_TYPE))
             {
                 Array.Resize(ref data, data.Length + 2 + length);
             }
@@ -1109,7 +1112,7 @@ namespace LANNONIX
             return 1;
         }
 
-        public void SendSECSIIMessage(int S, int F, int W_Bit, ref int ulSystemBytes, object RawData) // SECS-II message
+        public int SendSECSIIMessage(int S, int F, int W_Bit, ref int ulSystemBytes, object RawData) // SECS-II message; 0 if it was not sent
         {
             try
             {
@@ -1121,7 +1124,7 @@ namespace LANNONIX
                     Monitor.Enter(Snd_Mutex2, ref Snd_Mutex2Lock);
                     if (hRet == EVENT_ID.QS_EVENT_DISCONNECTED)
                     {
-                        return; // HSMS connection disconnected
+                        return 0; // HSMS connection disconnected
                     }
 
                     if (lLogEnable == 1)
@@ -1228,7 +1231,9 @@ namespace LANNONIX
             }
             catch (Exception)
             {
+                return 0;
             }
+            return 1;
         }
 
         #endregion public Member Function end
@@ -1701,9 +1706,11 @@ namespace LANNONIX
                 string tmp = String.Empty;
                 byte[] SSR = new byte[10];
                 int SSR_Len = 20;
+                bool TxtBuf_Mutex0Lock = false;
 
                 try
                 {
+                    Monitor.Enter(TxtBuf_Mutex0, ref TxtBuf_Mutex0Lock);
                     if ((rawD != null) && pType != LogKind.WT_IN && pType != LogKind.WT_RET && pType != LogKind.FH_NONE)
                         tmp = ConBytes(rawD);
 
@@ -1853,7 +1860,7 @@ namespace LANNONIX
                                 if (stopWatch.IsRunning)
                                 {
                                     stopWatch.Stop();
-                                    float elapsed = stopWatch.Elapsed.Milliseconds / 1000f;
+                                    float elapsed = (float)stopWatch.Elapsed.TotalSeconds;
                                     LogTemp(String.Format("Elapsed Time: {0} sec", elapsed), true);
                                 }
                                 break;
@@ -1895,7 +1902,7 @@ namespace LANNONIX
                                 if (stopWatch.IsRunning)
                                 {
                                     stopWatch.Stop();
-                                    float elapsed = stopWatch.Elapsed.Milliseconds / 1000f;
+                                    float elapsed = (float)stopWatch.Elapsed.TotalSeconds;
                                     LogTemp(String.Format("Elapsed Time: {0} sec", elapsed), true);
                                 }
                                 break;
@@ -1905,6 +1912,11 @@ namespace LANNONIX
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    if (TxtBuf_Mutex0Lock)
+                        Monitor.Exit(TxtBuf_Mutex0);
                 }
             }
         }//const function LoggerOut end
@@ -2075,7 +2087,7 @@ namespace LANNONIX
                 }
                 catch (Exception)
                 {
-                    break;
+                    tcpClient.Close();
                 }
                 Thread.Sleep(100);
             }
@@ -2120,6 +2132,9 @@ namespace LANNONIX
                         LoggerOut(reqType, lLogEnable == 1, null, null, null, null, null, Len_SML);
                         isSendLinkTest = true;
                         LastSystemBytes = SystemBytes;
+                    }
+                    catch (Exception)
+                    {
                     }
                     finally
                     {
@@ -2239,7 +2254,7 @@ namespace LANNONIX
                         SSRBuf = null;
                         T7_Cnt = 0;
                         LinkTest_event(TimeoutKind.T8_inter_character, 0);
-                        return;
+                        continue;
                     }
                 }
                 Thread.Sleep(1000);
@@ -2437,7 +2452,7 @@ namespace LANNONIX
                     }
                     else
                     {
-                        MultiRBuf = data1;
+                        MultiRBuf = data1.Take(Len1).ToArray();
                         isT7NotSelectedTimeoutStart = true;
                         return false;
                     }
@@ -2649,6 +2664,8 @@ namespace LANNONIX
                         Thread.Sleep(25);
                         byte[] _TEXData = new byte[4096];                                  //RecvByteArray
                         Rcv_Size = ns.Read(_TEXData, 0, _TEXData.Length);
+                        if (Rcv_Size == 0)
+                            throw new IOException("The connection was closed by the peer.");
 
                         bool Snd_Mutex2Lock = false;
                         try
