@@ -89,6 +89,30 @@ namespace LANNONIX.Tests
         }
 
         [Fact]
+        public void DeviceIdCheckAnswersOnlyAnotherDevicesMessageWithS9F1()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "gem-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            foreach (string file in Directory.GetFiles(GemLink.Shipped, "*", SearchOption.AllDirectories))
+            {
+                string copy = folder + file.Substring(GemLink.Shipped.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            File.WriteAllText(folder + "GEM_Para.ini", File.ReadAllText(folder + "GEM_Para.ini").Replace("CheckDeviceID=0", "CheckDeviceID=1"));
+            GemHost gem = new GemHost(new lannonix_SECS());
+            int s9f1 = 0;
+            gem.CGEvent += (lID, S, F, W_Bit, SystemBytes, RawData, Length) => s9f1 += S == 9 && F == 1 ? 1 : 0;
+            Assert.Equal(149, gem.lannonixInitialize(folder));
+
+            object raw = null, own = new byte[] { 0, 0, 0x81, 1, 0, 0, 0, 0, 0, 1 }, other = new byte[] { 0, 5, 0x81, 1, 0, 0, 0, 0, 0, 2 };
+            Assert.Equal(PROCESS_MSG_RESULT.GEM_NOT_READY, gem.lannonixProcMessage(0, 1, 1, 1, 1, 1, ref raw, ref own, ""));
+            Assert.Equal(0, s9f1);
+            Assert.Equal(PROCESS_MSG_RESULT.PROCESS_OK, gem.lannonixProcMessage(0, 1, 1, 1, 1, 2, ref raw, ref other, ""));
+            Assert.Equal(1, s9f1);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void LoadInquireSendsS7F1WithTheProgramLength()
         {
             using (GemLink link = new GemLink())

@@ -312,16 +312,17 @@ namespace LANNONIX
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ResetAllSpoolData(bool Request = false)
+        private void ResetAllSpoolData(bool Request = false, bool Purge = false)
         {
             try
             {
                 string str1 = string.Format("{0}\\Spool_Data\\", (object)this.IniPath);
                 for (int index = 0; index < this.SpoolArray.Count; ++index)
                 {
-                    // Every message is resent with the current g_SystemBytes, in the order held in
-                    // SpoolArray.
-                    this.RaiseEvent(0, this.SpoolArray[index].StreamNumber, this.SpoolArray[index].FunctionNumber, this.SpoolArray[index].W_Bit, this.g_SystemBytes, this.SpoolArray[index].RawData, this.SpoolArray[index].RawData.Length);
+                    // Unless purged, every message is resent with the current g_SystemBytes, in
+                    // the order held in SpoolArray.
+                    if (!Purge)
+                        this.RaiseEvent(0, this.SpoolArray[index].StreamNumber, this.SpoolArray[index].FunctionNumber, this.SpoolArray[index].W_Bit, this.g_SystemBytes, this.SpoolArray[index].RawData, this.SpoolArray[index].RawData.Length);
                     if (!Request)
                     {
                         File.Delete(string.Format("{0}{1}.ini", (object)str1, (object)this.SpoolArray[index].FileName));

@@ -102,9 +102,9 @@ namespace LANNONIX
         }
 
         /// <summary>
-        /// Runs on its own thread: sends one trace report, then sleeps Period seconds while still
-        /// holding objlock. A stop request made through objlock waits up to one full period.
-        /// TraceStop is cleared on the way out so the next trace starts unstopped.
+        /// Runs on its own thread: sends one trace report under objlock, then sleeps Period
+        /// seconds without it, so a stop request made through objlock does not wait for the
+        /// sleep. TraceStop is cleared on the way out so the next trace starts unstopped.
         /// </summary>
         private void TraceTimer(structTraceData TraceData)
         {
@@ -125,12 +125,12 @@ namespace LANNONIX
                         // sent before the check, so a run always sends at least one report.
                         if (TraceData.SentCount >= TraceData.Qty)
                             break;
-
-                        // Period is in seconds. For example, Period 5 sleeps 5000 ms between
-                        // reports.
-                        Thread.Sleep(TraceData.Period * 1000);
                     }
                 }
+
+                // Period is in seconds. For example, Period 5 sleeps 5000 ms between
+                // reports.
+                Thread.Sleep(TraceData.Period * 1000);
             }
 
             if (TraceStop == true)
@@ -650,9 +650,8 @@ namespace LANNONIX
                                     CSWrapper.DataItemOut(ref RawData, ListSV.SVIDs.Count, type, ref TxData);
                                     foreach (var lv in ListSV.SVIDs)
                                     {
-                                        // Every member reads the value of RequestSV[i] itself, not
-                                        // of lv.
-                                        GetSV(RequestSV[i], out SVtype, out TxData);
+                                        // Each member sends its own value.
+                                        GetSV(lv, out SVtype, out TxData);
                                         type = (SECSII_DATA_TYPE)SVtype;
                                         if (type == 0) type = SECSII_DATA_TYPE.LIST_TYPE;
 
@@ -712,8 +711,10 @@ namespace LANNONIX
                                             TxData = longData0;
                                             dataLength = 1;
                                         }
-                                        CSWrapper.DataItemOut(ref RawData, dataLength, type, ref TxData);
+                                        if (type != SECSII_DATA_TYPE.LIST_TYPE)
+                                            CSWrapper.DataItemOut(ref RawData, dataLength, type, ref TxData);
                                     }
+                                    type = SECSII_DATA_TYPE.LIST_TYPE;
                                     break;
                                 }
                             }
@@ -728,13 +729,16 @@ namespace LANNONIX
                                 if (RequestSV[i] == SystemSV_List[j].ID)
                                 {
                                     // For a list-typed system variable, a value that parses as an
-                                    // integer is sent as a single item. Otherwise it must be an
+                                    // integer is sent as a list of one U4. Otherwise it must be an
                                     // int[], and each element is sent as its own one-element U4.
                                     result = int.TryParse(TxData.ToString(), out parInt);
                                     if (result)
                                     {
                                         TxData = parInt;
                                         CSWrapper.DataItemOut(ref RawData, 1, type, ref TxData);
+                                        longData0[0] = parInt;
+                                        TxData = longData0;
+                                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref TxData);
                                         break;
                                     }
 
@@ -866,9 +870,8 @@ namespace LANNONIX
             object TxData = null;
             long[] data = new long[1];
 
-            // The count in the list header is written before matching. An unknown requested ID is
-            // skipped and no entry is written for it, so the header can then count more entries
-            // than follow.
+            // The count in the list header is written before matching. An unknown requested ID
+            // gets an entry with an empty name and unit, so the header counts every entry.
             CSWrapper.DataItemOut(ref RawData, RequestSV.Count == 0 ? SV_List.Count : RequestSV.Count, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
             if (RequestSV.Count == 0)
             {
@@ -904,6 +907,16 @@ namespace LANNONIX
                             CSWrapper.DataItemOut(ref RawData, s.Unit == null ? 0 : s.Unit.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref TxData);
                             break;
                         }
+                    }
+                    if (!SV_List.Exists(item => item.ID == id))
+                    {
+                        CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref TxData);
+                        data[0] = id;
+                        TxData = data;
+                        CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref TxData);
+                        TxData = "";
+                        CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.ASCII_TYPE, ref TxData);
+                        CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.ASCII_TYPE, ref TxData);
                     }
                 }
             }

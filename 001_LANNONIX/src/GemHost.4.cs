@@ -178,9 +178,8 @@ namespace LANNONIX
                     return EVENT_REPORTSEND_RESULT.EVENTID_DISABLED;
                 int num2 = ptr[index1].RPID.Count;
                 // The outer report list is sized from the event's RPID count before the reports
-                // are looked up. If a report ID has no entry in RP_List, its two-element list
-                // header is still written with no body, and the message no longer matches its
-                // declared structure.
+                // are looked up. A report ID with no entry in RP_List is sent with an empty value
+                // list, so the message keeps its declared structure.
                 this.CSWrapper.DataItemOut(ref RawData, num2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                 for (int index2 = 0; index2 < ptr[index1].RPID.Count; ++index2)
                 {
@@ -204,11 +203,10 @@ namespace LANNONIX
                                 // variable has been expanded inline, so that the single-item write
                                 // after the branch is skipped.
                                 flag1 = false;
-                                // A variable type of 0 is treated as unknown. The variable is left
-                                // out, even though the count of its parent list has already been
-                                // written to include it.
+                                // A variable type of 0 is treated as unknown and sent as an empty
+                                // list, so its parent list keeps the count already written.
                                 if (dataType == 0)
-                                    continue;
+                                    dataType = SECSII_DATA_TYPE.LIST_TYPE;
                                 int num3 = 1;
                                 if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                                 {
@@ -237,8 +235,8 @@ namespace LANNONIX
                                     // A LIST variable is expanded through the LIST_SV table into
                                     // one flat level of child values. A child that is itself a
                                     // LIST is written as an empty list, so nesting never goes
-                                    // deeper than one level. If no LIST_SV entry matches, nothing
-                                    // is written for this variable.
+                                    // deeper than one level. If no LIST_SV entry matches, an empty
+                                    // list is written for this variable.
                                     foreach (structLIST_SV structLISTSv in this.LIST_SV)
                                     {
                                         if (structLISTSv.ID == svid)
@@ -248,6 +246,8 @@ namespace LANNONIX
                                             {
                                                 this.GetSV(svId, out svType, out obj);
                                                 dataType = (SECSII_DATA_TYPE)svType;
+                                                if (dataType == 0)
+                                                    dataType = SECSII_DATA_TYPE.LIST_TYPE;
                                                 if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                                                 {
                                                     string str1 = obj == null ? "" : obj.ToString();
@@ -286,6 +286,8 @@ namespace LANNONIX
                                             break;
                                         }
                                     }
+                                    if (!flag1)
+                                        this.CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                                 }
                                 else
                                 {
@@ -299,6 +301,13 @@ namespace LANNONIX
                             }
                             break;
                         }
+                    }
+                    if (!this.RP_List.Exists(rp => rp.ID == index3))
+                    {
+                        num1[0] = index3;
+                        temp = (object)num1;
+                        this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref temp);
+                        this.CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                     }
                 }
                 // The report is fully built before the send decision, so a spooled message carries
@@ -517,9 +526,7 @@ namespace LANNONIX
             object RawData = (object)null;
             object obj = (object)new int[1] { ok ? 0 : 1 };
             this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
-            // The length is fixed at 1 here, unlike the other replies, which pass the encoded
-            // buffer length.
-            this.RaiseEvent(0, 1, 16, 0, SystemBytes, RawData, 1);
+            this.RaiseEvent(0, 1, 16, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -663,10 +670,9 @@ namespace LANNONIX
                         }
                         else
                         {
-                            // Integer values are converted through Int32 first, so a value outside
-                            // the Int32 range throws. The catch below then drops the whole reply,
-                            // and no S2F14 is sent.
-                            numArray1[0] = (long)Convert.ToInt32(temp);
+                            // Integer values are converted through Int64, so a U4 value above the
+                            // Int32 range, such as 3000000000, is sent as it is.
+                            numArray1[0] = Convert.ToInt64(temp);
                             temp = (object)numArray1;
                             pbyInput_Length = 1;
                         }
@@ -732,7 +738,7 @@ namespace LANNONIX
                         }
                         else
                         {
-                            numArray1[0] = (long)Convert.ToInt32(temp);
+                            numArray1[0] = Convert.ToInt64(temp);
                             temp = (object)numArray1;
                             pbyInput_Length = 1;
                         }

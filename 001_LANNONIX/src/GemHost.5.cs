@@ -330,6 +330,7 @@ namespace LANNONIX
                 {
                     foreach (structCEID ceid in Event_List)
                         ceid.RPID.Clear();
+                    RP_List.Clear();
                     File.WriteAllText(path, string.Empty);
                     string path2 = string.Format(ResourceStrings.Lookup.GetString(1494), (object)this.IniPath, (object)ResourceStrings.Lookup.GetString(2098));
                     File.WriteAllText(path2, string.Empty);
@@ -378,9 +379,9 @@ namespace LANNONIX
                         if (File.Exists(path))
                         {
                             string[] readLines = File.ReadAllLines(path, GemConfig.TextEncoding);
-                            // A file of one line is not copied into buf, so a single leftover line
-                            // is dropped from what gets written back.
-                            if (readLines.Length > 1)
+                            // Every existing line is copied into buf, so a single header line is
+                            // kept in what gets written back.
+                            if (readLines.Length > 0)
                                 buf = new List<string>((IEnumerable<string>)readLines);
 
                             // A new RPTID, or an empty file, is appended as a header followed by
@@ -411,10 +412,10 @@ namespace LANNONIX
                                 string str1 = readLines[indexLine];
                                 if (str1.Contains(ResourceStrings.Lookup.GetString(2740)))
                                 {
-                                    // The five leading characters are the header tag; the rest is
-                                    // "id,count", and count says how many following lines belong
-                                    // to this entry and must be removed before the new ones go in.
-                                    string[] strArray = str1.Substring(5).Split(',');
+                                    // The header tag is cut off; the rest is "id,count", and count
+                                    // says how many following lines belong to this entry and must
+                                    // be removed before the new ones go in.
+                                    string[] strArray = str1.Substring(str1.IndexOf(ResourceStrings.Lookup.GetString(2740)) + ResourceStrings.Lookup.GetString(2740).Length).Split(',');
                                     int RptId = 0;
                                     int ExistedCount = 0;
                                     if (!int.TryParse(strArray[0], out RptId))
@@ -581,7 +582,7 @@ namespace LANNONIX
                                 string str1 = readLines[indexLine];
                                 if (str1.Contains(ResourceStrings.Lookup.GetString(2140)))
                                 {
-                                    str1 = str1.Substring(5);
+                                    str1 = str1.Substring(str1.IndexOf(ResourceStrings.Lookup.GetString(2140)) + ResourceStrings.Lookup.GetString(2140).Length);
                                     string[] strArray = str1.Split(',');
                                     int CeId = 0;
                                     int ExistedCount = 0;

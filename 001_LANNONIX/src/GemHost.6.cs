@@ -71,10 +71,7 @@ namespace LANNONIX
             {
                 foreach (structCEID Event_iter in Event_List)
                 {
-                    // Every event not named in the request is switched off first. With enable set,
-                    // the listed events become the only enabled ones. With disable set, every
-                    // event ends up disabled.
-                    Event_iter.Enable = false;
+                    // Only the events named in the request change; the others keep their state.
                     foreach (int CEID_iter in CollectionEventIDList)
                     {
                         if (CEID_iter == Event_iter.ID)
@@ -165,21 +162,9 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void S2F44_Reply(int SystemBytes, SecsGem_State.RSPACK _RSPACK, bool ClearAll, List<structResetSpooling> SF)
         {
-            // The reply message is built and sent only when the spool state is not 1. In state 1
-            // the spool data is read and then reset, either all of it or per stream and function.
-            if (SpoolConfig.Status.State != 1)
-            {
-                object RawData = null, Data = null;
-
-                // Layout is L:2 {RSPACK, L:0}. The empty list stands for the error list with no
-                // entries.
-                CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref Data); 
-                Data = new int[1] { (int)_RSPACK };
-                CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
-                CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
-                CSWrapper.SendSECSIIMessage(2, 44, 0, ref SystemBytes, RawData);
-            }
-            else
+            // The reply message is always sent. In spool state 1 the spool data is first read and
+            // then reset, either all of it or per stream and function.
+            if (SpoolConfig.Status.State == 1)
             {
                 //SEMI E40-0709 ESPC-009-009-003
                 ReadSpoolData();
@@ -193,6 +178,16 @@ namespace LANNONIX
                     ResetSpoolData(SF);
                 }
             }
+
+            object RawData = null, Data = null;
+
+            // Layout is L:2 {RSPACK, L:0}. The empty list stands for the error list with no
+            // entries.
+            CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref Data); 
+            Data = new int[1] { (int)_RSPACK };
+            CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref Data);
+            CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref Data);
+            CSWrapper.SendSECSIIMessage(2, 44, 0, ref SystemBytes, RawData);
         }
         //[Start] - Equipment informs Host of an exception condition.
         //Stream5, Function1, Alarm Report Send, ARS
@@ -445,9 +440,7 @@ namespace LANNONIX
                     CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
                     Data = AL_List[i].Text;
-                    // The ASCII length passed is the UTF-16 byte count of the text. For example,
-                    // "AB" gives 4.
-                    CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(AL_List[i].Text).Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, AL_List[i].Text.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
 
                 }
             }
@@ -483,7 +476,7 @@ namespace LANNONIX
                         CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
                         Data = _name;
-                        CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(_name).Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, _name.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     }
                     else
                     {
@@ -501,7 +494,7 @@ namespace LANNONIX
                         CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref Data);
 
                         Data = _name;
-                        CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(_name).Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
+                        CSWrapper.DataItemOut(ref RawData, _name.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     }
                 }
             }
@@ -555,7 +548,7 @@ namespace LANNONIX
 
                     string text = AL_List[i].Text;
                     Data = text;
-                    CSWrapper.DataItemOut(ref RawData, Encoding.GetEncoding("Unicode").GetBytes(text).Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
+                    CSWrapper.DataItemOut(ref RawData, text.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
 
                 }
             }

@@ -97,8 +97,8 @@ namespace LANNONIX
                                     // sharing numeric values.
                                     SECSII_DATA_TYPE itemType = (SECSII_DATA_TYPE)svType;
 
-                                    // A NULL_TYPE value writes nothing, which leaves the value
-                                    // list shorter than its declared count.
+                                    // A NULL_TYPE value is sent as an empty list, so the value
+                                    // list keeps its declared count.
                                     if (itemType != SECSII_DATA_TYPE.UNKNOWN_TYPE)
                                     {
                                         int nItemLen = 1;
@@ -139,6 +139,7 @@ namespace LANNONIX
                                                     {
                                                         GetSV(lsvAdd, out svType, out data);
                                                         itemType = (SECSII_DATA_TYPE)svType;
+                                                        if (itemType == SECSII_DATA_TYPE.UNKNOWN_TYPE) itemType = SECSII_DATA_TYPE.LIST_TYPE;
 
                                                         //組成 TAG 樹
                                                         if (itemType == SECSII_DATA_TYPE.ASCII_TYPE)
@@ -186,6 +187,9 @@ namespace LANNONIX
                                                     break;
                                                 }
                                             }
+                                            // A list with no LIST_SV entry is sent empty.
+                                            if (!isRecord)
+                                                CSWrapper.DataItemOut(ref vData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref newData);
                                         }
                                         else
                                         {
@@ -221,11 +225,21 @@ namespace LANNONIX
                                         }
 
                                     }
+                                    else
+                                        CSWrapper.DataItemOut(ref vData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref newData);
 
                                 }
                                 // Stops at the first matching report definition.
                                 break;
                             }
+                        }
+                        // A report ID missing from RP_List is sent with an empty value list.
+                        if (!RP_List.Exists(rp => rp.ID == nRpt))
+                        {
+                            u4Temp[0] = nRpt;
+                            newData = u4Temp;
+                            CSWrapper.DataItemOut(ref vData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref newData);
+                            CSWrapper.DataItemOut(ref vData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref newData);
                         }
                     }
 
@@ -283,7 +297,7 @@ namespace LANNONIX
             Double[] r8Temp = new Double[1];
 
             bool isRecord = false;
-            // If no report has this RPTID, no items are written before the raise below.
+            // If no report has this RPTID, an empty list is sent.
             for (int i = 0; i < RP_List.Count; i++)
             {
                 if (RPTID == RP_List[i].ID)
@@ -338,6 +352,7 @@ namespace LANNONIX
                                         {
                                             GetSV(lsvAdd, out svType, out data);
                                             itemType = (SECSII_DATA_TYPE)svType;
+                                            if (itemType == SECSII_DATA_TYPE.UNKNOWN_TYPE) itemType = SECSII_DATA_TYPE.LIST_TYPE;
 
                                             if (itemType == SECSII_DATA_TYPE.ASCII_TYPE)
                                             {
@@ -381,6 +396,9 @@ namespace LANNONIX
                                         break;
                                     }
                                 }
+                                // A list with no LIST_SV entry is sent empty.
+                                if (!isRecord)
+                                    CSWrapper.DataItemOut(ref vHead, 0, SECSII_DATA_TYPE.LIST_TYPE, ref newHead);
                             }
                             else
                             {
@@ -413,6 +431,8 @@ namespace LANNONIX
                                 CSWrapper.DataItemOut(ref vHead, nItemLen, itemType, ref newHead);
                             }
                         }
+                        else
+                            CSWrapper.DataItemOut(ref vHead, 0, SECSII_DATA_TYPE.LIST_TYPE, ref newHead);
 
                     }
 
@@ -421,6 +441,8 @@ namespace LANNONIX
 
             }
 
+            if (vHead == null)
+                CSWrapper.DataItemOut(ref vHead, 0, SECSII_DATA_TYPE.LIST_TYPE, ref newHead);
             // Function 0x14 is 20, the S6F20 reply.
             RaiseEvent(0, 0x6, 0x14, 0, SystemBytes, vHead, ((byte[])vHead).Length);
 
@@ -477,12 +499,17 @@ namespace LANNONIX
                 else
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
 
-                // Stored spool data is reset and sent only for a transmit request while spool data
-                // exists. A purge request changes nothing here.
+                // While spool data exists, a transmit request sends the stored data and a purge
+                // request deletes it unsent.
                 if (_RSDA == SecsGem_State.RSDA.ok && _SpoolOut == SecsGem_State.SpoolOut.Transmit)
                 {
                     ReadSpoolData();
                     ResetAllSpoolData(true);
+                }
+                else if (_RSDA == SecsGem_State.RSDA.ok)
+                {
+                    ReadSpoolData();
+                    ResetAllSpoolData(false, true);
                 }
 
                 S6F24_Reply(ulSystemBytes, _RSDA);
@@ -710,8 +737,8 @@ namespace LANNONIX
                     }
                     else
                     {
-                        // The path here comes only from isOtherFolderInProcessProgram, with no
-                        // fallback to the configured folder.
+                        // The path comes from isOtherFolderInProcessProgram, which falls back to
+                        // the configured folder when the PPID is not found in a subfolder.
                         isOtherFolderInProcessProgram(PPID, out FilePath);
 
                         // An existing recipe is kept unless overwrite is enabled.

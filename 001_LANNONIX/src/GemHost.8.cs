@@ -151,6 +151,7 @@ namespace LANNONIX
                         if (temp > (float) PP.Params[x].Max || temp < (float) PP.Params[x].Min)
                         {
                             cmd_PPID = "Parameter Exceeding range!";
+                            ACKC7 = SecsGem_State.ACKC7.Permission_not_granted;
                             goto Reply;
                         }
                         ppini.SetIni(PP.CCODE_NAME, PP.Params[x].PParmName, temp.ToString());
@@ -161,6 +162,7 @@ namespace LANNONIX
                         if (temp != 0 && temp != 1)
                         {
                             cmd_PPID = "Parameter Exceeding range!";
+                            ACKC7 = SecsGem_State.ACKC7.Permission_not_granted;
                             goto Reply;
                         }
                         // Stored as TRUE/FALSE text; S7F26_Reply turns anything other than
@@ -173,6 +175,7 @@ namespace LANNONIX
                         if (temp > (int) PP.Params[x].Max || temp < (int) PP.Params[x].Min)
                         {
                             cmd_PPID = "Parameter Exceeding range!";
+                            ACKC7 = SecsGem_State.ACKC7.Permission_not_granted;
                             goto Reply;
                         }
                         ppini.SetIni(PP.CCODE_NAME, PP.Params[x].PParmName, ((int[]) Data)[0].ToString());
@@ -328,9 +331,10 @@ namespace LANNONIX
                 {
                     foreach (structDefinePP.structPParm t in PP.Params)
                     {
-                        // flag opens the CCODE block only once, at the first non-empty parameter.
-                        // Parameters after that point are written even when they are empty.
-                        if (ppini.GetIni(PP.CCODE_NAME, t.PParmName) != "" && !flag)
+                        // flag opens the CCODE block only once, at its first parameter, when any of
+                        // its parameters is non-empty. Every parameter is then written, even an
+                        // empty one.
+                        if (!flag && PP.Params.Exists(p => ppini.GetIni(PP.CCODE_NAME, p.PParmName) != ""))
                         {
                             //      <L,2>
                             CSWrapper.DataItemOut(ref CompressedData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref RawData);

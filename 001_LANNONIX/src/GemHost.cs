@@ -388,10 +388,10 @@ namespace LANNONIX
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public int AlarmReportSend(int AlarmID, int AlarmCD)
         {
-            // Only an alarm code of exactly 128 counts as "set", so for example 129 or 255 is
-            // treated as a clear. No result from the inner call is passed back, and the method
-            // always returns 0.
-            AlarmReportSend(AlarmID, AlarmCD == 128);
+            // An alarm code with bit 8 (128) on counts as "set", whatever its category bits, so
+            // for example 129 is a set and 1 a clear. No result from the inner call is passed
+            // back, and the method always returns 0.
+            AlarmReportSend(AlarmID, (AlarmCD & 128) == 128);
             return 0;
         }
 
@@ -431,6 +431,7 @@ namespace LANNONIX
 
             long[] TempLong = new long[1];
             float[] TempFloat = new float[1];
+            double[] TempDouble = new double[1];
 
             int sysbyte = 0;
             Param2 = null;
@@ -450,8 +451,7 @@ namespace LANNONIX
 
                         // 程式長度
                         string path = string.Format(@"{0}{1}{2}", GemConfig.ProcessProgram.PPFilePath, cmd_PPID, GemConfig.ProcessProgram.PPExtName);
-                        // If the file is missing, nothing is sent and 0 is still returned. This
-                        // differs from case 12, which returns 1.
+                        // If the file is missing, nothing is sent and 1 is returned, as in case 12.
                         if (File.Exists(path))
                         {
                             string PPText = File.ReadAllText(path, Encoding.ASCII);
@@ -463,6 +463,10 @@ namespace LANNONIX
                             CSWrapper.DataItemOut(ref MESSAGE, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref VALUE_OUT);
 
                             CSWrapper.SendSECSIIMessage(7, 1, 1, ref sysbyte, MESSAGE);
+                        }
+                        else
+                        {
+                            return 1; // 若PP未被找到，拒絕此請求
                         }
                     }
                     break;
@@ -553,28 +557,26 @@ namespace LANNONIX
                             // never read here.
                             IniFile CommentINI = new IniFile(GemConfig.ProcessProgram.PPFilePath, cmd_PPID + ".INI");
 
-                            // The declared command count is always DefinePP_List.Count. Only one
-                            // command is ever written, though, because the loop stops at the first
-                            // command that has a matching entry.
-                            CSWrapper.DataItemOut(ref MESSAGE, DefinePP_List.Count, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
+                            // The declared command count is the number of commands with at least
+                            // one value in the INI; each of them is written with all its
+                            // parameters.
+                            CSWrapper.DataItemOut(ref MESSAGE, DefinePP_List.FindAll(pp => pp.Params.Exists(p => CommentINI.GetIni(pp.CCODE_NAME, p.PParmName) != "")).Count, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
 
-                            bool FoundPP = false;
+                            bool FoundPP = false, SentPP = false;
                             foreach (structDefinePP TempDefinePP in DefinePP_List)
                             {
                                 foreach (structDefinePP.structPParm TempPParm in TempDefinePP.Params)
                                 {
-                                    // 判斷註解檔中是否有該參數
-                                    if (!FoundPP && CommentINI.GetIni(TempDefinePP.CCODE_NAME, TempPParm.PParmName) != "")
+                                    // 判斷註解檔中是否有該命令的參數
+                                    if (!FoundPP && TempDefinePP.Params.Exists(p => CommentINI.GetIni(TempDefinePP.CCODE_NAME, p.PParmName) != ""))
                                     {
                                         // 開始傳輸
                                         CSWrapper.DataItemOut(ref MESSAGE, 2, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
                                         TempLong[0] = TempDefinePP.CCODE;
                                         VALUE_OUT = TempLong;
                                         CSWrapper.DataItemOut(ref MESSAGE, 1, SECSII_DATA_TYPE.UINT_2_TYPE, ref VALUE_OUT);
-                                        // The declared parameter count is the full Params.Count.
-                                        // If the first matching value is not the first parameter,
-                                        // the parameters before it are never written, and the list
-                                        // comes out shorter than declared.
+                                        // The declared parameter count is the full Params.Count,
+                                        // and the block opens at the first parameter.
                                         CSWrapper.DataItemOut(ref MESSAGE, TempDefinePP.Params.Count, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
 
                                         FoundPP = true;
@@ -590,12 +592,12 @@ namespace LANNONIX
                                         }
                                         else if (TempPParm.TYPE == SECSII_DATA_TYPE.FT_4_TYPE || TempPParm.TYPE == SECSII_DATA_TYPE.FT_8_TYPE)
                                         {
-                                            // F8 values are also parsed into a single-precision
-                                            // float, so they lose double precision.
-                                            // Convert.ToSingle throws if the text is empty or not
-                                            // a number.
-                                            TempFloat[0] = Convert.ToSingle(CommentINI.GetIni(TempDefinePP.CCODE_NAME, TempPParm.PParmName));
-                                            VALUE_OUT = TempFloat;
+                                            // An empty or non-numeric value is sent as 0. F8
+                                            // values are parsed as double.
+                                            string FloatText = CommentINI.GetIni(TempDefinePP.CCODE_NAME, TempPParm.PParmName);
+                                            float.TryParse(FloatText, out TempFloat[0]);
+                                            double.TryParse(FloatText, out TempDouble[0]);
+                                            VALUE_OUT = TempPParm.TYPE == SECSII_DATA_TYPE.FT_8_TYPE ? (object)TempDouble : TempFloat;
                                             CSWrapper.DataItemOut(ref MESSAGE, 1, TempPParm.TYPE, ref VALUE_OUT);
                                         }
                                         else if (TempPParm.TYPE == SECSII_DATA_TYPE.BOOLEAN_TYPE)
@@ -620,16 +622,17 @@ namespace LANNONIX
 
                                 }
 
-                                // Only the first command with a value in the INI is sent, and the
-                                // rest are ignored.
+                                // Every command with a value in the INI is sent; the next one
+                                // opens its own block.
                                 if (FoundPP)
                                 {
-                                    break;
+                                    SentPP = true;
+                                    FoundPP = false;
                                 }
                             }
 
                             // 沒有程式內容描述
-                            if (!FoundPP)
+                            if (!SentPP)
                             {
                                 // 13 means the program file exists but its INI has no values for
                                 // any defined command, and in that case nothing is sent.
@@ -780,11 +783,11 @@ namespace LANNONIX
                 foreach (string TempField in Field)
                 {
                     // 跳過標題和父類別
-                    if (!(TempField.Contains("[NAME]")))
+                    if (!(TempField.Contains("[NAME]")) && TempField.Trim() != "")
                     {
-                        // Processing stops at the first line that is neither a header nor a
-                        // number, and any lines after it are not applied. A blank line, for
-                        // example, stops processing.
+                        // Blank lines are skipped. Processing stops at the first other line that
+                        // is neither a header nor a number, and any lines after it are not
+                        // applied.
                         if (int.TryParse(TempField, out int ID))
                         {
                             bool isOwnCEID = Event_List.Exists(ACE => ACE.ID == ID);

@@ -50,20 +50,20 @@ namespace LANNONIX
 
         public void SetIniInt(String strSection, String strKey, Int64 nDefault)
         {
-            // Only exactly 1 is stored as "T". Every other number, including 0 and negatives, is
-            // stored as "F".
+            // Only exactly 1 is stored as "1". Every other number, including 0 and negatives, is
+            // stored as "0", so GetIniInt reads back 1 or 0.
             if (nDefault == 1)
             {
-                WritePrivateProfileString(strSection, strKey, "T", IniPath);
+                WritePrivateProfileString(strSection, strKey, "1", IniPath);
             }
             else
             {
-                WritePrivateProfileString(strSection, strKey, "F", IniPath);
+                WritePrivateProfileString(strSection, strKey, "0", IniPath);
             }
         }
         public void SetIniInt(String strSection, String strKey)
         {
-            WritePrivateProfileString(strSection, strKey, "F", IniPath);
+            WritePrivateProfileString(strSection, strKey, "0", IniPath);
         }
 
 

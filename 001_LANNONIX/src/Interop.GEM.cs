@@ -580,11 +580,11 @@ namespace LANNONIX
                 byte[] array = (byte[])Head;
 
                 int iDeviceID = Convert2Int(array[0], array[1], false);
-                // When the header ID equals the logical ID, or is above 32767 (the top bit of the
-                // 16-bit field is set), the message is answered with S9F1 and consumed. S1F14 is
-                // exempt, so an establish-communication reply still reaches ProcessMessage. Any
-                // other ID goes on to normal processing.
-                if (lDeviceID == iDeviceID || iDeviceID > 32767)
+                // When the header ID differs from the logical ID, or is above 32767 (the top bit of
+                // the 16-bit field is set), the message is answered with S9F1 and consumed. S1F14
+                // is exempt, so an establish-communication reply still reaches ProcessMessage. A
+                // message for this device goes on to normal processing.
+                if (lDeviceID != iDeviceID || iDeviceID > 32767)
                 {
                     if (S != 1 || F != 14)
                     {

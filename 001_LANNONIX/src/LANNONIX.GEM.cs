@@ -67,10 +67,9 @@ namespace LANNONIX
                                                     {
                                                         try
                                                         {
-                                                            // Substring(5) leaves the "<Event" tag's last letter
-                                                            // in front; Int32.TryParse then fails on it and CEID
-                                                            // stays 0. The same cut is used for "<Report".
-                                                            s = s.Substring(5);
+                                                            // The "<Event" tag is cut off, leaving "id,count".
+                                                            // The same cut is used for "<Report".
+                                                            s = s.Substring(s.IndexOf("<Event") + "<Event".Length);
                                                             int CEID = 0;
                                                             string[] ITEM_INFO = s.Split(',');
                                                             Int32.TryParse(ITEM_INFO[0], out CEID);
@@ -133,7 +132,7 @@ namespace LANNONIX
                                 {
                                     if (s.Contains("<Event"))
                                     {
-                                        s = s.Substring(5);
+                                        s = s.Substring(s.IndexOf("<Event") + "<Event".Length);
                                         int CEID = 0;
                                         string[] ITEM_INFO = s.Split(',');
                                         Int32.TryParse(ITEM_INFO[0], out CEID);
@@ -339,7 +338,7 @@ namespace LANNONIX
                             if (s.Contains("<Report"))
                             {
                                 structRP = new structRPID();
-                                s = s.Substring(5);
+                                s = s.Substring(s.IndexOf("<Report") + "<Report".Length);
                                 string[] ITEM_INFO = s.Split(',');
                                 Int32.TryParse(ITEM_INFO[0], out RPID);
                                 Int32.TryParse(ITEM_INFO[1], out total_sv);
@@ -398,7 +397,7 @@ namespace LANNONIX
                                 if (s.Contains("<Report"))
                                 {
                                     structRP = new structRPID();
-                                    s = s.Substring(5);
+                                    s = s.Substring(s.IndexOf("<Report") + "<Report".Length);
                                     int RPID = 0;
                                     string[] ITEM_INFO = s.Split(',');
                                     Int32.TryParse(ITEM_INFO[0], out RPID);
@@ -473,11 +472,12 @@ namespace LANNONIX
                         if (!LINE.Contains("//"))
                         {
                             string[] ITEM = LINE.Split(',');
-                            // A short line is only logged; reading ITEM[6] below then throws, and
-                            // the outer catch ends the load for all later lines too.
-                            if (ITEM.Length < 6)
+                            // A line with fewer than seven fields is logged and skipped, so the
+                            // later lines still load.
+                            if (ITEM.Length < 7)
                             {
                                 Logger.WriteErrLog(SystemEC ? @"Error: GEM\system_ec.xml Format Error" : @"Error: GEM\ec.xml Format Error");
+                                continue;
                             }
                             structECID structECValue = new structECID();
                             structECValue.Name = ITEM[0].Trim();
@@ -592,7 +592,7 @@ namespace LANNONIX
                             tmpEC.Max_Value = (SystemEC == true) ? SystemEC_List[i].Max_Value : EC_List[i].Max_Value;
                             tmpEC.Name = (SystemEC == true) ? SystemEC_List[i].Name : EC_List[i].Name;
                             tmpEC.Unit = (SystemEC == true) ? SystemEC_List[i].Unit : EC_List[i].Unit;
-                            using (StreamReader reader1 = new StreamReader(path3, Encoding.Default))
+                            using (StreamReader reader1 = new StreamReader(path3, Encoding.UTF8))
                             {
                                 if ((SystemEC == true) ? (SystemEC_List[i].Type == SECSII_DATA_TYPE.ASCII_TYPE) : (EC_List[i].Type == SECSII_DATA_TYPE.ASCII_TYPE))
                                 {
