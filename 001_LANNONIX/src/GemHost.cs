@@ -560,15 +560,16 @@ namespace LANNONIX
                             // The declared command count is the number of commands with at least
                             // one value in the INI; each of them is written with all its
                             // parameters.
-                            CSWrapper.DataItemOut(ref MESSAGE, DefinePP_List.FindAll(pp => pp.Params.Exists(p => CommentINI.GetIni(pp.CCODE_NAME, p.PParmName) != "")).Count, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
+                            List<structDefinePP> ValuedPP = DefinePP_List.FindAll(pp => pp.Params.Exists(p => CommentINI.GetIni(pp.CCODE_NAME, p.PParmName) != ""));
+                            CSWrapper.DataItemOut(ref MESSAGE, ValuedPP.Count, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
 
-                            bool FoundPP = false, SentPP = false;
+                            bool FoundPP = false;
                             foreach (structDefinePP TempDefinePP in DefinePP_List)
                             {
                                 foreach (structDefinePP.structPParm TempPParm in TempDefinePP.Params)
                                 {
                                     // 判斷註解檔中是否有該命令的參數
-                                    if (!FoundPP && TempDefinePP.Params.Exists(p => CommentINI.GetIni(TempDefinePP.CCODE_NAME, p.PParmName) != ""))
+                                    if (!FoundPP && ValuedPP.Contains(TempDefinePP))
                                     {
                                         // 開始傳輸
                                         CSWrapper.DataItemOut(ref MESSAGE, 2, SECSII_DATA_TYPE.LIST_TYPE, ref VALUE_OUT);
@@ -624,15 +625,11 @@ namespace LANNONIX
 
                                 // Every command with a value in the INI is sent; the next one
                                 // opens its own block.
-                                if (FoundPP)
-                                {
-                                    SentPP = true;
-                                    FoundPP = false;
-                                }
+                                FoundPP = false;
                             }
 
                             // 沒有程式內容描述
-                            if (!SentPP)
+                            if (ValuedPP.Count == 0)
                             {
                                 // 13 means the program file exists but its INI has no values for
                                 // any defined command, and in that case nothing is sent.
