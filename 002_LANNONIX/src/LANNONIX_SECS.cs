@@ -2213,12 +2213,14 @@ namespace LANNONIX
             while (!Quit_Thread_Flag)
             {
                 ++count;
-                if (count > ReplyTimeout && !bfr_VectorSES9.Contains(iSendSB))
+                bool replied;
+                lock (replyList_Mutex) replied = bfr_VectorSES9.Contains(iSendSB);
+                if (count > ReplyTimeout && !replied)
                 {
                     LinkTest_event(TimeoutKind.T3_reply, iSendSB);
                     return;
                 }
-                else if (bfr_VectorSES9.Contains(iSendSB))
+                else if (replied)
                 {
                     bool replyList_MutexLock = false;
                     try
