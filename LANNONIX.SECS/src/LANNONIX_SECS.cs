@@ -153,10 +153,10 @@ namespace LANNONIX
         private Thread Connect_thread;          // Active connection thread
         private readonly Stopwatch stopWatch = new Stopwatch(); // stopWatch timer
         private readonly SynchronizationContext QSyncCtxt;
-        private readonly object TxtBuf_Mutex0 = new object();   // log lock
-        private readonly object Sencc_Mutex1 = new object();    // system bytes lock
+        private readonly object log_Mutex = new object();       // log lock
+        private readonly object systemBytes_Mutex = new object(); // system bytes lock
         private readonly object replyList_Mutex = new object(); // reply list lock
-        private readonly object Snd_Mutex2 = new object();      // send and receive lock
+        private readonly object sendReceive_Mutex = new object(); // send and receive lock
 
         private int Rcv_Size;
         private int LogHeader_Cnt;            // number of log sessions started
@@ -186,13 +186,13 @@ namespace LANNONIX
 
         private string logFilePath;           // Full Path  for log File
         private string logFileRecord;         // Log record time stamp
-        private string tmpStr;                // Driver version text
+        private string versionText;           // Driver version text
         private string header;                // Log record message
         private string Header_Data;           // SML text of the current message
 
         private bool disableHSMS;           // Disable HSMS communication initial false
         private bool isClientDisc;          // Driver is being destroyed
-        private bool is1stSep;              // Write log session header on next start
+        private bool isNewLogSession;       // Write log session header on next start
         private bool isMsgIncomplete;       // Received message still incomplete
         private bool isLinkTestSent;        // LINKTEST.req sent, waiting for reply
         private byte[] SSRBuf;              // Received message buffer
@@ -200,19 +200,19 @@ namespace LANNONIX
         private byte[] MultiRBuf;           // Buffer for a received length header shorter than 4 bytes
         private uint MsgLen;                // Logged message length
         private uint LineCnt;               // Logged message line count
-        private int GetSSR_Cnt;             // Message length of the current message
-        private int Remain_count;           // System bytes counter
+        private int messageLength;          // Message length of the current message
+        private int systemBytesCounter;     // System bytes counter
         private int ndx;                    // Current offset for DataItemOut
         private int lLinkTest;              // LinkTest Count time
         private int SystemBytes;            // Last sent system bytes
         private int lFirst_Part_Len;        // Bytes still missing for the current message
-        private int T7_Cnt;                 // T8 inter character counter
-        private readonly List<int> bfr_VectorSES9 = new List<int>(); // received reply system bytes
+        private int T8_Cnt;                 // T8 inter character counter
+        private readonly List<int> replyList = new List<int>(); // received reply system bytes
         private List<string> Data_List = new List<string>(); // log lines not yet written
         private int LastSystemBytes;          // System bytes of the last LINKTEST.req
-        private int T8_Cnt;                 // T6 control counter
+        private int T6_Cnt;                 // T6 control counter
         private bool Quit_Thread_Flag = false;     // make threads quit
-        private static int iCnt = 0;
+        private static int driverCount = 0;
         private bool isMultiLicence;            // Is Multi-Licence
 
 
@@ -243,7 +243,7 @@ namespace LANNONIX
                         }
                         if (LinkTest_thread == null || !LinkTest_thread.IsAlive)
                         {
-                            LinkTest_thread = new Thread(T7_Linktest) { IsBackground = true };
+                            LinkTest_thread = new Thread(LinkTest_Send) { IsBackground = true };
                             LinkTest_thread.Start();  //For Active & Passive
                         }
                         if (T6_Thread == null || !T6_Thread.IsAlive)
@@ -339,7 +339,7 @@ namespace LANNONIX
             }
         } // block T8 end
 
-        private bool isT7NotSelectedTimeoutStart
+        private bool isT8InterCharacterTimeoutStart
         {
             get => isMsgIncomplete;
             set
@@ -347,10 +347,10 @@ namespace LANNONIX
                 if (value != isMsgIncomplete)
                 {
                     isMsgIncomplete = value;
-                    T7_Cnt = 0;
+                    T8_Cnt = 0;
                 }
             }
-        } // property isT7NotSelectedTimeoutStart end
+        } // property isT8InterCharacterTimeoutStart end
 
         private bool isSendLinkTest
         {
@@ -360,7 +360,7 @@ namespace LANNONIX
                 if (value != isLinkTestSent)
                 {
                     isLinkTestSent = value;
-                    T8_Cnt = 0;
+                    T6_Cnt = 0;
                 }
             }
         } // property isSendLinkTest end
@@ -377,8 +377,8 @@ namespace LANNONIX
             }
 
             DriverType = (enumDriverType)GetLicenceType();
-            isMultiLicence = (int)DriverType >= 10;
-            iCnt++;
+            isMultiLicence = DriverType >= enumDriverType.LANNONIX_SECS_MULTI;
+            driverCount++;
             QSyncCtxt = SynchronizationContext.Current;
 
         }
@@ -456,7 +456,7 @@ namespace LANNONIX
                 }
             }
 
-            if ((isMultiLicence) && (iCnt > MAX_MULTI_NUM))
+            if ((isMultiLicence) && (driverCount > MAX_MULTI_NUM))
             {
                 throw new ArgumentNullException(string.Format("Maximum number of driver is {0}", DriverType));
             }
@@ -480,7 +480,7 @@ namespace LANNONIX
                 ipEndPoint = new IPEndPoint(IPAddress.Parse(szRemoteIP), nRemotePort);
             }
 
-            Remain_count = ran.Next(0, 10000000);
+            systemBytesCounter = ran.Next(0, 10000000);
 
             return 1;
         }
@@ -493,7 +493,7 @@ namespace LANNONIX
                 if (HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_PASSIVE_MODE)
                 {
                     if (LogHeader_Cnt == 0)
-                        is1stSep = true;
+                        isNewLogSession = true;
                     LoggerOut(LogKind.FH_NONE, lLogEnable == 1);
 
                     bool TL_Bind = tl != null && tl.Server.IsBound;
@@ -514,7 +514,7 @@ namespace LANNONIX
 
                 //hsms_active
                 if (LogHeader_Cnt == 0)
-                    is1stSep = true;
+                    isNewLogSession = true;
 
                 if (Connect_thread == null || !Connect_thread.IsAlive)
                 {
@@ -1116,12 +1116,12 @@ namespace LANNONIX
         {
             try
             {
-                bool Snd_Mutex2Lock = false;
+                bool sendReceive_MutexLock = false;
                 try
                 {
                     ReplyWaiter waiter = new ReplyWaiter();
                     waiter.Owner = this;
-                    Monitor.Enter(Snd_Mutex2, ref Snd_Mutex2Lock);
+                    Monitor.Enter(sendReceive_Mutex, ref sendReceive_MutexLock);
                     if (hRet == EVENT_ID.QS_EVENT_DISCONNECTED)
                     {
                         return 0; // HSMS connection disconnected
@@ -1135,39 +1135,39 @@ namespace LANNONIX
 
                     byte[] bHSMSRaw = new byte[4];
                     byte[] bSSR = new byte[4];
-                    byte[] btntemp = RawData == null ? new byte[0] : (byte[])RawData;
+                    byte[] body = RawData == null ? new byte[0] : (byte[])RawData;
 
-                    bool Sencc_Mutex1Lock = false;
+                    bool systemBytes_MutexLock = false;
                     try
                     {
-                        Monitor.Enter(Sencc_Mutex1, ref Sencc_Mutex1Lock);
+                        Monitor.Enter(systemBytes_Mutex, ref systemBytes_MutexLock);
                         if ((W_Bit == 1) || (S == 9) || (S == 6) && (F == 1))
                         {
                             if (ulSystemBytes >= int.MaxValue)
                             {
-                                Remain_count = ran.Next(0, 10000000);
+                                systemBytesCounter = ran.Next(0, 10000000);
                             }
-                            ulSystemBytes = Remain_count++;
+                            ulSystemBytes = systemBytesCounter++;
                         }
                         SystemBytes = ulSystemBytes;
                     }
                     finally
                     {
-                        if (Sencc_Mutex1Lock)
-                            Monitor.Exit(Sencc_Mutex1);
+                        if (systemBytes_MutexLock)
+                            Monitor.Exit(systemBytes_Mutex);
                     }
 
                     object bSECSIIRaw = null;
                     byte[] bMessage = new byte[10];
                     int i = 0;
-                    byte[] _bSECSIIRaw_ = new byte[6];
-                    _bSECSIIRaw_[0] = (byte)0x00;
-                    _bSECSIIRaw_[1] = (byte)lDeviceID;
-                    _bSECSIIRaw_[2] = W_Bit == 1 ? (byte)(S + 128) : (byte)S;
-                    _bSECSIIRaw_[3] = (byte)F;
+                    byte[] headerStart = new byte[6];
+                    headerStart[0] = (byte)0x00;
+                    headerStart[1] = (byte)lDeviceID;
+                    headerStart[2] = W_Bit == 1 ? (byte)(S + 128) : (byte)S;
+                    headerStart[3] = (byte)F;
                     Int2FourBytes(bSSR, ulSystemBytes);
 
-                    MyConcat2(bMessage, ref i, _bSECSIIRaw_, 6, bSSR, 4);
+                    MyConcat2(bMessage, ref i, headerStart, 6, bSSR, 4);
                     bSECSIIRaw = bMessage;
 
                     string tmpStr = string.Format("{0} /Recieve[{1},{2}] : ", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), S, F);
@@ -1179,11 +1179,11 @@ namespace LANNONIX
                             tmpStr = tmpStr + bMessage[iIdx].ToString("X2") + " ";
                     }
 
-                    int len = bMessage.Length + btntemp.Length;
+                    int len = bMessage.Length + body.Length;
                     Int2FourBytes(bHSMSRaw, len);
-                    TXtSSRBuf = new byte[bHSMSRaw.Length + bMessage.Length + btntemp.Length];
+                    TXtSSRBuf = new byte[bHSMSRaw.Length + bMessage.Length + body.Length];
                     int result = 0;
-                    MyConcat3(TXtSSRBuf, ref result, bHSMSRaw, bHSMSRaw.Length, bMessage, bMessage.Length, btntemp, btntemp.Length);
+                    MyConcat3(TXtSSRBuf, ref result, bHSMSRaw, bHSMSRaw.Length, bMessage, bMessage.Length, body, body.Length);
 
                     waiter.SndDataFormat = new MessageEventData
                     {
@@ -1205,28 +1205,28 @@ namespace LANNONIX
 
                     if (W_Bit == 1)
                     {
-                        Thread WatiTh = new Thread(waiter.Run) { IsBackground = true };
-                        WatiTh.Start();
+                        Thread waiterThread = new Thread(waiter.Run) { IsBackground = true };
+                        waiterThread.Start();
                     }
 
                     QSyncCtxt.Post(new SendOrPostCallback(CSEvent_callback), waiter.SndDataFormat);
 
-                    bool TxtBuf_Mutex0Lock = false;
+                    bool log_MutexLock = false;
                     try
                     {
-                        Monitor.Enter(TxtBuf_Mutex0, ref TxtBuf_Mutex0Lock);
+                        Monitor.Enter(log_Mutex, ref log_MutexLock);
                         LoggerOut(LogKind.WT_IN, lLogEnable == 1, RawData, S, F, W_Bit, ulSystemBytes, TXtSSRBuf);
                     }
                     finally
                     {
-                        if (TxtBuf_Mutex0Lock)
-                            Monitor.Exit(TxtBuf_Mutex0);
+                        if (log_MutexLock)
+                            Monitor.Exit(log_Mutex);
                     }
                 }
                 finally
                 {
-                    if (Snd_Mutex2Lock)
-                        Monitor.Exit(Snd_Mutex2);
+                    if (sendReceive_MutexLock)
+                        Monitor.Exit(sendReceive_Mutex);
                 }
             }
             catch (Exception)
@@ -1240,7 +1240,7 @@ namespace LANNONIX
 
         #region private Member Function
 
-        private void T7_Wati(object o)  // Writes the SML text of a message to the log
+        private void WriteSmlLog(object o) // Writes the SML text of a message to the log
         {
             if (lLogEnable == 0)
                 return;
@@ -1318,18 +1318,18 @@ namespace LANNONIX
                         {
                             bresult[k] = (byte)resultint[k];
                         }
-                        string SWconvert2 = "0x" + BitConverter.ToString(bresult).Replace("-", "0x");
-                        NewLine("<B [" + _pLen + "]" + " " + SWconvert2 + ">");
+                        string values = "0x" + BitConverter.ToString(bresult).Replace("-", "0x");
+                        NewLine("<B [" + _pLen + "]" + " " + values + ">");
                     }
                     else if (_type == SECSII_DATA_TYPE.BOOLEAN_TYPE)
                     {
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.BOOLEAN_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        uint[] SWconvert2 = (uint[])_pData;
+                        uint[] values = (uint[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + "0x" + Convert.ToString(SWconvert2[k], 16).ToUpper();
+                            temp = temp + "0x" + Convert.ToString(values[k], 16).ToUpper();
                         }
 
                         NewLine("<Boolean[" + _pLen + "] " + temp + ">");
@@ -1339,10 +1339,10 @@ namespace LANNONIX
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_1_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        uint[] SWconvert2 = (uint[])_pData;
+                        uint[] values = (uint[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + " " + (Convert.ToString(SWconvert2[k]));
+                            temp = temp + " " + (Convert.ToString(values[k]));
                         }
 
                         NewLine("<UB[" + _pLen + "] " + temp + ">");
@@ -1352,10 +1352,10 @@ namespace LANNONIX
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_2_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        uint[] SWconvert2 = (uint[])_pData;
+                        uint[] values = (uint[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + " " + (Convert.ToString(SWconvert2[k]));
+                            temp = temp + " " + (Convert.ToString(values[k]));
                         }
 
                         NewLine("<U2[" + _pLen + "] " + temp + ">");
@@ -1365,10 +1365,10 @@ namespace LANNONIX
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.UINT_4_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        uint[] SWconvert2 = (uint[])_pData;
+                        uint[] values = (uint[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + " " + (Convert.ToString(SWconvert2[k]));
+                            temp = temp + " " + (Convert.ToString(values[k]));
                         }
 
                         NewLine("<U4[" + _pLen + "] " + temp + ">");
@@ -1378,10 +1378,10 @@ namespace LANNONIX
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_1_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        int[] SWconvert2 = (int[])_pData;
+                        int[] values = (int[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + " " + (Convert.ToString(SWconvert2[k]));
+                            temp = temp + " " + (Convert.ToString(values[k]));
                         }
 
                         NewLine("<I1[" + _pLen + "] " + temp + ">");
@@ -1391,10 +1391,10 @@ namespace LANNONIX
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_2_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        int[] SWconvert2 = (int[])_pData;
+                        int[] values = (int[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + " " + (Convert.ToString(SWconvert2[k]));
+                            temp = temp + " " + (Convert.ToString(values[k]));
                         }
 
                         NewLine("<I2[" + _pLen + "] " + temp + ">");
@@ -1404,10 +1404,10 @@ namespace LANNONIX
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.INT_4_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        int[] SWconvert2 = (int[])_pData;
+                        int[] values = (int[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + " " + (Convert.ToString(SWconvert2[k]));
+                            temp = temp + " " + (Convert.ToString(values[k]));
                         }
 
                         NewLine("<I4[" + _pLen + "] " + temp + ">");
@@ -1417,10 +1417,10 @@ namespace LANNONIX
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.FT_4_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        float[] SWconvert2 = (float[])_pData;
+                        float[] values = (float[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + " " + (Convert.ToString(SWconvert2[k]));
+                            temp = temp + " " + (Convert.ToString(values[k]));
                         }
 
                         NewLine("<F4[" + _pLen + "] " + temp + ">");
@@ -1430,10 +1430,10 @@ namespace LANNONIX
                         _itIndex = DataItemIn(ref o, _itIndex, SECSII_DATA_TYPE.FT_8_TYPE, ref _pLen, ref _pData);
                         StrTemp(_count);
                         temp = "";
-                        double[] SWconvert2 = (double[])_pData;
+                        double[] values = (double[])_pData;
                         for (int k = 0; k <= _pLen - 1; k++)
                         {
-                            temp = temp + " " + (Convert.ToString(SWconvert2[k]));
+                            temp = temp + " " + (Convert.ToString(values[k]));
                         }
                         NewLine("<F8[" + _pLen + "] " + temp + ">");
                     }
@@ -1706,11 +1706,11 @@ namespace LANNONIX
                 string tmp = String.Empty;
                 byte[] SSR = new byte[10];
                 int SSR_Len = 20;
-                bool TxtBuf_Mutex0Lock = false;
+                bool log_MutexLock = false;
 
                 try
                 {
-                    Monitor.Enter(TxtBuf_Mutex0, ref TxtBuf_Mutex0Lock);
+                    Monitor.Enter(log_Mutex, ref log_MutexLock);
                     if ((rawD != null) && pType != LogKind.WT_IN && pType != LogKind.WT_RET && pType != LogKind.FH_NONE)
                         tmp = ConBytes(rawD);
 
@@ -1718,17 +1718,17 @@ namespace LANNONIX
                     {
                         case LogKind.FH_NONE:
                             {
-                                if (is1stSep)
+                                if (isNewLogSession)
                                 {
                                     LogTemp("==================================================", false);
                                     LogHeader_Cnt++;
-                                    is1stSep = false;
+                                    isNewLogSession = false;
                                 }
                                 string strVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
                                 strVersion = strVersion.Substring(0, strVersion.LastIndexOf('.'));
                                 logFileRecord = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
-                                tmpStr = String.Format("SECS Driver Ver.[{0}]{1}", strVersion, DriverType);
-                                LogTemp(String.Format("{0} [TYPE=0x00] {1}", logFileRecord, tmpStr), true);
+                                versionText = String.Format("SECS Driver Ver.[{0}]{1}", strVersion, DriverType);
+                                LogTemp(String.Format("{0} [TYPE=0x00] {1}", logFileRecord, versionText), true);
                                 break;
                             }
                         case LogKind.SL_REQ:
@@ -1830,7 +1830,7 @@ namespace LANNONIX
                                 header = String.Format("Receive Primary S{0}F{1}SB[{2}]", (int)ilS, (int)iF, (int)ulSystemByte);
                                 LogTemp(String.Format("{0} [TYPE=0x00] {1}", logFileRecord, header), false);
                                 if (rawD == null || rawD.Length < 4)
-                                    MsgLen = (uint)GetSSR_Cnt;
+                                    MsgLen = (uint)messageLength;
                                 else
                                     MsgLen = ConvertIntToUint(rawD[0], rawD[1], rawD[2], rawD[3]);
                                 LineCnt = MsgLen % SSR_Len == 0 ? MsgLen / 20 : MsgLen / 20 + 1;
@@ -1856,7 +1856,7 @@ namespace LANNONIX
                                         LogTemp(line, false);
                                 }
                                 LogTemp(String.Format("S{0}F{1}{2}", (int)ilS, (int)iF, ((int)W_Bit == 1 ? "W" : "")), false);
-                                T7_Wati(RawData);
+                                WriteSmlLog(RawData);
                                 if (stopWatch.IsRunning)
                                 {
                                     stopWatch.Stop();
@@ -1898,7 +1898,7 @@ namespace LANNONIX
                                         LogTemp(line, false);
                                 }
                                 LogTemp(String.Format("S{0}F{1}{2}", (int)ilS, (int)iF, ((int)W_Bit == 1 ? "W" : "")), false);
-                                T7_Wati(RawData);
+                                WriteSmlLog(RawData);
                                 if (stopWatch.IsRunning)
                                 {
                                     stopWatch.Stop();
@@ -1915,8 +1915,8 @@ namespace LANNONIX
                 }
                 finally
                 {
-                    if (TxtBuf_Mutex0Lock)
-                        Monitor.Exit(TxtBuf_Mutex0);
+                    if (log_MutexLock)
+                        Monitor.Exit(log_Mutex);
                 }
             }
         }//const function LoggerOut end
@@ -1954,20 +1954,20 @@ namespace LANNONIX
                 byte[] rawData = new byte[14];
                 int i;
 
-                bool Sencc_Mutex1Lock = false;
+                bool systemBytes_MutexLock = false;
                 try
                 {
-                    Monitor.Enter(Sencc_Mutex1, ref Sencc_Mutex1Lock);
+                    Monitor.Enter(systemBytes_Mutex, ref systemBytes_MutexLock);
                     if (SystemBytes >= int.MaxValue)
                     {
-                        Remain_count = ran.Next(0, 10000000);
+                        systemBytesCounter = ran.Next(0, 10000000);
                     }
-                    SystemBytes = Remain_count++;
+                    SystemBytes = systemBytesCounter++;
                 }
                 finally
                 {
-                    if (Sencc_Mutex1Lock)
-                        Monitor.Exit(Sencc_Mutex1);
+                    if (systemBytes_MutexLock)
+                        Monitor.Exit(systemBytes_Mutex);
                 }
 
                 Int2FourBytes(bSSR, SystemBytes);
@@ -1976,16 +1976,16 @@ namespace LANNONIX
                 bw.Write(rawData);
                 bw.Flush();
 
-                bool TxtBuf_Mutex0Lock = false;
+                bool log_MutexLock = false;
                 try
                 {
-                    Monitor.Enter(TxtBuf_Mutex0, ref TxtBuf_Mutex0Lock);
+                    Monitor.Enter(log_Mutex, ref log_MutexLock);
                     LoggerOut(LogKind.FH_SND, lLogEnable == 1, null, null, null, null, null, rawData);
                 }
                 finally
                 {
-                    if (TxtBuf_Mutex0Lock)
-                        Monitor.Exit(TxtBuf_Mutex0);
+                    if (log_MutexLock)
+                        Monitor.Exit(log_Mutex);
                 }
             }
             catch (Exception)
@@ -1998,7 +1998,7 @@ namespace LANNONIX
         #region private Member Variable blockF
         private void CSEvent_callback(object o)
         {
-            MessageEventData o_temp = (MessageEventData)o;
+            MessageEventData eventData = (MessageEventData)o;
             if (hRet == EVENT_ID.QS_EVENT_DISCONNECTED)
             {
                 this.Quit_Thread_Flag = true;
@@ -2007,11 +2007,11 @@ namespace LANNONIX
 
             if (CSEvent != null)
             {
-                CSEvent(o_temp.DeviceId, o_temp.EventId, o_temp.StreamNumber, o_temp.FunctionNumber, o_temp.ReplyExpected, o_temp.SystemBytes, o_temp.RawData, o_temp.Header, o_temp.Text);
+                CSEvent(eventData.DeviceId, eventData.EventId, eventData.StreamNumber, eventData.FunctionNumber, eventData.ReplyExpected, eventData.SystemBytes, eventData.RawData, eventData.Header, eventData.Text);
             }
             if (QSEvent != null)
             {
-                QSEvent(o_temp.DeviceId, o_temp.EventId, o_temp.StreamNumber, o_temp.FunctionNumber, o_temp.ReplyExpected, o_temp.SystemBytes, o_temp.RawData, o_temp.Header, o_temp.Text);
+                QSEvent(eventData.DeviceId, eventData.EventId, eventData.StreamNumber, eventData.FunctionNumber, eventData.ReplyExpected, eventData.SystemBytes, eventData.RawData, eventData.Header, eventData.Text);
             }
         }
 
@@ -2093,12 +2093,12 @@ namespace LANNONIX
             }
         }
 
-        private void T7_Linktest() // sends LINKTEST.req every lLinkTestPeriod seconds
+        private void LinkTest_Send() // sends LINKTEST.req every lLinkTestPeriod seconds
         {
-            byte[] head_SELECT = new byte[]{0x00, 0x00, 0x00, 0x0A, 0xFF, 0xFF, 0x00, 0x00,
+            byte[] head_LINKTEST = new byte[]{0x00, 0x00, 0x00, 0x0A, 0xFF, 0xFF, 0x00, 0x00,
             0x00, 0x05}; // header for LINKTEST.req
-            byte[] _TEXBuf = new byte[4];
-            byte[] Len_SML = new byte[14];
+            byte[] systemBytesBuf = new byte[4];
+            byte[] linkTestMsg = new byte[14];
             lLinkTest = 0;
             int len;
             while ((hRet != EVENT_ID.QS_EVENT_DISCONNECTED) && !Quit_Thread_Flag)
@@ -2107,29 +2107,29 @@ namespace LANNONIX
 
                 if (lLinkTest >= lLinkTestPeriod)
                 {
-                    bool Sencc_Mutex1Lock = false;
+                    bool systemBytes_MutexLock = false;
 
                     try
                     {
-                        Monitor.Enter(Sencc_Mutex1, ref Sencc_Mutex1Lock);
+                        Monitor.Enter(systemBytes_Mutex, ref systemBytes_MutexLock);
                         lLinkTest = 0;
                         len = 0;
 
                         if (SystemBytes >= int.MaxValue)
                         {
-                            Remain_count = ran.Next(0, 10000000);
+                            systemBytesCounter = ran.Next(0, 10000000);
                         }
-                        SystemBytes = Remain_count++;
-                        Int2FourBytes(_TEXBuf, SystemBytes);
-                        MyConcat2(Len_SML, ref len, head_SELECT, 10, _TEXBuf, 4);
+                        SystemBytes = systemBytesCounter++;
+                        Int2FourBytes(systemBytesBuf, SystemBytes);
+                        MyConcat2(linkTestMsg, ref len, head_LINKTEST, 10, systemBytesBuf, 4);
                         LogKind reqType;
                         if (HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_PASSIVE_MODE)
                             reqType = LogKind.LT_SND;
                         else
                             reqType = LogKind.HBREQ2;
-                        bw.Write(Len_SML);
+                        bw.Write(linkTestMsg);
                         bw.Flush();
-                        LoggerOut(reqType, lLogEnable == 1, null, null, null, null, null, Len_SML);
+                        LoggerOut(reqType, lLogEnable == 1, null, null, null, null, null, linkTestMsg);
                         isSendLinkTest = true;
                         LastSystemBytes = SystemBytes;
                     }
@@ -2138,8 +2138,8 @@ namespace LANNONIX
                     }
                     finally
                     {
-                        if (Sencc_Mutex1Lock)
-                            Monitor.Exit(Sencc_Mutex1);
+                        if (systemBytes_MutexLock)
+                            Monitor.Exit(systemBytes_Mutex);
                     }
                 }
                 Thread.Sleep(1000);
@@ -2147,46 +2147,46 @@ namespace LANNONIX
             return;
         }
 
-        private void LinkTest_event(TimeoutKind hRev, int CST = 0) // reports a timeout as S9F9
+        private void Timeout_event(TimeoutKind kind, int sentSystemBytes = 0) // reports a timeout as S9F9
         {
-            bool Sencc_Mutex1Lock = false;
+            bool systemBytes_MutexLock = false;
             try
             {
-                Monitor.Enter(Sencc_Mutex1, ref Sencc_Mutex1Lock);
+                Monitor.Enter(systemBytes_Mutex, ref systemBytes_MutexLock);
 
                 if (SystemBytes >= int.MaxValue)
                 {
-                    Remain_count = ran.Next(0, 10000000);
+                    systemBytesCounter = ran.Next(0, 10000000);
                 }
-                SystemBytes = Remain_count++;
+                SystemBytes = systemBytesCounter++;
 
-                byte[] SSR = new byte[10];
-                byte[] SSR_Len = new byte[6];
-                SSR_Len[2] = 9;   // S9
-                SSR_Len[3] = 9;   // F9
-                byte[] _TEXBuf = new byte[4];
-                Int2FourBytes(_TEXBuf, SystemBytes);
+                byte[] s9f9Header = new byte[10];
+                byte[] headerStart = new byte[6];
+                headerStart[2] = 9; // S9
+                headerStart[3] = 9; // F9
+                byte[] systemBytesBuf = new byte[4];
+                Int2FourBytes(systemBytesBuf, SystemBytes);
                 int k = 0;
-                MyConcat2(SSR, ref k, SSR_Len, SSR_Len.Length, _TEXBuf, 4);
+                MyConcat2(s9f9Header, ref k, headerStart, headerStart.Length, systemBytesBuf, 4);
 
-                string timerName = hRev.ToString().Substring(0, 2);
+                string timerName = kind.ToString().Substring(0, 2);
                 string tmp;
-                if (hRev == TimeoutKind.T3_reply)
-                    tmp = String.Format("{0} [{1} Timeout] SystemBytes={2}", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), timerName, CST);
+                if (kind == TimeoutKind.T3_reply)
+                    tmp = String.Format("{0} [{1} Timeout] SystemBytes={2}", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), timerName, sentSystemBytes);
                 else
                     tmp = String.Format("{0} [{1} Timeout]", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), timerName);
 
-                MessageEventData _cs_temp = new MessageEventData { EventId = EVENT_ID.QS_EVENT_REPLY_TIMEOUT, Header = SSR, Text = tmp };
+                MessageEventData _cs_temp = new MessageEventData { EventId = EVENT_ID.QS_EVENT_REPLY_TIMEOUT, Header = s9f9Header, Text = tmp };
                 QSyncCtxt.Post(new SendOrPostCallback(CSEvent_callback), _cs_temp);
-                if (hRev == TimeoutKind.T6_control)
+                if (kind == TimeoutKind.T6_control)
                 {
                     SendSeparationMsg();
                 }
             }
             finally
             {
-                if (Sencc_Mutex1Lock)
-                    Monitor.Exit(Sencc_Mutex1);
+                if (systemBytes_MutexLock)
+                    Monitor.Exit(systemBytes_Mutex);
             }
         }
         
@@ -2196,11 +2196,11 @@ namespace LANNONIX
             {
                 if (isSendLinkTest)
                 {
-                    ++T8_Cnt;
-                    if (T8_Cnt >= ControlTimeout)
+                    ++T6_Cnt;
+                    if (T6_Cnt >= ControlTimeout)
                     {
-                        LinkTest_event(TimeoutKind.T6_control, 0);
-                        T8_Cnt = 0;
+                        Timeout_event(TimeoutKind.T6_control, 0);
+                        T6_Cnt = 0;
                     }
                 }
                 Thread.Sleep(1000);
@@ -2214,10 +2214,10 @@ namespace LANNONIX
             {
                 ++count;
                 bool replied;
-                lock (replyList_Mutex) replied = bfr_VectorSES9.Contains(iSendSB);
+                lock (replyList_Mutex) replied = replyList.Contains(iSendSB);
                 if (count > ReplyTimeout && !replied)
                 {
-                    LinkTest_event(TimeoutKind.T3_reply, iSendSB);
+                    Timeout_event(TimeoutKind.T3_reply, iSendSB);
                     return;
                 }
                 else if (replied)
@@ -2226,9 +2226,9 @@ namespace LANNONIX
                     try
                     {
                         Monitor.Enter(replyList_Mutex, ref replyList_MutexLock);
-                        if (bfr_VectorSES9.Count > 100)
+                        if (replyList.Count > 100)
                         {
-                            bfr_VectorSES9.RemoveRange(0, 10);
+                            replyList.RemoveRange(0, 10);
                         }
                     }
                     finally
@@ -2247,15 +2247,15 @@ namespace LANNONIX
         {
             while (!Quit_Thread_Flag)
             {
-                if (isT7NotSelectedTimeoutStart)
+                if (isT8InterCharacterTimeoutStart)
                 {
-                    ++T7_Cnt;
-                    if (T7_Cnt >= InterCharacterTimeout)
+                    ++T8_Cnt;
+                    if (T8_Cnt >= InterCharacterTimeout)
                     {
-                        isT7NotSelectedTimeoutStart = false;
+                        isT8InterCharacterTimeoutStart = false;
                         SSRBuf = null;
-                        T7_Cnt = 0;
-                        LinkTest_event(TimeoutKind.T8_inter_character, 0);
+                        T8_Cnt = 0;
+                        Timeout_event(TimeoutKind.T8_inter_character, 0);
                         continue;
                     }
                 }
@@ -2263,7 +2263,7 @@ namespace LANNONIX
             }
         }
 
-        private bool RecieveFunctionMessageFunction(byte[] data_SSR)
+        private bool ReceiveMessage(byte[] data_SSR)
         {
             SSRBuf = null;
             MessageEventData tmp = default(MessageEventData);
@@ -2296,17 +2296,17 @@ namespace LANNONIX
                 }
                 else if ((data_SSR[9] == 0x06) && (HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_PASSIVE_MODE))
                 {
-                    bool Sencc_Mutex1Lock = false;
+                    bool systemBytes_MutexLock = false;
                     try
                     {
-                        Monitor.Enter(Sencc_Mutex1, ref Sencc_Mutex1Lock);
+                        Monitor.Enter(systemBytes_Mutex, ref systemBytes_MutexLock);
                         isSendLinkTest = !((ConvertIntToInt(data_SSR[10], data_SSR[11], data_SSR[12], data_SSR[13])) == LastSystemBytes);
                         LoggerOut(LogKind.LT_RSP, lLogEnable == 1, null, null, null, null, null, data_SSR); // Receive: LINKTEST.rsp message
                     }
                     finally
                     {
-                        if (Sencc_Mutex1Lock)
-                            Monitor.Exit(Sencc_Mutex1);
+                        if (systemBytes_MutexLock)
+                            Monitor.Exit(systemBytes_Mutex);
                     }
                     return false;
                 }
@@ -2321,17 +2321,17 @@ namespace LANNONIX
                 }
                 else if ((data_SSR[9] == 0x06) && (HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE))
                 {
-                    bool Sencc_Mutex1Lock = false;
+                    bool systemBytes_MutexLock = false;
                     try
                     {
-                        Monitor.Enter(Sencc_Mutex1, ref Sencc_Mutex1Lock);
+                        Monitor.Enter(systemBytes_Mutex, ref systemBytes_MutexLock);
                         isSendLinkTest = !((ConvertIntToInt(data_SSR[10], data_SSR[11], data_SSR[12], data_SSR[13])) == LastSystemBytes);
                         LoggerOut(LogKind.HBRSP2, lLogEnable == 1, null, null, null, null, null, data_SSR); // Receive: LINKTEST.rsp message
                     }
                     finally
                     {
-                        if (Sencc_Mutex1Lock)
-                            Monitor.Exit(Sencc_Mutex1);
+                        if (systemBytes_MutexLock)
+                            Monitor.Exit(systemBytes_Mutex);
                     }
                     return false;
                 }
@@ -2365,7 +2365,7 @@ namespace LANNONIX
                     return false;
 
                 int bwBit = (data_SSR[6] & 0x80) == 0x80 ? 1 : 0;           //W-bit
-                int sWith0x80 = data_SSR[6] >= 0x80 ? (data_SSR[6] - 0x80) : data_SSR[6];  // stream
+                int streamNumber = data_SSR[6] >= 0x80 ? (data_SSR[6] - 0x80) : data_SSR[6]; // stream
                 int fValue = data_SSR[7];           //function
                 byte[] tmppHSMSRaw = new byte[10];      //10 bytes HSMS header
                 Array.Copy(data_SSR, 4, tmppHSMSRaw, 0, tmppHSMSRaw.Length);
@@ -2378,7 +2378,7 @@ namespace LANNONIX
                     pSECSIIRaw = tmppHSMSRaw2;
                 }
                 _tmp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
-                string tmpStr = string.Format("{0} /Recieve[{1},{2}] : ", _tmp, sWith0x80, fValue);
+                string tmpStr = string.Format("{0} /Recieve[{1},{2}] : ", _tmp, streamNumber, fValue);
                 for (int iIdx = 0; iIdx < tmppHSMSRaw.Length; iIdx++)
                 {
                     if (iIdx == tmppHSMSRaw.Length - 1)
@@ -2391,7 +2391,7 @@ namespace LANNONIX
 
                 tmp.EventId = hRet;
                 tmp.DeviceId = lDeviceID;
-                tmp.StreamNumber = sWith0x80;
+                tmp.StreamNumber = streamNumber;
                 tmp.FunctionNumber = fValue;
                 tmp.ReplyExpected = bwBit;
                 tmp.SystemBytes = i;
@@ -2408,7 +2408,7 @@ namespace LANNONIX
                     try
                     {
                         Monitor.Enter(replyList_Mutex, ref replyList_MutexLock);
-                        bfr_VectorSES9.Add(i);
+                        replyList.Add(i);
                     }
                     finally
                     {
@@ -2417,16 +2417,16 @@ namespace LANNONIX
                     }
                 }
 
-                bool TxtBuf_Mutex0Lock = false;
+                bool log_MutexLock = false;
                 try
                 {
-                    Monitor.Enter(TxtBuf_Mutex0, ref TxtBuf_Mutex0Lock);
-                    LoggerOut(LogKind.WT_RET, lLogEnable == 1, tmp.RawData, sWith0x80, fValue, bwBit, i, data_SSR);
+                    Monitor.Enter(log_Mutex, ref log_MutexLock);
+                    LoggerOut(LogKind.WT_RET, lLogEnable == 1, tmp.RawData, streamNumber, fValue, bwBit, i, data_SSR);
                 }
                 finally
                 {
-                    if (TxtBuf_Mutex0Lock)
-                        Monitor.Exit(TxtBuf_Mutex0);
+                    if (log_MutexLock)
+                        Monitor.Exit(log_Mutex);
                 }
             }
             else                                                    // control events
@@ -2442,38 +2442,38 @@ namespace LANNONIX
 
         private bool ConcatenateReading(byte[] data1, int Len1) // Recieve Message and packeting
         {
-            if (isT7NotSelectedTimeoutStart == false) // new message
+            if (isT8InterCharacterTimeoutStart == false) // new message
             {
                 if (SSRBuf == null || SSRBuf.Length == 0)
                 {
                     if (Len1 >= 4)
                     {
-                        GetSSR_Cnt = ConvertIntToInt(data1[0], data1[1], data1[2], data1[3]);
-                        SSRBuf = new byte[GetSSR_Cnt + 4];
+                        messageLength = ConvertIntToInt(data1[0], data1[1], data1[2], data1[3]);
+                        SSRBuf = new byte[messageLength + 4];
                         MultiRBuf = null;
                     }
                     else
                     {
                         MultiRBuf = data1.Take(Len1).ToArray();
-                        isT7NotSelectedTimeoutStart = true;
+                        isT8InterCharacterTimeoutStart = true;
                         return false;
                     }
 
-                    if (Len1 < GetSSR_Cnt + 4)  // first part of a message
+                    if (Len1 < messageLength + 4) // first part of a message
                     {
-                        lFirst_Part_Len = GetSSR_Cnt + 4 - Len1;
+                        lFirst_Part_Len = messageLength + 4 - Len1;
                         Array.Copy(data1, SSRBuf, Len1);
-                        isT7NotSelectedTimeoutStart = true;
+                        isT8InterCharacterTimeoutStart = true;
                         return false;
                     }
 
-                    if (Len1 > GetSSR_Cnt + 4) // more than one message
+                    if (Len1 > messageLength + 4) // more than one message
                     {
                         int _StartPoint = 0, _FourBytes = 0, num = 0;
                         do
                         {// calculate how many message
                             if (_FourBytes == 0)
-                                _FourBytes = GetSSR_Cnt + 4;
+                                _FourBytes = messageLength + 4;
                             else
                                 _FourBytes += ConvertIntToInt(data1[_FourBytes], data1[_FourBytes + 1], data1[_FourBytes + 2], data1[_FourBytes + 3]) + 4;
                             num++;
@@ -2485,12 +2485,12 @@ namespace LANNONIX
                             for (int i = 0; i < num; i++)
                             {
                                 if (i != 0)
-                                    GetSSR_Cnt = ConvertIntToInt(data1[_StartPoint], data1[_StartPoint + 1], data1[_StartPoint + 2], data1[_StartPoint + 3]);
+                                    messageLength = ConvertIntToInt(data1[_StartPoint], data1[_StartPoint + 1], data1[_StartPoint + 2], data1[_StartPoint + 3]);
 
-                                SSRBuf = new byte[GetSSR_Cnt + 4];
+                                SSRBuf = new byte[messageLength + 4];
                                 Array.Copy(data1, _StartPoint, SSRBuf, 0, SSRBuf.Length);
-                                _StartPoint += GetSSR_Cnt + 4;
-                                if (RecieveFunctionMessageFunction(SSRBuf))
+                                _StartPoint += messageLength + 4;
+                                if (ReceiveMessage(SSRBuf))
                                 {
                                     return true;
                                 }
@@ -2506,31 +2506,31 @@ namespace LANNONIX
                         for (int i = 0; i < num; i++)
                         {
                             if (i != 0)
-                                GetSSR_Cnt = ConvertIntToInt(data1[_StartPoint], data1[_StartPoint + 1], data1[_StartPoint + 2], data1[_StartPoint + 3]);
+                                messageLength = ConvertIntToInt(data1[_StartPoint], data1[_StartPoint + 1], data1[_StartPoint + 2], data1[_StartPoint + 3]);
 
-                            SSRBuf = new byte[GetSSR_Cnt + 4];
+                            SSRBuf = new byte[messageLength + 4];
                             Array.Copy(data1, _StartPoint, SSRBuf, 0, SSRBuf.Length);
-                            _StartPoint += GetSSR_Cnt + 4;
-                            if (RecieveFunctionMessageFunction(SSRBuf))
+                            _StartPoint += messageLength + 4;
+                            if (ReceiveMessage(SSRBuf))
                             {
                                 return true;
                             }
 
                         }
-                        GetSSR_Cnt = ConvertIntToInt(data1[_StartPoint], data1[_StartPoint + 1], data1[_StartPoint + 2], data1[_StartPoint + 3]);
+                        messageLength = ConvertIntToInt(data1[_StartPoint], data1[_StartPoint + 1], data1[_StartPoint + 2], data1[_StartPoint + 3]);
 
-                        SSRBuf = new byte[GetSSR_Cnt + 4];
-                        lFirst_Part_Len = GetSSR_Cnt + 4 - (Len1 - _StartPoint);
+                        SSRBuf = new byte[messageLength + 4];
+                        lFirst_Part_Len = messageLength + 4 - (Len1 - _StartPoint);
                         Array.Copy(data1, _StartPoint, SSRBuf, 0, Len1 - _StartPoint);
 
-                        isT7NotSelectedTimeoutStart = true;
+                        isT8InterCharacterTimeoutStart = true;
                         return false;
                     }
 
                     // exactly one message
                     Array.Copy(data1, SSRBuf, Len1);
-                    isT7NotSelectedTimeoutStart = false;
-                    if (RecieveFunctionMessageFunction(SSRBuf))
+                    isT8InterCharacterTimeoutStart = false;
+                    if (ReceiveMessage(SSRBuf))
                     {
                         return true;
                     }
@@ -2538,7 +2538,7 @@ namespace LANNONIX
                 }
             }
 
-            if (isT7NotSelectedTimeoutStart == true)  // rest of a message
+            if (isT8InterCharacterTimeoutStart == true) // rest of a message
             {
                 if (MultiRBuf == null)
                 {
@@ -2550,8 +2550,8 @@ namespace LANNONIX
                             SSRBuf[i] = data1[_StartPoint];
                             _StartPoint++;
                         }
-                        isT7NotSelectedTimeoutStart = false;
-                        if (RecieveFunctionMessageFunction(SSRBuf))
+                        isT8InterCharacterTimeoutStart = false;
+                        if (ReceiveMessage(SSRBuf))
                         {
                             return true;
                         }
@@ -2578,21 +2578,21 @@ namespace LANNONIX
                             lFirst_Part_Len--;
                         } while (lFirst_Part_Len > 0);
 
-                        if (RecieveFunctionMessageFunction(SSRBuf))
+                        if (ReceiveMessage(SSRBuf))
                         {
                             return true;
                         }
 
                         if (Len1 > _StartPoint + 4)
                         {
-                            GetSSR_Cnt = ConvertIntToInt(data1[_StartPoint], data1[_StartPoint + 1], data1[_StartPoint + 2], data1[_StartPoint + 3]);
+                            messageLength = ConvertIntToInt(data1[_StartPoint], data1[_StartPoint + 1], data1[_StartPoint + 2], data1[_StartPoint + 3]);
                             int _spt = _StartPoint;
                             int replyMsgCount = 0;
                             int TotalLength = 0;
                             do
                             {// calculate how many message
                                 if (TotalLength == 0)
-                                    TotalLength = GetSSR_Cnt + 4 + _StartPoint;
+                                    TotalLength = messageLength + 4 + _StartPoint;
                                 else
                                     TotalLength += ConvertIntToInt(data1[TotalLength], data1[TotalLength + 1], data1[TotalLength + 2], data1[TotalLength + 3]) + 4;
                                 replyMsgCount++;
@@ -2603,17 +2603,17 @@ namespace LANNONIX
                                 for (int i = 0; i < replyMsgCount; i++)
                                 {
                                     if (i != 0)
-                                        GetSSR_Cnt = ConvertIntToInt(data1[_spt], data1[_spt + 1], data1[_spt + 2], data1[_spt + 3]);
+                                        messageLength = ConvertIntToInt(data1[_spt], data1[_spt + 1], data1[_spt + 2], data1[_spt + 3]);
 
-                                    SSRBuf = new byte[GetSSR_Cnt + 4];
+                                    SSRBuf = new byte[messageLength + 4];
                                     Array.Copy(data1, _spt, SSRBuf, 0, SSRBuf.Length);
-                                    _spt += GetSSR_Cnt + 4;
-                                    if (RecieveFunctionMessageFunction(SSRBuf))
+                                    _spt += messageLength + 4;
+                                    if (ReceiveMessage(SSRBuf))
                                     {
                                         return true;
                                     }
                                 }
-                                isT7NotSelectedTimeoutStart = false;
+                                isT8InterCharacterTimeoutStart = false;
                             }
                             else if (TotalLength > Len1) // last message is incomplete
                             {
@@ -2621,21 +2621,21 @@ namespace LANNONIX
                                 for (int i = 0; i < replyMsgCount; i++)
                                 {
                                     if (i != 0)
-                                        GetSSR_Cnt = ConvertIntToInt(data1[_spt], data1[_spt + 1], data1[_spt + 2], data1[_spt + 3]);
+                                        messageLength = ConvertIntToInt(data1[_spt], data1[_spt + 1], data1[_spt + 2], data1[_spt + 3]);
 
-                                    SSRBuf = new byte[GetSSR_Cnt + 4];
+                                    SSRBuf = new byte[messageLength + 4];
                                     Array.Copy(data1, _spt, SSRBuf, 0, SSRBuf.Length);
-                                    _spt += GetSSR_Cnt + 4;
+                                    _spt += messageLength + 4;
 
-                                    if (RecieveFunctionMessageFunction(SSRBuf))
+                                    if (ReceiveMessage(SSRBuf))
                                     {
                                         return true;
                                     }
                                 }
-                                GetSSR_Cnt = ConvertIntToInt(data1[_spt], data1[_spt + 1], data1[_spt + 2], data1[_spt + 3]);
+                                messageLength = ConvertIntToInt(data1[_spt], data1[_spt + 1], data1[_spt + 2], data1[_spt + 3]);
 
-                                SSRBuf = new byte[GetSSR_Cnt + 4];
-                                lFirst_Part_Len = GetSSR_Cnt + 4 - (Len1 - _spt);
+                                SSRBuf = new byte[messageLength + 4];
+                                lFirst_Part_Len = messageLength + 4 - (Len1 - _spt);
                                 Array.Copy(data1, _spt, SSRBuf, 0, Len1 - _spt);
                             }
                         }
@@ -2647,7 +2647,7 @@ namespace LANNONIX
 
                     if (ConvertIntToInt(MultiRBuf[0], MultiRBuf[1], MultiRBuf[2], MultiRBuf[3]) + 4 == MultiRBuf.Length)
                     {
-                        isT7NotSelectedTimeoutStart = false;
+                        isT8InterCharacterTimeoutStart = false;
                         ConcatenateReading(MultiRBuf, MultiRBuf.Length);
                     }
                 }
@@ -2664,16 +2664,16 @@ namespace LANNONIX
                     if (ns.CanRead)
                     {
                         Thread.Sleep(25);
-                        byte[] _TEXData = new byte[4096];                                  //RecvByteArray
-                        Rcv_Size = ns.Read(_TEXData, 0, _TEXData.Length);
+                        byte[] receiveData = new byte[4096];                               //RecvByteArray
+                        Rcv_Size = ns.Read(receiveData, 0, receiveData.Length);
                         if (Rcv_Size == 0)
                             throw new IOException("The connection was closed by the peer.");
 
-                        bool Snd_Mutex2Lock = false;
+                        bool sendReceive_MutexLock = false;
                         try
                         {
-                            Monitor.Enter(Snd_Mutex2, ref Snd_Mutex2Lock);
-                            if (Rcv_Size > 0 && ConcatenateReading(_TEXData, Rcv_Size))
+                            Monitor.Enter(sendReceive_Mutex, ref sendReceive_MutexLock);
+                            if (Rcv_Size > 0 && ConcatenateReading(receiveData, Rcv_Size))
                             {
                                 // Separation received
                                 bw = null;
@@ -2682,15 +2682,15 @@ namespace LANNONIX
                         }
                         finally
                         {
-                            if (Snd_Mutex2Lock)
-                                Monitor.Exit(Snd_Mutex2);
+                            if (sendReceive_MutexLock)
+                                Monitor.Exit(sendReceive_Mutex);
                         }
                         ns.Flush();
                     }
                 }
                 catch (Exception ExError)
                 {
-                    isT7NotSelectedTimeoutStart = false;
+                    isT8InterCharacterTimeoutStart = false;
                     SSRBuf = null;
                     if (ExError.Message.Contains("closed") || ExError.Message.Contains("aborted") || ExError.Message.Contains("forcibly"))
                     {
