@@ -372,12 +372,12 @@ namespace LANNONIX
             object RawData = (object)null;
             object temp = (object)null;
             this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
-            this.GetSV(24, out SV_DATA_TYPE _, out temp);
+            this.GetSV((int)structSV.MDLN, out SV_DATA_TYPE _, out temp);
             this.modelName = temp.ToString();
             string mdln = this.modelName;
             temp = (object)mdln;
             this.CSWrapper.DataItemOut(ref RawData, this.modelName.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
-            this.GetSV(25, out SV_DATA_TYPE _, out temp);
+            this.GetSV((int)structSV.SOFTREV, out SV_DATA_TYPE _, out temp);
             this.SoftRev = temp.ToString();
             string softRev = this.SoftRev;
             temp = (object)softRev;

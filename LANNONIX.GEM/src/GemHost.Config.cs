@@ -80,7 +80,7 @@ namespace LANNONIX
             this.GemConfig.ProcessProgram.PPIDLimitUseNumeric = gemIni.GetIni("ProcessProgram", "PPIDLimitUseNumeric") == "1";
             this.GemConfig.ProcessProgram.PPOverwriteEnable = gemIni.GetIni("ProcessProgram", "PPOverwriteEnable") == "1";
             this.GemConfig.ProcessProgram.PPDeleteDisable = gemIni.GetIni("ProcessProgram", "PPDeleteDisable") == "1";
-            this.GemConfig.ProcessProgram.PPDuplicateCehck = gemIni.GetIni("ProcessProgram", "PPDuplicateCehck") == "1";
+            this.GemConfig.ProcessProgram.PPDuplicateCheck = gemIni.GetIni("ProcessProgram", "PPDuplicateCehck") == "1";
             this.GemConfig.Alarm = (SECSII_DATA_TYPE)Enum.Parse(typeof(SECSII_DATA_TYPE), gemIni.GetIni("Alarm", "ALCD"));
             this.GemConfig.AutoLoadDefaultReport = gemIni.GetIni("DefaultReport", "AutoLoadDefaultReport") == "1";
             this.GemConfig.CheckDeviceID = gemIni.GetIni("Config", "CheckDeviceID") == "1";
@@ -346,21 +346,21 @@ namespace LANNONIX
                         streamWriter.WriteLine("[FullTime] null");
                         streamWriter.WriteLine("[FullFlag] 0");
                     }
-                    this.SpoolWriteCout = 0;
+                    this.SpoolWriteCount = 0;
                     this.SpoolConfig.Status.State = 0;
                     this.SpoolConfig.Status.InputPointer = 0;
                     this.SpoolConfig.Status.OutP = 0;
-                    this.SpoolConfig.Status.CountActual = this.SpoolWriteCout;
-                    this.SpoolConfig.Status.CountTotal = this.SpoolWriteCout;
+                    this.SpoolConfig.Status.CountActual = this.SpoolWriteCount;
+                    this.SpoolConfig.Status.CountTotal = this.SpoolWriteCount;
                     this.SpoolConfig.Status.StartTime = "null";
                     this.SpoolConfig.Status.FullTime = "null";
                     // The spool status variables are pushed after the reset so that host queries
                     // see the emptied spool.
-                    this.UpdateSV(58, (object)this.SpoolConfig.Status.State);
-                    this.UpdateSV(53, (object)this.SpoolConfig.Status.CountActual);
-                    this.UpdateSV(54, (object)this.SpoolConfig.Status.CountTotal);
-                    this.UpdateSV(57, (object)this.SpoolConfig.Status.StartTime);
-                    this.UpdateSV(55, (object)this.SpoolConfig.Status.FullTime);
+                    this.UpdateSV((int)structSV.SpoolState, this.SpoolConfig.Status.State);
+                    this.UpdateSV((int)structSV.SpoolCountActual, this.SpoolConfig.Status.CountActual);
+                    this.UpdateSV((int)structSV.SpoolCountTotal, this.SpoolConfig.Status.CountTotal);
+                    this.UpdateSV((int)structSV.SpoolStartTime, this.SpoolConfig.Status.StartTime);
+                    this.UpdateSV((int)structSV.SpoolFullTime, this.SpoolConfig.Status.FullTime);
                     // SpoolArray is cleared only after the files are handled. An exception earlier
                     // in the method is swallowed and leaves the list and the files partly
                     // processed.
@@ -400,7 +400,7 @@ namespace LANNONIX
                                     File.Delete(string.Format("{0}{1}", (object)path1, (object)this.SpoolArray[index1].FileName));
                                     // Matched entries are removed only from disk and the count;
                                     // they stay in SpoolArray.
-                                    --this.SpoolWriteCout;
+                                    --this.SpoolWriteCount;
                                 }
                             }
                         }
@@ -416,8 +416,8 @@ namespace LANNONIX
                     streamWriter.WriteLine("[OutP] 0");
                     // Actual and Total are both written as the remaining count. Both pointers go
                     // back to 0.
-                    streamWriter.WriteLine(string.Format("[Actual] {0}", (object)this.SpoolWriteCout));
-                    streamWriter.WriteLine(string.Format("[Total] {0}", (object)this.SpoolWriteCout));
+                    streamWriter.WriteLine(string.Format("[Actual] {0}", (object)this.SpoolWriteCount));
+                    streamWriter.WriteLine(string.Format("[Total] {0}", (object)this.SpoolWriteCount));
                     streamWriter.WriteLine("[StartTime] null");
                     streamWriter.WriteLine("[FullTime] null");
                     streamWriter.WriteLine("[FullFlag] 0");

@@ -295,13 +295,13 @@ namespace LANNONIX
                 // 2.   <A,40>      Mdln  
                 SV_DATA_TYPE type;
                 // Mdln is read from status value 24 and SOFTREV from status value 25.
-                GetSV(24,out type, out RawData, true);
+                GetSV((int)structSV.MDLN, out type, out RawData, true);
                 string Mdln = RawData.ToString();
                 RawData = Mdln;
                 CSWrapper.DataItemOut(ref CompressedData, Mdln.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref RawData);
 
                 // 3.   <A,20>      SOFTREV
-                GetSV(25, out type, out RawData, true);
+                GetSV((int)structSV.SOFTREV, out type, out RawData, true);
                 string SOFTREV = RawData.ToString();
                 RawData = SOFTREV;
                 CSWrapper.DataItemOut(ref CompressedData, SOFTREV.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref RawData);
@@ -576,30 +576,6 @@ namespace LANNONIX
             public int ReportGroupSize;
             public int SentCount;
         };
-
-        private class strctSpoolConfig
-        {
-            public structStatus Status;
-            public List<structFuncAllow> FuncAllow = new List<structFuncAllow>();
-
-            public struct structFuncAllow
-            {
-                public int S;
-                public int F;
-            }
-
-            public struct structStatus
-            {
-                public int State;
-                public int InP;
-                public int OutP;
-                public int CountActual;
-                public int CountTotal;
-                public string StartTime;
-                public string FullTime;
-                public int FullFlag;
-            }
-        }
 
         private class structSpoolConfig
         {

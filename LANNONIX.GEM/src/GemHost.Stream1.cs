@@ -15,12 +15,12 @@ namespace LANNONIX
         /// <summary>
         /// Spools one outgoing message while the link is down. The header goes to Spool_N.ini,
         /// the body bytes to Spool_N, and the counters to SpoolInfo.ini, all in Spool_Data, where
-        /// N is SpoolWriteCout. RawData must be a byte[], or the casts throw.
+        /// N is SpoolWriteCount. RawData must be a byte[], or the casts throw.
         /// </summary>
         private void WriteSpoolData(int S, int F ,int W_Bit, object RawData)
         {
             string FilePath = string.Format(@"{0}\Spool_Data", IniPath);
-            string filename1 = string.Format(@"{0}\Spool_{1}.ini", FilePath, SpoolWriteCout);
+            string filename1 = string.Format(@"{0}\Spool_{1}.ini", FilePath, SpoolWriteCount);
             // OpenOrCreate does not truncate. If a longer file with the same index is left over,
             // its old tail stays after the new content.
             using (FileStream fsw = File.Open(filename1, FileMode.OpenOrCreate, FileAccess.Write))
@@ -34,7 +34,7 @@ namespace LANNONIX
                 }
             }
 
-            string filename = string.Format(@"{0}\Spool_{1}", FilePath, SpoolWriteCout);
+            string filename = string.Format(@"{0}\Spool_{1}", FilePath, SpoolWriteCount);
             using (FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Write))
             {
                 using (BinaryWriter writer = new BinaryWriter(stream))
@@ -45,7 +45,7 @@ namespace LANNONIX
 
             // The index is raised only after both files are written, so the header and body share
             // the same N. If a write throws, the next call reuses the same index.
-            SpoolWriteCout++;
+            SpoolWriteCount++;
 
             
             var only = false;
@@ -72,9 +72,9 @@ namespace LANNONIX
             // example, after the third message all three are 3.
             if (only)
             {
-                SpoolConfig.Status.OutP = SpoolWriteCout;
-                SpoolConfig.Status.CountActual = SpoolWriteCout;
-                SpoolConfig.Status.CountTotal = SpoolWriteCout;
+                SpoolConfig.Status.OutP = SpoolWriteCount;
+                SpoolConfig.Status.CountActual = SpoolWriteCount;
+                SpoolConfig.Status.CountTotal = SpoolWriteCount;
                 UpdateSV((int)structSV.SpoolCountActual, SpoolConfig.Status.CountActual);
                 UpdateSV((int)structSV.SpoolCountTotal, SpoolConfig.Status.CountTotal);
             }
@@ -149,8 +149,8 @@ namespace LANNONIX
         private bool isOtherFolderInProcessProgram(string PPID, out string filePath)
         {
             filePath = "";
-            string[] FloderNames = Directory.GetDirectories(GemConfig.ProcessProgram.PPFilePath);
-            if (FloderNames.Length == 0)
+            string[] FolderNames = Directory.GetDirectories(GemConfig.ProcessProgram.PPFilePath);
+            if (FolderNames.Length == 0)
             {
                 filePath = string.Format(@"{0}{1}{2}", GemConfig.ProcessProgram.PPFilePath, PPID, GemConfig.ProcessProgram.PPExtName);
                 return false;
@@ -182,8 +182,8 @@ namespace LANNONIX
         /// </summary>
         private bool isDuplicatePPID()
         {
-            string[] FloderNames = Directory.GetDirectories(GemConfig.ProcessProgram.PPFilePath);
-            if (FloderNames.Length == 0)
+            string[] FolderNames = Directory.GetDirectories(GemConfig.ProcessProgram.PPFilePath);
+            if (FolderNames.Length == 0)
                 return false;
 
             string[] info = Directory.GetFiles(GemConfig.ProcessProgram.PPFilePath, $"*{GemConfig.ProcessProgram.PPExtName}", SearchOption.AllDirectories);
@@ -365,7 +365,7 @@ namespace LANNONIX
             // The same scratch arrays are reused for every item. DataItemOut must encode the value
             // before the next item overwrites index 0.
             long[] longData0 = new long[10];
-            float[] flaotData = new float[1];
+            float[] floatData = new float[1];
             double[] doubleData = new double[1];
             int dataLength = 0;
 
@@ -387,8 +387,8 @@ namespace LANNONIX
                     }
                     else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                     {
-                        flaotData[0] = 0;
-                        TxData = flaotData;
+                        floatData[0] = 0;
+                        TxData = floatData;
                         dataLength = 1;
                     }
                     else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -414,8 +414,8 @@ namespace LANNONIX
                 }
                 else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                 {
-                    flaotData[0] = Convert.ToSingle(TxData);
-                    TxData = flaotData;
+                    floatData[0] = Convert.ToSingle(TxData);
+                    TxData = floatData;
                     dataLength = 1;
                 }
                 else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -472,8 +472,8 @@ namespace LANNONIX
                             }
                             else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
-                                flaotData[0] = 0;
-                                TxData = flaotData;
+                                floatData[0] = 0;
+                                TxData = floatData;
                                 dataLength = 1;
                             }
                             else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -499,8 +499,8 @@ namespace LANNONIX
                         }
                         else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
-                            flaotData[0] = Convert.ToSingle(TxData);
-                            TxData = flaotData;
+                            floatData[0] = Convert.ToSingle(TxData);
+                            TxData = floatData;
                             dataLength = 1;
                         }
                         else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -541,8 +541,8 @@ namespace LANNONIX
                             }
                             else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
-                                flaotData[0] = 0;
-                                TxData = flaotData;
+                                floatData[0] = 0;
+                                TxData = floatData;
                                 dataLength = 1;
                             }
                             else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -568,8 +568,8 @@ namespace LANNONIX
                         }
                         else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
-                            flaotData[0] = Convert.ToSingle(TxData);
-                            TxData = flaotData;
+                            floatData[0] = Convert.ToSingle(TxData);
+                            TxData = floatData;
                             dataLength = 1;
                         }
                         else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -612,8 +612,8 @@ namespace LANNONIX
                         }
                         else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
-                            flaotData[0] = 0;
-                            TxData = flaotData;
+                            floatData[0] = 0;
+                            TxData = floatData;
                             dataLength = 1;
                         }
                         else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -664,8 +664,8 @@ namespace LANNONIX
                                             }
                                             else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                                             {
-                                                flaotData[0] = 0;
-                                                TxData = flaotData;
+                                                floatData[0] = 0;
+                                                TxData = floatData;
                                                 dataLength = 1;
                                             }
                                             else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -691,8 +691,8 @@ namespace LANNONIX
                                         }
                                         else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                                         {
-                                            flaotData[0] = Convert.ToSingle(TxData);
-                                            TxData = flaotData;
+                                            floatData[0] = Convert.ToSingle(TxData);
+                                            TxData = floatData;
                                             dataLength = 1;
                                         }
                                         else if (type == SECSII_DATA_TYPE.FT_8_TYPE)
@@ -757,8 +757,8 @@ namespace LANNONIX
                     }
                     else if (type == SECSII_DATA_TYPE.FT_4_TYPE)
                     {
-                        flaotData[0] = Convert.ToSingle(TxData);
-                        TxData = flaotData;
+                        floatData[0] = Convert.ToSingle(TxData);
+                        TxData = floatData;
                         dataLength = 1;
                     }
                     else if (type == SECSII_DATA_TYPE.FT_8_TYPE)

@@ -125,7 +125,7 @@ namespace LANNONIX
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private PROCESS_MSG_RESULT S2F17_DateTimeRequeset(int ulSystemBytes)
+        private PROCESS_MSG_RESULT S2F17_DateTimeRequest(int ulSystemBytes)
         {
             this.S2F18_Reply(ulSystemBytes);
             return PROCESS_MSG_RESULT.PROCESS_OK;
@@ -196,20 +196,20 @@ namespace LANNONIX
                             // A zero sample count or a zero period is a request to stop the trace;
                             // stopping with no trace running is answered ok and does nothing.
                             bool stopTrace = lTRID.Qty == 0 || lTRID.Period == 0;
-                            if (!(stopTrace && (TraceThrad == null || !TraceThrad.IsAlive)))
+                            if (!(stopTrace && (TraceThread == null || !TraceThread.IsAlive)))
                             {
                                 // Stopping only sets a flag; RunTraceTick is expected to see it
                                 // and end, so the thread may still be running when the reply goes
                                 // out.
-                                if (stopTrace && TraceThrad != null && TraceThrad.IsAlive)
+                                if (stopTrace && TraceThread != null && TraceThread.IsAlive)
                                     TraceStop = true;
-                                else if (TraceThrad == null || !TraceThrad.IsAlive)
+                                else if (TraceThread == null || !TraceThread.IsAlive)
                                 {
                                     lTRID.SentCount = 0;
                                     TraceData = lTRID;
                                     TraceStartDT = DateTime.Now;
-                                    TraceThrad = new Thread(RunTraceTick);
-                                    TraceThrad.Start();
+                                    TraceThread = new Thread(RunTraceTick);
+                                    TraceThread.Start();
                                 }
                                 else
                                     lTIAACK = SecsGem_State.TIAACK.no_more_traces_allowed;

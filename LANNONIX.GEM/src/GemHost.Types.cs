@@ -30,7 +30,7 @@ namespace LANNONIX
         /// As a struct, assigning this copies all settings, so changes made to a copy never reach
         /// the stored value. TextEncoding is a reference and stays shared.
         /// </summary>
-        private struct strctGemConfig
+        private struct structGemConfig
         {
             public struct structConfig
             {
@@ -62,10 +62,10 @@ namespace LANNONIX
                 public bool PPIDLimitUseNumeric;
                 public bool PPOverwriteEnable;
                 public bool PPDeleteDisable;
-                public bool PPDuplicateCehck;
+                public bool PPDuplicateCheck;
             }
             public structConfig Config;
-            public strctGemConfig.structProcessProgram ProcessProgram;
+            public structGemConfig.structProcessProgram ProcessProgram;
             public SECSII_DATA_TYPE Alarm;
 
             public bool AutoLoadDefaultReport;
@@ -74,15 +74,6 @@ namespace LANNONIX
 
         }
 
-        private struct strctSpoolData
-        {
-            public Int32 StreamNumber;
-            public Int32 FunctionNumber;
-            public Int32 W_Bit;
-            public Int32 Length;
-            public Byte[] RawData;
-            public String FileName;
-        }
         private struct structSpoolData
         {
             public Int32 StreamNumber;

@@ -53,11 +53,9 @@ namespace LANNONIX
                 return 10; // SV Fail!
             }
 
-            List<structSVID> SearchList = new List<structSVID>();
             // IDs above 100 are looked up in SV_List and IDs of 100 or less in SystemSV_List, so
-            // an ID of exactly 100 goes to SystemSV_List. The empty list created on the line above
-            // is never used.
-            SearchList = (SVID > 100) ? SV_List : SystemSV_List;
+            // an ID of exactly 100 goes to SystemSV_List.
+            List<structSVID> SearchList = (SVID > 100) ? SV_List : SystemSV_List;
 
             // This is a linear scan over the list, so it does not depend on the sort order. An ID
             // that is not found leaves Format as SV_LIST_TYPE and Value as null, and the method
@@ -134,8 +132,7 @@ namespace LANNONIX
                 return 10; // SV Fail!
             }
 
-            List<structSVID> SearchList = new List<structSVID>();
-            SearchList = (SVID > 100) ? SV_List : SystemSV_List;
+            List<structSVID> SearchList = (SVID > 100) ? SV_List : SystemSV_List;
 
             // 使用二分搜尋提高效率
             structSVID searchKey = new structSVID { ID = SVID };
@@ -187,8 +184,7 @@ namespace LANNONIX
                 return 10; // SV Fail!
             }
 
-            List<structSVID> SearchList = new List<structSVID>();
-            SearchList = (SVID > 100) ? SV_List : SystemSV_List;
+            List<structSVID> SearchList = (SVID > 100) ? SV_List : SystemSV_List;
 
             structSVID searchKey = new structSVID { ID = SVID };
             int index = SearchList.BinarySearch(searchKey);
@@ -537,13 +533,13 @@ namespace LANNONIX
                         object SV_VALUE = new object();
 
                         // MID
-                        GetSV(24, out FORMAT, out SV_VALUE, true);
+                        GetSV((int)structSV.MDLN, out FORMAT, out SV_VALUE, true);
                         string MID = SV_VALUE.ToString();
                         VALUE_OUT = MID;
                         CSWrapper.DataItemOut(ref MESSAGE, MID.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);
 
                         // SOFTREV
-                        GetSV(25, out FORMAT, out SV_VALUE, true);
+                        GetSV((int)structSV.SOFTREV, out FORMAT, out SV_VALUE, true);
                         string SOFTREV = SV_VALUE.ToString();
                         VALUE_OUT = SOFTREV;
                         CSWrapper.DataItemOut(ref MESSAGE, SOFTREV.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref VALUE_OUT);

@@ -215,7 +215,7 @@ namespace LANNONIX
             this.DriverType = QSWrapper.DriverType;
             // Driver types numbered 10 and above count as multi-driver instances. The static
             // counter is increased for every instance, whether or not it is multi-driver.
-            this.MultiDriver = ((int)this.DriverType >= 10);
+            this.MultiDriver = (this.DriverType >= lannonix_SECS.enumDriverType.LANNONIX_SECS_MULTI);
             GemHost.MultiCounter += 1;
             this.CSWrapper = QSWrapper;
             // Subscribing here means this instance receives stream 7 replies from the SECS object
@@ -240,7 +240,7 @@ namespace LANNONIX
         /// <summary>
         /// Variable for storing the configuration data.
         /// </summary>
-        private GemHost.strctGemConfig GemConfig;
+        private GemHost.structGemConfig GemConfig;
 
         /// <summary>
         /// Variable for storing the result of an operation.
@@ -365,7 +365,7 @@ namespace LANNONIX
         /// <summary>
         /// Object for the maintain the trace operation thread.
         /// </summary>
-        private Thread TraceThrad;
+        private Thread TraceThread;
 
         /// <summary>
         /// Variable for the maintain the trace stop flag.
@@ -395,7 +395,7 @@ namespace LANNONIX
         /// <summary>
         /// Variable for storing the number writes of the spool.
         /// </summary>
-        private int SpoolWriteCout;
+        private int SpoolWriteCount;
 
         /// <summary>
         /// Variable for storing the inifile path.
@@ -575,7 +575,7 @@ namespace LANNONIX
             // Device ID checking applies only when it is enabled in the configuration and only to
             // data messages (MsgID 1). The first two header bytes carry the device ID, so Head
             // must be a byte array of at least two bytes.
-            if (GemConfig.CheckDeviceID && MsgID == 1)
+            if (GemConfig.CheckDeviceID && MsgID == (int)EVENT_ID.QS_EVENT_RECV_MSG)
             {
                 byte[] array = (byte[])Head;
 
@@ -783,7 +783,7 @@ namespace LANNONIX
                 // When more than four GemHost instances have been constructed, a multi-driver
                 // instance refuses to initialize with code 101. The count includes instances of
                 // every type and is never decreased in this file.
-                if (GemHost.MultiCounter > 4)
+                if (GemHost.MultiCounter > lannonix_SECS.MAX_MULTI_NUM)
                 {
                     Logger.WriteLog(string.Format(ResourceStrings.Lookup.GetString(304), DriverType));
                     return 101;
@@ -809,29 +809,29 @@ namespace LANNONIX
                 }
             }
 
-            string DP_0065_1 = string.Format(ResourceStrings.Lookup.GetString(366), IniPath);
-            string DP_0065_2 = string.Format(ResourceStrings.Lookup.GetString(420), IniPath);
-            string DP_0065_3 = string.Format(ResourceStrings.Lookup.GetString(474), IniPath);
-            string DP_0065_4 = string.Format(ResourceStrings.Lookup.GetString(534), IniPath);
-            string DP_0065_5 = string.Format(ResourceStrings.Lookup.GetString(588), IniPath);
-            string DP_0065_6 = string.Format(ResourceStrings.Lookup.GetString(642), IniPath);
+            string dataFilePath1 = string.Format(ResourceStrings.Lookup.GetString(366), IniPath);
+            string dataFilePath2 = string.Format(ResourceStrings.Lookup.GetString(420), IniPath);
+            string dataFilePath3 = string.Format(ResourceStrings.Lookup.GetString(474), IniPath);
+            string dataFilePath4 = string.Format(ResourceStrings.Lookup.GetString(534), IniPath);
+            string dataFilePath5 = string.Format(ResourceStrings.Lookup.GetString(588), IniPath);
+            string dataFilePath6 = string.Format(ResourceStrings.Lookup.GetString(642), IniPath);
 
             // All six data files derived from the ini path must exist, or initialization fails
             // with 149. The seventh file is checked separately and fails with 159.
-            if (!File.Exists(DP_0065_2) || !File.Exists(DP_0065_1) || !File.Exists(DP_0065_3) || !File.Exists(DP_0065_4) ||
-                !File.Exists(DP_0065_5) || !File.Exists(DP_0065_6))
+            if (!File.Exists(dataFilePath2) || !File.Exists(dataFilePath1) || !File.Exists(dataFilePath3) || !File.Exists(dataFilePath4) ||
+                !File.Exists(dataFilePath5) || !File.Exists(dataFilePath6))
             {
                 return 149;
             }
 
-            string DP_0065_7 = string.Format(ResourceStrings.Lookup.GetString(702), IniPath);
-            if (!File.Exists(DP_0065_7))
+            string dataFilePath7 = string.Format(ResourceStrings.Lookup.GetString(702), IniPath);
+            if (!File.Exists(dataFilePath7))
             {
                 return 159;
             }
 
             // The duplicate PPID check is optional and returns 160 before any VIDs are loaded.
-            if (this.GemConfig.ProcessProgram.PPDuplicateCehck)
+            if (this.GemConfig.ProcessProgram.PPDuplicateCheck)
             {
                 if (isDuplicatePPID())
                 {
@@ -873,11 +873,11 @@ namespace LANNONIX
             this.UpdateSV(4, (int)this.CONTROL_STATE);
             this.UpdateSV(46, 0);
             this.UpdateSV(40, 0);
-            this.UpdateSV(58, this.SpoolConfig.Status.State);
-            this.UpdateSV(53, this.SpoolConfig.Status.CountActual);
-            this.UpdateSV(54, this.SpoolConfig.Status.CountTotal);
-            this.UpdateSV(55, this.SpoolConfig.Status.FullTime);
-            this.UpdateSV(57, this.SpoolConfig.Status.StartTime);
+            this.UpdateSV((int)structSV.SpoolState, this.SpoolConfig.Status.State);
+            this.UpdateSV((int)structSV.SpoolCountActual, this.SpoolConfig.Status.CountActual);
+            this.UpdateSV((int)structSV.SpoolCountTotal, this.SpoolConfig.Status.CountTotal);
+            this.UpdateSV((int)structSV.SpoolFullTime, this.SpoolConfig.Status.FullTime);
+            this.UpdateSV((int)structSV.SpoolStartTime, this.SpoolConfig.Status.StartTime);
             // SV 52 is initialized to a fixed value of 10000.
             this.UpdateSV(52, 10000);
             List<int> list = new List<int>();
@@ -967,11 +967,11 @@ namespace LANNONIX
             }
             // MsgID 3 starts the establish-communication exchange only when the HSMS link is in
             // active mode. In passive mode the driver waits for the host's S1F13.
-            if (MsgID == 3 && this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE)
+            if (MsgID == (int)EVENT_ID.QS_EVENT_CONNECTED && this.CSWrapper.HSMS_Connect_Mode == HSMS_COMM_MODE.HSMS_ACTIVE_MODE)
             {
                 this.S1F13_EstablishComm(0);
             }
-            else if (MsgID == 4)
+            else if (MsgID == (int)EVENT_ID.QS_EVENT_DISCONNECTED)
             {
                 if (this.COMM_STATE != COMM_STATE.DISABLE)
                 {
@@ -979,7 +979,7 @@ namespace LANNONIX
                     this.UpdateSV(5, (int)this.COMM_STATE);
                 }
             }
-            else if (MsgID == 1)
+            else if (MsgID == (int)EVENT_ID.QS_EVENT_RECV_MSG)
             {
                 if (S == 1)
                 {
@@ -1032,7 +1032,7 @@ namespace LANNONIX
                     }
                     else if (F == 17)
                     {
-                        result = this.S2F17_DateTimeRequeset(SystemBytes);
+                        result = this.S2F17_DateTimeRequest(SystemBytes);
                     }
                     else if (F == 23)
                     {

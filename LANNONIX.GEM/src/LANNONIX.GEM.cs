@@ -729,8 +729,8 @@ namespace LANNONIX
                 }
                 else if (tmp[index].Type == SECSII_DATA_TYPE.FT_8_TYPE)
                 {
-                    double doulbetype = Convert.ToDouble(Val);
-                    isOK = (doulbetype >= Convert.ToDouble(tmp[index].Min_Value)) && (doulbetype <= Convert.ToDouble(tmp[index].Max_Value));
+                    double doubletype = Convert.ToDouble(Val);
+                    isOK = (doubletype >= Convert.ToDouble(tmp[index].Min_Value)) && (doubletype <= Convert.ToDouble(tmp[index].Max_Value));
                 }
                 else if (tmp[index].Type == SECSII_DATA_TYPE.ASCII_TYPE)
                 {
