@@ -21,9 +21,9 @@ namespace LANNONIX
                 int[] num1 = new int[1] { 0 };
                 this.CSWrapper.DataItemOut(ref rawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                 num1[0] = 0;
-                temp = (object)num1;
+                temp = num1;
                 this.CSWrapper.DataItemOut(ref rawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref temp);
-                temp = (object)Message;
+                temp = Message;
                 this.CSWrapper.DataItemOut(ref rawData, Message.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
                 object ecValue;
                 this.GetEC(23, out EC_DATA_TYPE _, out ecValue);
@@ -56,7 +56,7 @@ namespace LANNONIX
         {
             int nLen = 0;
             int nPointer = 0;
-            object D = (object)null;
+            object D = null;
             int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
             if (nLen != 2)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
@@ -83,8 +83,8 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void S10F4_Reply(int SystemBytes, SecsGem_State.ACKC10 ACKC10)
         {
-            object RawData = (object)null;
-            object obj = (object)new long[1] { (long)(int)ACKC10 };
+            object RawData = null;
+            object obj = new long[1] { (long)ACKC10 };
             this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
             this.RaiseEvent(0, 10, 4, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
@@ -94,7 +94,7 @@ namespace LANNONIX
         {
             int nLen = 0;
             int nPointer = 0;
-            object D = (object)null;
+            object D = null;
             int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
             if (nLen != 2)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;
@@ -133,8 +133,8 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void S10F6_Reply(int SystemBytes, SecsGem_State.ACKC10 ACKC10)
         {
-            object RawData = (object)null;
-            object obj = (object)new long[1] { (long)(int)ACKC10 };
+            object RawData = null;
+            object obj = new long[1] { (long)ACKC10 };
             this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
             this.RaiseEvent(0, 10, 6, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
@@ -144,8 +144,8 @@ namespace LANNONIX
         {
             try
             {
-                object RawData = (object)null;
-                object temp = (object)null;
+                object RawData = null;
+                object temp = null;
                 // One shared int buffer is reused for every integer item. Only element 0 is ever
                 // written, and it is encoded with a count of 1.
                 int[] num1 = new int[11];
@@ -154,10 +154,10 @@ namespace LANNONIX
                 bool flag1 = false;
                 this.CSWrapper.DataItemOut(ref RawData, 3, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                 num1[0] = DATAID;
-                temp = (object)num1;
+                temp = num1;
                 this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_2_TYPE, ref temp);
                 num1[0] = CEID;
-                temp = (object)num1;
+                temp = num1;
                 this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref temp);
                 List<structCEID> ptr;
                 // Event IDs from 100 up are looked up in Event_List and lower IDs in
@@ -190,7 +190,7 @@ namespace LANNONIX
                         if (index3 == this.RP_List[index4].ID)
                         {
                             num1[0] = index3;
-                            temp = (object)num1;
+                            temp = num1;
                             this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref temp);
                             this.CSWrapper.DataItemOut(ref RawData, this.RP_List[index4].SVID.Count, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                             foreach (int svid in this.RP_List[index4].SVID)
@@ -213,22 +213,22 @@ namespace LANNONIX
                                     // A null value becomes an empty ASCII item rather than an
                                     // error. For example, a null string gives an item of length 0.
                                     string str = obj == null ? "" : obj.ToString();
-                                    temp = (object)str;
+                                    temp = str;
                                     num3 = str.Length;
                                 }
                                 else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                                 {
                                     if (obj == null)
-                                        obj = (object)0;
+                                        obj = 0;
                                     numArray1[0] = Convert.ToSingle(obj);
-                                    temp = (object)numArray1;
+                                    temp = numArray1;
                                 }
                                 else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                                 {
                                     if (obj == null)
-                                        obj = (object)0;
+                                        obj = 0;
                                     numArray2[0] = Convert.ToDouble(obj);
-                                    temp = (object)numArray2;
+                                    temp = numArray2;
                                 }
                                 else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
                                 {
@@ -251,7 +251,7 @@ namespace LANNONIX
                                                 if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                                                 {
                                                     string str1 = obj == null ? "" : obj.ToString();
-                                                    temp = (object)str1;
+                                                    temp = str1;
                                                     num3 = str1.Length;
                                                 }
                                                 else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
@@ -260,13 +260,13 @@ namespace LANNONIX
                                                     // null substitution. A null here makes Convert
                                                     // return 0.
                                                     numArray1[0] = Convert.ToSingle(obj);
-                                                    temp = (object)numArray1;
+                                                    temp = numArray1;
                                                     num3 = 1;
                                                 }
                                                 else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                                                 {
                                                     numArray2[0] = Convert.ToDouble(obj);
-                                                    temp = (object)numArray2;
+                                                    temp = numArray2;
                                                     num3 = 1;
                                                 }
                                                 else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
@@ -276,7 +276,7 @@ namespace LANNONIX
                                                 else
                                                 {
                                                     num1[0] = Convert.ToInt32(obj);
-                                                    temp = (object)num1;
+                                                    temp = num1;
                                                     num3 = 1;
                                                 }
                                                 if (dataType != SECSII_DATA_TYPE.LIST_TYPE)
@@ -292,9 +292,9 @@ namespace LANNONIX
                                 else
                                 {
                                     if (obj == null)
-                                        obj = (object)0;
+                                        obj = 0;
                                     num1[0] = Convert.ToInt32(obj);
-                                    temp = (object)num1;
+                                    temp = num1;
                                 }
                                 if (!flag1 && dataType != SECSII_DATA_TYPE.LIST_TYPE)
                                     this.CSWrapper.DataItemOut(ref RawData, num3, dataType, ref temp);
@@ -305,7 +305,7 @@ namespace LANNONIX
                     if (!this.RP_List.Exists(rp => rp.ID == index3))
                     {
                         num1[0] = index3;
-                        temp = (object)num1;
+                        temp = num1;
                         this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.UINT_4_TYPE, ref temp);
                         this.CSWrapper.DataItemOut(ref RawData, 0, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                     }
@@ -369,18 +369,18 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void S1F13_EstablishComm(int ulSystemBytes = 0)
         {
-            object RawData = (object)null;
-            object temp = (object)null;
+            object RawData = null;
+            object temp = null;
             this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
             this.GetSV((int)structSV.MDLN, out SV_DATA_TYPE _, out temp);
             this.modelName = temp.ToString();
             string mdln = this.modelName;
-            temp = (object)mdln;
+            temp = mdln;
             this.CSWrapper.DataItemOut(ref RawData, this.modelName.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
             this.GetSV((int)structSV.SOFTREV, out SV_DATA_TYPE _, out temp);
             this.SoftRev = temp.ToString();
             string softRev = this.SoftRev;
-            temp = (object)softRev;
+            temp = softRev;
             this.CSWrapper.DataItemOut(ref RawData, this.SoftRev.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
             // The fourth argument is 1 here and 0 on replies, which appears to mark that a reply
             // is expected.
@@ -396,7 +396,7 @@ namespace LANNONIX
             {
                 int nLen = 0;
                 int nPointer = 0;
-                object D = (object)null;
+                object D = null;
                 if (this.CSWrapper.GetDataItemType(ref RawData, nPointer) != SECSII_DATA_TYPE.LIST_TYPE)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
                 int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
@@ -417,19 +417,19 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void S1F14_Reply(int SystemBytes)
         {
-            object RawData = (object)null;
+            object RawData = null;
             int[] numArray = new int[1];
-            object temp = (object)null;
+            object temp = null;
             // Only the transition from NOT_COMMUNICATING moves to COMMUNICATING. A DISABLE state
             // stays unchanged and is answered with COMMACK 1 (denied).
             if (this.COMM_STATE != COMM_STATE.DISABLE && this.COMM_STATE == COMM_STATE.NOT_COMMUNICATING)
             {
                 this.COMM_STATE = COMM_STATE.COMMUNICATING;
-                this.UpdateSV(5, (object)(int)this.COMM_STATE);
+                this.UpdateSV(5, (int)this.COMM_STATE);
             }
             this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
             numArray[0] = this.COMM_STATE == COMM_STATE.COMMUNICATING ? 0 : 1;
-            temp = (object)numArray;
+            temp = numArray;
             this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref temp);
             // In passive mode the reply carries an empty list. Otherwise it reuses the modelName
             // and SoftRev cached by S1F13_EstablishComm, so that method must have run first, or
@@ -442,10 +442,10 @@ namespace LANNONIX
             {
                 this.CSWrapper.DataItemOut(ref RawData, 2, SECSII_DATA_TYPE.LIST_TYPE, ref temp);
                 string mdln = this.modelName;
-                temp = (object)mdln;
+                temp = mdln;
                 this.CSWrapper.DataItemOut(ref RawData, this.modelName.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
                 string softRev = this.SoftRev;
-                temp = (object)softRev;
+                temp = softRev;
                 this.CSWrapper.DataItemOut(ref RawData, this.SoftRev.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref temp);
             }
             this.RaiseEvent(0, 1, 14, 0, SystemBytes, RawData, ((byte[])RawData).Length);
@@ -456,7 +456,7 @@ namespace LANNONIX
         {
             int nLen = 0;
             int nPointer = 0;
-            object D = (object)null;
+            object D = null;
             int num1 = this.CSWrapper.DataItemIn(ref RawData, nPointer, SECSII_DATA_TYPE.LIST_TYPE, ref nLen, ref D);
             // The expected body is L[2]{COMMACK, L[n]}. In HSMS_ACTIVE mode the inner list must be
             // empty, and otherwise it must hold exactly the 2 model and revision items.
@@ -477,7 +477,7 @@ namespace LANNONIX
                 if (num3 == 0)
                 {
                     this.COMM_STATE = COMM_STATE.COMMUNICATING;
-                    this.UpdateSV(5, (object)(int)this.COMM_STATE);
+                    this.UpdateSV(5, (int)this.COMM_STATE);
                 }
             }
             else
@@ -503,7 +503,7 @@ namespace LANNONIX
                 {
                     ok = true;
                     this.CONTROL_STATE = ByHost ? CONTROL_STATE.OFFLINE_HOSE_OFFLINE : CONTROL_STATE.OFFLINE_EQP_OFFLINE;
-                    this.UpdateSV(4, (object)(int)this.CONTROL_STATE);
+                    this.UpdateSV(4, (int)this.CONTROL_STATE);
                 }
                 this.S1F16_Reply(ulSystemBytes, ok);
                 // Event 22 is raised only for an offline change started on the equipment side. A
@@ -515,7 +515,7 @@ namespace LANNONIX
             {
                 // Outside HSMS_ACTIVE mode, a reply header with no body is sent and the control
                 // state is not touched.
-                this.RaiseEvent(0, 1, 16, 0, ulSystemBytes, (object)null, 1);
+                this.RaiseEvent(0, 1, 16, 0, ulSystemBytes, null, 1);
             }
             return PROCESS_MSG_RESULT.PROCESS_OK;
         }
@@ -523,8 +523,8 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void S1F16_Reply(int SystemBytes, bool ok)
         {
-            object RawData = (object)null;
-            object obj = (object)new int[1] { ok ? 0 : 1 };
+            object RawData = null;
+            object obj = new int[1] { ok ? 0 : 1 };
             this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
             this.RaiseEvent(0, 1, 16, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
@@ -547,13 +547,13 @@ namespace LANNONIX
                 {
                     this.CONTROL_STATE = CONTROL_STATE.ONLINE_LOCAL;
                     onlack = SecsGem_State.ONLACK.ok;
-                    this.UpdateSV(4, (object)(int)this.CONTROL_STATE);
+                    this.UpdateSV(4, (int)this.CONTROL_STATE);
                 }
                 this.S1F18_Reply(ulSystemBytes, onlack);
             }
             else
             {
-                this.RaiseEvent(0, 1, 18, 0, ulSystemBytes, (object)null, 1);
+                this.RaiseEvent(0, 1, 18, 0, ulSystemBytes, null, 1);
             }
             return PROCESS_MSG_RESULT.PROCESS_OK;
         }
@@ -561,8 +561,8 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void S1F18_Reply(int SystemBytes, SecsGem_State.ONLACK ONLACK)
         {
-            object RawData = (object)null;
-            object obj = (object)new int[1] { (int)ONLACK };
+            object RawData = null;
+            object obj = new int[1] { (int)ONLACK };
             this.CSWrapper.DataItemOut(ref RawData, 1, SECSII_DATA_TYPE.BINARY_TYPE, ref obj);
             this.RaiseEvent(0, 1, 18, 0, SystemBytes, RawData, ((byte[])RawData).Length);
         }
@@ -574,8 +574,8 @@ namespace LANNONIX
         {
             int nLen = 0;
             int nPointer = 0;
-            object D1 = (object)null;
-            object D2 = (object)null;
+            object D1 = null;
+            object D2 = null;
             List<int> ptr = new List<int>();
             // The body must be a list of UINT4 IDs. An empty list is valid and means that all
             // constants are requested.
@@ -599,8 +599,8 @@ namespace LANNONIX
         {
             try
             {
-                object RawData = (object)null;
-                object temp = (object)null;
+                object RawData = null;
+                object temp = null;
                 SECSII_DATA_TYPE dataType;
                 long[] numArray1 = new long[10];
                 float[] numArray2 = new float[1];
@@ -624,19 +624,19 @@ namespace LANNONIX
                         {
                             if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                             {
-                                temp = (object)"";
+                                temp = "";
                                 pbyInput_Length = 0;
                             }
                             else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
                                 numArray2[0] = 0.0f;
-                                temp = (object)numArray2;
+                                temp = numArray2;
                                 pbyInput_Length = 1;
                             }
                             else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                             {
                                 numArray3[0] = 0.0;
-                                temp = (object)numArray3;
+                                temp = numArray3;
                                 pbyInput_Length = 1;
                             }
                             else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
@@ -646,7 +646,7 @@ namespace LANNONIX
                             else
                             {
                                 numArray1[0] = 0L;
-                                temp = (object)numArray1;
+                                temp = numArray1;
                                 pbyInput_Length = 1;
                             }
                         }
@@ -655,13 +655,13 @@ namespace LANNONIX
                         else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             numArray2[0] = Convert.ToSingle(temp);
-                            temp = (object)numArray2;
+                            temp = numArray2;
                             pbyInput_Length = 1;
                         }
                         else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             numArray3[0] = Convert.ToDouble(temp);
-                            temp = (object)numArray3;
+                            temp = numArray3;
                             pbyInput_Length = 1;
                         }
                         else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
@@ -673,7 +673,7 @@ namespace LANNONIX
                             // Integer values are converted through Int64, so a U4 value above the
                             // Int32 range, such as 3000000000, is sent as it is.
                             numArray1[0] = Convert.ToInt64(temp);
-                            temp = (object)numArray1;
+                            temp = numArray1;
                             pbyInput_Length = 1;
                         }
                         if (dataType != SECSII_DATA_TYPE.LIST_TYPE)
@@ -692,19 +692,19 @@ namespace LANNONIX
                         {
                             if (dataType == SECSII_DATA_TYPE.ASCII_TYPE)
                             {
-                                temp = (object)"";
+                                temp = "";
                                 pbyInput_Length = 0;
                             }
                             else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                             {
                                 numArray2[0] = 0.0f;
-                                temp = (object)numArray2;
+                                temp = numArray2;
                                 pbyInput_Length = 1;
                             }
                             else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                             {
                                 numArray3[0] = 0.0;
-                                temp = (object)numArray3;
+                                temp = numArray3;
                                 pbyInput_Length = 1;
                             }
                             else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
@@ -714,7 +714,7 @@ namespace LANNONIX
                             else
                             {
                                 numArray1[0] = 0L;
-                                temp = (object)numArray1;
+                                temp = numArray1;
                                 pbyInput_Length = 1;
                             }
                         }
@@ -723,13 +723,13 @@ namespace LANNONIX
                         else if (dataType == SECSII_DATA_TYPE.FT_4_TYPE)
                         {
                             numArray2[0] = Convert.ToSingle(temp);
-                            temp = (object)numArray2;
+                            temp = numArray2;
                             pbyInput_Length = 1;
                         }
                         else if (dataType == SECSII_DATA_TYPE.FT_8_TYPE)
                         {
                             numArray3[0] = Convert.ToDouble(temp);
-                            temp = (object)numArray3;
+                            temp = numArray3;
                             pbyInput_Length = 1;
                         }
                         else if (dataType == SECSII_DATA_TYPE.LIST_TYPE)
@@ -739,7 +739,7 @@ namespace LANNONIX
                         else
                         {
                             numArray1[0] = Convert.ToInt64(temp);
-                            temp = (object)numArray1;
+                            temp = numArray1;
                             pbyInput_Length = 1;
                         }
                         if (dataType != SECSII_DATA_TYPE.LIST_TYPE)
@@ -764,8 +764,8 @@ namespace LANNONIX
         {
             int nLen = 0;
             int nPointer = 0;
-            object D1 = (object)null;
-            object D2 = (object)null;
+            object D1 = null;
+            object D2 = null;
             SECSII_DATA_TYPE dataType = this.CSWrapper.GetDataItemType(ref RawData, nPointer);
             if (dataType != SECSII_DATA_TYPE.LIST_TYPE)
                 return PROCESS_MSG_RESULT.ILLEGAL_DATA;

@@ -37,7 +37,7 @@ namespace LANNONIX
         {
             // A missing GEM_Para.ini returns 101 before any setting is touched, so GemConfig keeps
             // its earlier values.
-            if (!File.Exists(string.Format("{0}\\GEM_Para.ini", (object)DirPath)))
+            if (!File.Exists(string.Format("{0}\\GEM_Para.ini", DirPath)))
                 return 101;
             IniFile gemIni = new IniFile(DirPath, "GEM_Para.ini");
             // Only the exact text "1" turns a flag on. Missing keys, "true" or " 1" all read as
@@ -68,7 +68,7 @@ namespace LANNONIX
                 int num = "CurrentDir".Length + 2;
                 int length = this.GemConfig.ProcessProgram.PPFilePath.Length - num;
                 string str = this.GemConfig.ProcessProgram.PPFilePath.Substring(num, length);
-                this.GemConfig.ProcessProgram.PPFilePath = string.Format("{0}\\{1}", (object)Environment.CurrentDirectory, (object)str);
+                this.GemConfig.ProcessProgram.PPFilePath = string.Format("{0}\\{1}", Environment.CurrentDirectory, str);
             }
             this.GemConfig.ProcessProgram.PPExtName = gemIni.GetIni("ProcessProgram", "PPExtName");
             this.GemConfig.ProcessProgram.PPIDWithExtName = gemIni.GetIni("ProcessProgram", "PPIDWithExtName") == "1";
@@ -109,10 +109,10 @@ namespace LANNONIX
         {
             try
             {
-                string path = string.Format("{0}\\{1}", (object)this.IniPath, (object)"DefinePP.csv");
+                string path = string.Format("{0}\\{1}", this.IniPath, "DefinePP.csv");
                 if (File.Exists(path))
                 {
-                    GemHost.structDefinePP structDefinePp = (GemHost.structDefinePP)null;
+                    GemHost.structDefinePP structDefinePp = null;
                     string[] strArray = File.ReadAllLines(path, this.GemConfig.TextEncoding);
                     int num = 0;
                     for (int index = 0; index < strArray.Length; ++index)
@@ -120,7 +120,7 @@ namespace LANNONIX
                         string str1 = strArray[index];
                         // A '#' anywhere on a line skips the whole line, not just the text after
                         // it. Lines without a comma are skipped too.
-                        if (str1 != "" && !str1.Contains("#") && Enumerable.Contains<char>((IEnumerable<char>)str1, ','))
+                        if (str1 != "" && !str1.Contains("#") && str1.Contains(','))
                         {
                             // A "Define" line opens a new block only when the previous block has
                             // received all its parameters. Otherwise it is read as a parameter
@@ -166,13 +166,13 @@ namespace LANNONIX
                                         // Float and double bounds are both parsed as float. Other
                                         // types are parsed as int, and a non-numeric bound throws
                                         // and returns 1.
-                                        structDefinePp.PParm.Min = (object)float.Parse(strArray2[2].Trim());
-                                        structDefinePp.PParm.Max = (object)float.Parse(strArray2[3].Trim());
+                                        structDefinePp.PParm.Min = float.Parse(strArray2[2].Trim());
+                                        structDefinePp.PParm.Max = float.Parse(strArray2[3].Trim());
                                     }
                                     else
                                     {
-                                        structDefinePp.PParm.Min = (object)int.Parse(strArray2[2].Trim());
-                                        structDefinePp.PParm.Max = (object)int.Parse(strArray2[3].Trim());
+                                        structDefinePp.PParm.Min = int.Parse(strArray2[2].Trim());
+                                        structDefinePp.PParm.Max = int.Parse(strArray2[3].Trim());
                                     }
                                     structDefinePp.PParm.Comment = strArray2[4].Trim();
                                     structDefinePp.Params.Add(structDefinePp.PParm);
@@ -205,7 +205,7 @@ namespace LANNONIX
         {
             try
             {
-                string path1 = string.Format("{0}\\Spool_Data\\", (object)this.IniPath);
+                string path1 = string.Format("{0}\\Spool_Data\\", this.IniPath);
                 // Values are matched by line position, not by tag: line 0 is State, line 1 InP,
                 // and so on up to line 7, FullFlag.
                 string[] strArray1 = File.ReadAllLines(path1 + "Spool_State.ini");
@@ -260,7 +260,7 @@ namespace LANNONIX
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ReadSpoolData()
         {
-            string str1 = string.Format("{0}\\Spool_Data\\", (object)this.IniPath);
+            string str1 = string.Format("{0}\\Spool_Data\\", this.IniPath);
             string[] files = Directory.GetFiles(str1);
             string[] strArray = File.ReadAllLines(str1 + "Spool_State.ini");
             // The message count is the fifth line of the state file, read as Spool_Initialize
@@ -273,7 +273,7 @@ namespace LANNONIX
                 string extension = Path.GetExtension(path);
                 // Files are matched as Spool_0, Spool_1, … and index only advances on a match. A
                 // file that sorts out of order in the GetFiles result ends the sequence early.
-                if (path.Contains("Spool_" + (object)index) && extension == ".ini")
+                if (path.Contains("Spool_" + index) && extension == ".ini")
                 {
                     ++index;
                     GemHost.structSpoolData structSpoolData = new GemHost.structSpoolData();
@@ -294,10 +294,10 @@ namespace LANNONIX
                     }
                     // The raw message is kept in a file with the descriptor's name but no
                     // extension.
-                    string path1 = string.Format("{0}{1}", (object)str1, (object)Path.GetFileNameWithoutExtension(path));
+                    string path1 = string.Format("{0}{1}", str1, Path.GetFileNameWithoutExtension(path));
                     using (FileStream input = File.Open(path1, FileMode.Open, FileAccess.Read))
                     {
-                        using (BinaryReader binaryReader = new BinaryReader((Stream)input))
+                        using (BinaryReader binaryReader = new BinaryReader(input))
                         {
                             structSpoolData.RawData = binaryReader.ReadBytes(structSpoolData.Length);
                             this.SpoolArray.Add(structSpoolData);
@@ -316,7 +316,7 @@ namespace LANNONIX
         {
             try
             {
-                string str1 = string.Format("{0}\\Spool_Data\\", (object)this.IniPath);
+                string str1 = string.Format("{0}\\Spool_Data\\", this.IniPath);
                 for (int index = 0; index < this.SpoolArray.Count; ++index)
                 {
                     // Unless purged, every message is resent with the current g_SystemBytes, in
@@ -325,8 +325,8 @@ namespace LANNONIX
                         this.RaiseEvent(0, this.SpoolArray[index].StreamNumber, this.SpoolArray[index].FunctionNumber, this.SpoolArray[index].W_Bit, this.g_SystemBytes, this.SpoolArray[index].RawData, this.SpoolArray[index].RawData.Length);
                     if (!Request)
                     {
-                        File.Delete(string.Format("{0}{1}.ini", (object)str1, (object)this.SpoolArray[index].FileName));
-                        File.Delete(string.Format("{0}{1}", (object)str1, (object)this.SpoolArray[index].FileName));
+                        File.Delete(string.Format("{0}{1}.ini", str1, this.SpoolArray[index].FileName));
+                        File.Delete(string.Format("{0}{1}", str1, this.SpoolArray[index].FileName));
                     }
                 }
                 if (!Request)
@@ -378,7 +378,7 @@ namespace LANNONIX
             try
             {
                 int num1 = 0;
-                string path1 = string.Format("{0}\\Spool_Data\\", (object)this.IniPath);
+                string path1 = string.Format("{0}\\Spool_Data\\", this.IniPath);
                 foreach (GemHost.structResetSpooling structResetSpooling in SF)
                 {
                     // For each requested stream, every spooled message whose function is in that
@@ -396,8 +396,8 @@ namespace LANNONIX
                                     // These messages are resent with system bytes 0, not
                                     // g_SystemBytes.
                                     this.RaiseEvent(0, this.SpoolArray[index1].StreamNumber, this.SpoolArray[index1].FunctionNumber, this.SpoolArray[index1].W_Bit, num1, this.SpoolArray[index1].RawData, this.SpoolArray[index1].RawData.Length);
-                                    File.Delete(string.Format("{0}{1}.ini", (object)path1, (object)this.SpoolArray[index1].FileName));
-                                    File.Delete(string.Format("{0}{1}", (object)path1, (object)this.SpoolArray[index1].FileName));
+                                    File.Delete(string.Format("{0}{1}.ini", path1, this.SpoolArray[index1].FileName));
+                                    File.Delete(string.Format("{0}{1}", path1, this.SpoolArray[index1].FileName));
                                     // Matched entries are removed only from disk and the count;
                                     // they stay in SpoolArray.
                                     --this.SpoolWriteCount;
@@ -411,13 +411,13 @@ namespace LANNONIX
                     File.Delete(path2);
                 using (StreamWriter streamWriter = new StreamWriter(path2))
                 {
-                    streamWriter.WriteLine(string.Format("[State] {0}", (object)this.SpoolConfig.Status.State));
+                    streamWriter.WriteLine(string.Format("[State] {0}", this.SpoolConfig.Status.State));
                     streamWriter.WriteLine("[InP] 0");
                     streamWriter.WriteLine("[OutP] 0");
                     // Actual and Total are both written as the remaining count. Both pointers go
                     // back to 0.
-                    streamWriter.WriteLine(string.Format("[Actual] {0}", (object)this.SpoolWriteCount));
-                    streamWriter.WriteLine(string.Format("[Total] {0}", (object)this.SpoolWriteCount));
+                    streamWriter.WriteLine(string.Format("[Actual] {0}", this.SpoolWriteCount));
+                    streamWriter.WriteLine(string.Format("[Total] {0}", this.SpoolWriteCount));
                     streamWriter.WriteLine("[StartTime] null");
                     streamWriter.WriteLine("[FullTime] null");
                     streamWriter.WriteLine("[FullFlag] 0");

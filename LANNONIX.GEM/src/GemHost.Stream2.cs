@@ -79,13 +79,13 @@ namespace LANNONIX
                     this.CSWrapper.DataItemOut(ref Result, TempPecid1.Name.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     Data = TempPecid1.Min_Value.ToString();
                     this.CSWrapper.DataItemOut(ref Result, TempPecid1.Min_Value.ToString().Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
-                    Data = (object)TempPecid1.Max_Value.ToString();
+                    Data = TempPecid1.Max_Value.ToString();
                     this.CSWrapper.DataItemOut(ref Result, TempPecid1.Max_Value.ToString().Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
-                    Data = (object)TempPecid1.Default_Value.ToString();
+                    Data = TempPecid1.Default_Value.ToString();
                     this.CSWrapper.DataItemOut(ref Result, TempPecid1.Default_Value.ToString().Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                     // A null unit is sent as an empty ASCII item, so every entry keeps six items.
                     string Unit = TempPecid1.Unit != null ? TempPecid1.Unit : "";
-                    Data = (object)Unit;
+                    Data = Unit;
                     this.CSWrapper.DataItemOut(ref Result, Unit.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
                 }
                 // Any failure while building drops the reply silently; the host gets no S2F30.
@@ -119,7 +119,7 @@ namespace LANNONIX
         {
             object Result = RawData;
             int[] pDataIn = Data;
-            object pDataOut = (object)pDataIn;
+            object pDataOut = pDataIn;
             this.CSWrapper.DataItemOut(ref Result, Data.Length, SECSII_DATA_TYPE.BINARY_TYPE, ref pDataOut);
             this.RaiseEvent(0, 2, 26, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
@@ -137,7 +137,7 @@ namespace LANNONIX
             object Result = null;
             // The reply uses the same format string that S2F31 accepts for 16-character input.
             string TimeString = DateTime.Now.ToString(ResourceStrings.Lookup.GetString(5538));
-            object Data = (object)TimeString;
+            object Data = TimeString;
             this.CSWrapper.DataItemOut(ref Result, TimeString.Length, SECSII_DATA_TYPE.ASCII_TYPE, ref Data);
             this.RaiseEvent(0, 2, 18, 0, SystemBytes, Result, ((byte[])Result).Length);
         }
@@ -314,7 +314,7 @@ namespace LANNONIX
                 object Data = null;
                 SecsGem_State.DRACK TempDRACK = SecsGem_State.DRACK.ok;
                 List<string> TempbufferList = new List<string>();
-                string path = string.Format(ResourceStrings.Lookup.GetString(1494), (object)this.IniPath, (object)ResourceStrings.Lookup.GetString(2704));
+                string path = string.Format(ResourceStrings.Lookup.GetString(1494), this.IniPath, ResourceStrings.Lookup.GetString(2704));
                 index = this.CSWrapper.DataItemIn(ref RawData, index, SECSII_DATA_TYPE.LIST_TYPE, ref Qty, ref Data);
                 if (Qty != 2)
                     return PROCESS_MSG_RESULT.ILLEGAL_DATA;
@@ -332,7 +332,7 @@ namespace LANNONIX
                         ceid.RPID.Clear();
                     RP_List.Clear();
                     File.WriteAllText(path, string.Empty);
-                    string path2 = string.Format(ResourceStrings.Lookup.GetString(1494), (object)this.IniPath, (object)ResourceStrings.Lookup.GetString(2098));
+                    string path2 = string.Format(ResourceStrings.Lookup.GetString(1494), this.IniPath, ResourceStrings.Lookup.GetString(2098));
                     File.WriteAllText(path2, string.Empty);
                 }
                 else
@@ -367,11 +367,11 @@ namespace LANNONIX
                         // file-editing path.
                         if (RP_List.Count == 0)
                         {
-                            string RPTString = string.Format(ResourceStrings.Lookup.GetString(5812), (object)currentRptId, (object)RPTTempbuffer.Count);
+                            string RPTString = string.Format(ResourceStrings.Lookup.GetString(5812), currentRptId, RPTTempbuffer.Count);
                             TempbufferList.Add(RPTString);
                             foreach (int TempVID in RPTTempbuffer)
                             {
-                                string VIDString = ResourceStrings.Lookup.GetString(172) + (object)TempVID;
+                                string VIDString = ResourceStrings.Lookup.GetString(172) + TempVID;
                                 TempbufferList.Add(VIDString);
                             }
                             continue;
@@ -389,11 +389,11 @@ namespace LANNONIX
                             // report so every report of the message lands in one write.
                             if (RP_List.Exists(l => l.ID == currentRptId) == false || readLines.Length == 0)
                             {
-                                string RPTString = string.Format(ResourceStrings.Lookup.GetString(5812), (object)currentRptId, (object)RPTTempbuffer.Count);
+                                string RPTString = string.Format(ResourceStrings.Lookup.GetString(5812), currentRptId, RPTTempbuffer.Count);
                                 buf.Add(RPTString);
                                 foreach (int TempVID in RPTTempbuffer)
                                 {
-                                    string VIDString = ResourceStrings.Lookup.GetString(172) + (object)TempVID;
+                                    string VIDString = ResourceStrings.Lookup.GetString(172) + TempVID;
                                     buf.Add(VIDString);
                                 }
                                 if (readLines.Length == 0 && index1 < CountOfRPTID - 1)
@@ -431,7 +431,7 @@ namespace LANNONIX
 
                                     if (RptId == currentRptId)
                                     {
-                                        string RPTString = string.Format(ResourceStrings.Lookup.GetString(5812), (object)currentRptId, (object)RPTTempbuffer.Count);
+                                        string RPTString = string.Format(ResourceStrings.Lookup.GetString(5812), currentRptId, RPTTempbuffer.Count);
                                         buf[indexLine] = RPTString;
                                         // Removing at indexLine + 1 each time takes the next old
                                         // line, so ExistedCount removals clear the whole old body;
@@ -443,7 +443,7 @@ namespace LANNONIX
                                         foreach (int TempV in RPTTempbuffer)
                                         {
                                             ++num3;
-                                            buf.Insert(indexLine + num3, ResourceStrings.Lookup.GetString(172) + (object)TempV);
+                                            buf.Insert(indexLine + num3, ResourceStrings.Lookup.GetString(172) + TempV);
                                         }
                                         break;
                                     }
@@ -502,7 +502,7 @@ namespace LANNONIX
                 {
                     foreach (structCEID structCeid in Event_List)
                         structCeid.RPID.Clear();
-                    string str = string.Format(ResourceStrings.Lookup.GetString(1494), (object)this.IniPath, (object)ResourceStrings.Lookup.GetString(2098));
+                    string str = string.Format(ResourceStrings.Lookup.GetString(1494), this.IniPath, ResourceStrings.Lookup.GetString(2098));
                     File.WriteAllText(str, string.Empty);
                 }
                 else
@@ -543,7 +543,7 @@ namespace LANNONIX
                         }
                         if (TempLRACK != SecsGem_State.LRACK.ok)
                             break;
-                        string path = string.Format(ResourceStrings.Lookup.GetString(1494), (object)this.IniPath, (object)ResourceStrings.Lookup.GetString(2098));
+                        string path = string.Format(ResourceStrings.Lookup.GetString(1494), this.IniPath, ResourceStrings.Lookup.GetString(2098));
                         // If the link file does not exist, nothing is written for this CEID and
                         // the reply is still ok.
                         if (File.Exists(path))
@@ -556,11 +556,11 @@ namespace LANNONIX
                                 buf = new List<string>((IEnumerable<string>)readLines);
                             else
                             {
-                                string str = string.Format(ResourceStrings.Lookup.GetString(5842), (object)currentCeid, (object)RPTTempbuffer.Count);
+                                string str = string.Format(ResourceStrings.Lookup.GetString(5842), currentCeid, RPTTempbuffer.Count);
                                 buf.Add(str);
                                 foreach (int TempRPT in RPTTempbuffer)
                                 {
-                                    string RPTString = ResourceStrings.Lookup.GetString(172) + (object)TempRPT;
+                                    string RPTString = ResourceStrings.Lookup.GetString(172) + TempRPT;
                                     buf.Add(RPTString);
                                 }
                                 // With an empty link file, entries build up in buf and are written
@@ -601,7 +601,7 @@ namespace LANNONIX
                                     // replaced; if no header matches, the entry is appended below.
                                     if (CeId == currentCeid)
                                     {
-                                        string str2 = string.Format(ResourceStrings.Lookup.GetString(5842), (object)currentCeid, (object)RPTTempbuffer.Count);
+                                        string str2 = string.Format(ResourceStrings.Lookup.GetString(5842), currentCeid, RPTTempbuffer.Count);
                                         buf[indexLine] = str2;
                                         for (int times = 0; times < ExistedCount; ++times)
                                             buf.RemoveAt(indexLine + 1);
@@ -609,7 +609,7 @@ namespace LANNONIX
                                         foreach (int TempRPT in RPTTempbuffer)
                                         {
                                             ++num3;
-                                            buf.Insert(indexLine + num3, ResourceStrings.Lookup.GetString(172) + (object)TempRPT);
+                                            buf.Insert(indexLine + num3, ResourceStrings.Lookup.GetString(172) + TempRPT);
                                         }
                                         flag1 = true;
                                         break;
@@ -620,11 +620,11 @@ namespace LANNONIX
                                 break;
                             if (!flag1)
                             {
-                                string str = string.Format(ResourceStrings.Lookup.GetString(5842), (object)currentCeid, (object)RPTTempbuffer.Count);
+                                string str = string.Format(ResourceStrings.Lookup.GetString(5842), currentCeid, RPTTempbuffer.Count);
                                 buf.Add(str);
                                 foreach (int TempRPT in RPTTempbuffer)
                                 {
-                                    string RPTString = ResourceStrings.Lookup.GetString(172) + (object)TempRPT;
+                                    string RPTString = ResourceStrings.Lookup.GetString(172) + TempRPT;
                                     buf.Add(RPTString);
                                 }
                             }
